@@ -1,0 +1,52 @@
+using System.Linq;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+
+namespace crs.reports.FactReports
+{
+	internal partial class ReportФактЭбЗбсBuilder
+	{
+		/// <summary>
+		/// Adds a list-type data validation over rangeOnSheetToValidate on sheet sheetNumToSet,
+		/// with the defined name as its source. Nothing happens when the workbook has no defined
+		/// names or none matches.
+		/// </summary>
+		private void SetNamedRange(object builder, string nameOfDefinedRange, int sheetNumToSet,
+			string rangeOnSheetToValidate)
+		{
+			var definedNames = (DefinedNames)((dynamic)builder).Workbook.WorkbookPart.Workbook.DefinedNames;
+			if ((definedNames != null) && definedNames.Where(f => (string)((DefinedName)f).Name == nameOfDefinedRange).ToList().Any())
+			{
+				var dataValidation = new DataValidation
+				{
+					Formula1 = new Formula1(nameOfDefinedRange),
+					Type = DataValidationValues.List,
+					ShowInputMessage = true,
+					ShowErrorMessage = true,
+					SequenceOfReferences = new ListValue<StringValue> { InnerText = rangeOnSheetToValidate }
+				};
+				var workbookPart = ((SpreadsheetDocument)((dynamic)builder).Workbook).WorkbookPart;
+				var worksheetPart = (WorksheetPart)workbookPart.GetPartById(((dynamic)builder).GetWorksheet(sheetNumToSet).Id);
+				// Margins and page setup are taken out and appended again after the validations,
+				// so they stay behind the DataValidations element, as the worksheet schema orders
+				// them.
+				var pageMargins = ((OpenXmlElement)worksheetPart.Worksheet).GetFirstChild<PageMargins>();
+				pageMargins?.Remove();
+				var pageSetup = ((OpenXmlElement)worksheetPart.Worksheet).GetFirstChild<PageSetup>();
+				pageSetup?.Remove();
+				// A DataValidations element is created only if the sheet has none; otherwise the
+				// first one is reused.
+				if (!((OpenXmlElement)worksheetPart.Worksheet).Descendants<DataValidations>().Any())
+				{
+					((OpenXmlElement)worksheetPart.Worksheet).Append(new DataValidations { Count = 1 });
+				}
+				((OpenXmlElement)((OpenXmlElement)worksheetPart.Worksheet).Descendants<DataValidations>().First()).Append(dataValidation);
+				if (pageMargins != null)
+					((OpenXmlElement)worksheetPart.Worksheet).Append(pageMargins);
+				if (pageSetup != null)
+					((OpenXmlElement)worksheetPart.Worksheet).Append(pageSetup);
+			}
+		}
+	}
+}

@@ -1,0 +1,6 @@
+namespace crs.reports.FactReports
+{
+    internal sealed partial class RefactПпдн7Збс : CrsExcelReportBuilderBase
+    {
+    }
+}

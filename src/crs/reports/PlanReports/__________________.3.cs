@@ -1,0 +1,8 @@
+using crs.model.Reports;
+
+namespace crs.reports.PlanReports
+{
+    sealed partial class ГрафСтрваСкважинЭб : CrsExcelReportBuilderBase
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using Microsoft.Office.Interop.Excel;
+
+namespace crs.reports
+{
+    /// <summary>
+    /// The numeric values are explicit; keep them fixed when adding members.
+    /// </summary>
+    enum TypeOfWellInfo
+    {
+        FACT = 0,
+        BP = 1,
+        PLAN = 2
+    }
+
+}
