@@ -4,7 +4,7 @@ using System;
 
 namespace crs.reports
 {
-    class CrsEpPlusExcelHelper : CrsExcelHelperBase
+    partial class CrsEpPlusExcelHelper : CrsExcelHelperBase
     {
         /// <summary>
         /// Sets one border side or diagonal on every cell of the range, resolved at run time

@@ -2,8 +2,6 @@ using OfficeOpenXml;
 using OfficeOpenXml.Drawing;
 using OfficeOpenXml.Style;
 using OfficeOpenXml.Table;
-using OfficeOpenXml.Style.Table;
-using BLToolkit.Mapping;
 
 namespace crs.reports
 {

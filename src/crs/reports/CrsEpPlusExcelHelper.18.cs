@@ -1,7 +1,6 @@
 using System;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
-using LicenseContext = OfficeOpenXml.LicenseContext;
 
 namespace crs.reports
 {

@@ -4,7 +4,7 @@ using OfficeOpenXml.Style;
 
 namespace crs.reports
 {
-    internal class CrsEpPlusExcelHelper : CrsExcelHelperBase
+    internal partial class CrsEpPlusExcelHelper : CrsExcelHelperBase
     {
         /// <summary>
         /// The color argument is never passed on. Casting to dynamic defers overload choice to run

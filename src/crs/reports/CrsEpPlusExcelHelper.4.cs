@@ -6,7 +6,7 @@ using OfficeOpenXml.Style;
 
 namespace crs.reports
 {
-    class CrsEpPlusExcelHelper : CrsExcelHelperBase
+    partial class CrsEpPlusExcelHelper : CrsExcelHelperBase
     {
         public override void SetExcelFormulaValues(Object worksheet, String range, object[,] values)
         {

@@ -6,7 +6,7 @@ namespace crs.reports
 	/// EPPlus implementation of the formatting helper; worksheet is dynamic so any failure,
 	/// including a wrong object type, surfaces at runtime and is swallowed.
 	/// </summary>
-	internal class CrsEpPlusExcelHelper : CrsExcelHelperBase
+	internal partial class CrsEpPlusExcelHelper : CrsExcelHelperBase
 	{
 		public override void SetFontBold(dynamic worksheet, string range, bool set)
 		{

@@ -1,9 +1,5 @@
 using System;
 using System.Drawing;
-using crs.BL;
-using crs.DAL;
-using crs.DAL.Classes;
-using crs.DAL.Models;
 using Epplus = OfficeOpenXml;
 using EpplusTable = OfficeOpenXml.Table;
 

@@ -9,7 +9,7 @@ namespace crs.reports
 	/// <summary>
 	/// Вспомогательный класс для работы с формами Excel, для прежней библиотеки EPPlus
 	/// </summary>
-	internal class CrsEpPlusExcelHelper : CrsExcelHelperBase
+	internal partial class CrsEpPlusExcelHelper : CrsExcelHelperBase
 	{
 
 		/// <summary>

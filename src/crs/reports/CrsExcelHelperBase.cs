@@ -448,7 +448,7 @@ namespace crs.reports
 		/// Returns the saved workbook as bytes, so callers never deal with a file path on the
 		/// output side.
 		/// </summary>
-		public abstract byte[] SaveWorkbook(XlFileFormatKind xlFileFormat = XlFileFormatKind.Workbook);
+		public abstract byte[] SaveWorkbook(XlFileFormatKind xlFileFormat = XlFileFormatKind.xlOpenXMLWorkbook);
 
 		public abstract void DisposeBuilder();
 

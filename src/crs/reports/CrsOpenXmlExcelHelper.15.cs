@@ -12,8 +12,8 @@ using DocumentFormat.OpenXml.Spreadsheet;
 namespace crs.reports
 {
     using GridCoordinate = KeyValuePair<int, int>; //Можно y (row), x (column) - координата таблицы 
-    using GridArea = List<KeyValuePair<GridCoordinate, string>>;
-    using GridBorders = KeyValuePair<GridCoordinate, GridCoordinate>; //Левый верхний угол, правый нижний
+    using GridArea = List<KeyValuePair<KeyValuePair<int, int>, string>>;
+    using GridBorders = KeyValuePair<KeyValuePair<int, int>, KeyValuePair<int, int>>; //Левый верхний угол, правый нижний
     ///<summary>
     ///Помощник для работы с xlsx документами через DocumentFormat.OpenXml.<para/>
     ///</summary>

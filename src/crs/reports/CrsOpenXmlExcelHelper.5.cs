@@ -133,14 +133,14 @@ using LinqToDB.Common;
             /// palette index. The whole range string, semicolons included, goes through the index
             /// overload.
             /// </summary>
-            public override void SetBackgroundColor(dynamic worksheet, string range, Color color)
+            public override void SetBackgroundColor(dynamic worksheet, string range, System.Drawing.Color color)
             {
                 SetBackgroundColor(worksheet, range, color.ToArgb());
             }
             /// <summary>
             /// The same ARGB packing as the range overload, here for a single cell.
             /// </summary>
-            public override void SetBackgroundColor(dynamic worksheet, int row, int col, Color color)
+            public override void SetBackgroundColor(dynamic worksheet, int row, int col, System.Drawing.Color color)
             {
                 SetBackgroundColor(worksheet, row, col, color.ToArgb());
             }

@@ -1,5 +1,4 @@
 using crs.model;
-using crs.operation;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.SS.Formula.Functions;

@@ -63,7 +63,7 @@ namespace crs.reports
             }
         }
 
-        public override byte[] SaveWorkbook(XlFileFormatKind xlFileFormat = XlFileFormatKind.xlOpenXmlWorkbook)
+        public override byte[] SaveWorkbook(XlFileFormatKind xlFileFormat = XlFileFormatKind.xlOpenXMLWorkbook)
         {
             try
             {

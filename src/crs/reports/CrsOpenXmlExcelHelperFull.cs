@@ -8,7 +8,6 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Font = DocumentFormat.OpenXml.Spreadsheet.Font;
-using Vertical = DocumentFormat.OpenXml.Spreadsheet.Vertical;
 using Border = DocumentFormat.OpenXml.Spreadsheet.Border;
 using crs.Helpers;
 

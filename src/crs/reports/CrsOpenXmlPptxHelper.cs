@@ -91,7 +91,7 @@ namespace crs.reports
         /// no effect, and the result is always null whether or not saving succeeds, so callers must
         /// read the saved file from disk rather than expect bytes back.
         /// </summary>
-        public override byte[] SaveWorkbook(XlFileFormatKind xlFileFormat = XlFileFormatKind.XlWorkbookDefault)
+        public override byte[] SaveWorkbook(XlFileFormatKind xlFileFormat = XlFileFormatKind.xlOpenXMLWorkbook)
         {
             try
             {

@@ -1,8 +1,6 @@
 using BLToolkit.Common;
-using BLToolkit.Mapping;
-using qualara.Common;
-using qualara.Helpers;
-using qualara.model.Reports;
+using crs.Helpers;
+using crs.model.Reports;
 using NLog;
 using OfficeOpenXml;
 using OfficeOpenXml.Drawing;
@@ -11,9 +9,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 
-namespace qualara.reports
+namespace crs.reports
 {
-	partial class QualaraEpPlusExcelHelper : QualaraExcelHelperBase
+	partial class CrsEpPlusExcelHelper : CrsExcelHelperBase
 	{
 		private ExcelPackage _excel;
 		private string _fileName;

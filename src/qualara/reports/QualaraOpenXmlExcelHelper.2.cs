@@ -4,9 +4,9 @@ using OfficeOpenXml.Table;
 using OfficeOpenXml;
 using System.ComponentModel.DataAnnotations;
 
-namespace qualara.reports
+namespace crs.reports
 {
-    partial class QualaraOpenXmlExcelHelper : QualaraExcelHelperBase, IDisposable
+    partial class CrsOpenXmlExcelHelper : CrsExcelHelperBase, IDisposable
     {
         /// <summary>
         /// Make border with custom line style as one

@@ -2,14 +2,12 @@ using System;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
-using DrillProject.Common;
-using DrillProject.Common.TypeExtensions;
 using Color = DocumentFormat.OpenXml.Spreadsheet.Color;
 using ColorNpoi = NPOI.SS.UserModel.IndexedColors;
 
-namespace qualara.reports
+namespace crs.reports
 {
-    internal partial class QualaraOpenXmlExcelHelper : QualaraExcelHelperBase, IDisposable
+    internal partial class CrsOpenXmlExcelHelper : CrsExcelHelperBase, IDisposable
     {
         public override void SetBordersOuter(object worksheet, int rowFrom, int colFrom, int rowTo, int colTo, BorderPosition bType, LineType type, int? color = null)
         {

@@ -7,12 +7,12 @@ using DocumentFormat.OpenXml.Spreadsheet;
 using LinqToDB;
 using LinqToDB.Common;
 
-namespace qualara.reports
+namespace crs.reports
 {
 	/// <summary>
 	/// Helper для работы с excel файлами
 	/// </summary>
-	partial class QualaraOpenXmlExcelHelper : QualaraExcelHelperBase, IDisposable
+	partial class CrsOpenXmlExcelHelper : CrsExcelHelperBase, IDisposable
 	{
 		#region Public methods
 

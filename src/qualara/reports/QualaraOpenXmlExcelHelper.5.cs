@@ -7,11 +7,11 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Text.RegularExpressions;
 
-namespace qualara.reports
+namespace crs.reports
 {
 
 
-	partial class QualaraOpenXmlExcelHelper : QualaraExcelHelperBase, IDisposable
+	partial class CrsOpenXmlExcelHelper : CrsExcelHelperBase, IDisposable
     {
         /// <summary>
         /// Repeats the column block firsCol..secondCol count times right after secondCol. Example:
@@ -105,17 +105,17 @@ namespace qualara.reports
                                         }
                                         else
                                         {
-                                            Logger.Error("QualaraOpenXmlExcelHelper->CopyExcelRows:Некорректная ссылка на ячейку " + cell.CellReference.Value + " !");
+                                            Logger.Error("CrsOpenXmlExcelHelper->CopyExcelRows:Некорректная ссылка на ячейку " + cell.CellReference.Value + " !");
                                         }
                                     }
                                     else
                                     {
-                                        Logger.Error($"{nameof(QualaraOpenXmlExcelHelper)}->CopyExcelRows:В ячейке {value.CellReference.Value} некорректная ссылка на диапазон {value.CellFormula.Reference}!");
+                                        Logger.Error($"{nameof(CrsOpenXmlExcelHelper)}->CopyExcelRows:В ячейке {value.CellReference.Value} некорректная ссылка на диапазон {value.CellFormula.Reference}!");
                                     }
                                 }
                                 else
                                 {
-                                    Logger.Error("QualaraOpenXmlExcelHelper->CopyExcelRows:В ячейке " + cell.CellReference.Value + " ссылка на несуществующую формулу!");
+                                    Logger.Error("CrsOpenXmlExcelHelper->CopyExcelRows:В ячейке " + cell.CellReference.Value + " ссылка на несуществующую формулу!");
                                 }
                             }
                         }

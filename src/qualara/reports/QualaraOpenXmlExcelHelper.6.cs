@@ -5,9 +5,9 @@ using DocumentFormat.OpenXml.Spreadsheet;
 using System.Linq;
 using NLog;
 
-namespace qualara.reports
+namespace crs.reports
 {
-    internal partial class QualaraOpenXmlExcelHelper : QualaraExcelHelperBase, IDisposable
+    internal partial class CrsOpenXmlExcelHelper : CrsExcelHelperBase, IDisposable
     {
         private void SetPrintArea(int startCol, int startRow, int endCol, int endRow)
         {

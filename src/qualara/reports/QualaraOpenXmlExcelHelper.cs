@@ -9,9 +9,9 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using LinqToDB.Tools;
 
-namespace qualara.reports
+namespace crs.reports
 {
-    partial class QualaraOpenXmlExcelHelper : QualaraExcelHelperBase, IDisposable
+    partial class CrsOpenXmlExcelHelper : CrsExcelHelperBase, IDisposable
     {
         /// <summary>
         /// Inserts count copies of rows firstRow..secondRow (1-based, inclusive) directly below
@@ -140,17 +140,17 @@ namespace qualara.reports
                                 }
                                 else
                                 {
-                                    Logger.Error($"QualaraOpenXmlHelper->CopyExcelRows:В строке {newRow.RowIndex.Value} некорректная ссылка на ячейку {c.CellReference.Value} !");
+                                    Logger.Error($"CrsOpenXmlHelper->CopyExcelRows:В строке {newRow.RowIndex.Value} некорректная ссылка на ячейку {c.CellReference.Value} !");
                                 }
                             }
                             else
                             {
-                                Logger.Error($"QualaraOpenXmlHelper->CopyExcelRows:В ячейке {formulaCell.CellReference.Value} некорректная ссылка на диапазон {formulaCell.CellFormula.Reference}!");
+                                Logger.Error($"CrsOpenXmlHelper->CopyExcelRows:В ячейке {formulaCell.CellReference.Value} некорректная ссылка на диапазон {formulaCell.CellFormula.Reference}!");
                             }
                         }
                         else
                         {
-                            Logger.Error("QualaraOpenXmlHelper->CopyExcelRows:В ячейке " + c.CellReference.Value + " ссылка на несуществующую формулу!");
+                            Logger.Error("CrsOpenXmlHelper->CopyExcelRows:В ячейке " + c.CellReference.Value + " ссылка на несуществующую формулу!");
                         }
                     }
                 }
