@@ -14,7 +14,7 @@ namespace crs.reports
     /// opening, saving, releasing and slide lookup do real work, every cell, formatting, sheet and
     /// chart member is a no-op or returns an empty value.
     /// </summary>
-    class CrsOpenXmlPptxHelper : CrsExcelHelperBase, IDisposable
+    partial class CrsOpenXmlPptxHelper : CrsExcelHelperBase, IDisposable
     {
         private static readonly ILogger Logger = LogManager.GetCurrentClassLogger();
 
