@@ -12,7 +12,7 @@ namespace crs.Helpers
 			logger.Info(message);
 		}
 
-		public static void WriteException(ILogger logger, Exception exception, string message = null)
+		public static void WriteException(this ILogger logger, Exception exception, string message = null)
 		{
 			logger.Error(exception, message ?? exception.Message);
 		}

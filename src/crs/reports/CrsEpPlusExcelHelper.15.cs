@@ -16,31 +16,31 @@ namespace crs.reports
         {
             switch (aligment)
             {
-                case AligmentY.aByBottom:
+                case AligmentY.Bottom:
                     {
                         return ExcelVerticalAlignment.Bottom;
                     }
-                case AligmentY.aByCenter:
+                case AligmentY.Center:
                     {
                         return ExcelVerticalAlignment.Center;
                     }
 
-                case AligmentY.aByDistributed:
+                case AligmentY.Distributed:
                     {
                         return ExcelVerticalAlignment.Distributed;
                     }
 
-                case AligmentY.aNONE:
+                case AligmentY.EmptyValue:
                     {
                         return ExcelVerticalAlignment.Justify;
                     }
-                case AligmentY.aByTop:
+                case AligmentY.Top:
                     {
                         return ExcelVerticalAlignment.Top;
                     }
             }
             // Values not named in the switch, such as casts of other integers, get the same result
-            // as aNONE.
+            // as EmptyValue.
             return ExcelVerticalAlignment.Justify;
         }
 
@@ -114,59 +114,59 @@ namespace crs.reports
         {
             switch (line)
             {
-                case LineType.ltDashDot:
+                case LineType.DashDot:
                     {
                         return ExcelBorderStyle.DashDot;
                     }
-                case LineType.ltDashDotDot:
+                case LineType.DashDotDot:
                     {
                         return ExcelBorderStyle.DashDotDot;
                     }
-                case LineType.ltDash:
+                case LineType.Dashed:
                     {
                         return ExcelBorderStyle.Dashed;
                     }
-                case LineType.ltDot:
+                case LineType.Dotted:
                     {
                         return ExcelBorderStyle.Dotted;
                     }
-                case LineType.ltDouble:
+                case LineType.Double:
                     {
                         return ExcelBorderStyle.Double;
                     }
-                case LineType.ltHair:
+                case LineType.Hair:
                     {
                         return ExcelBorderStyle.Hair;
                     }
-                case LineType.ltMediumDashDot:
+                case LineType.MediumDashDot:
                     {
                         return ExcelBorderStyle.MediumDashDot;
                     }
-                case LineType.ltMediumDashDotDot:
+                case LineType.MediumDashDotDot:
                     {
                         return ExcelBorderStyle.MediumDashDotDot;
                     }
-                case LineType.ltMediumDashed:
+                case LineType.MediumDashed:
                     {
                         return ExcelBorderStyle.MediumDashed;
                     }
-                case LineType.ltNone:
+                case LineType.None:
                     {
                         return ExcelBorderStyle.None;
                     }
-                case LineType.ltSlantedDashDot:
+                case LineType.SlantDashDot:
                     {
                         return ExcelBorderStyle.MediumDashDot;
                     }
-                case LineType.ltThick:
+                case LineType.Thick:
                     {
                         return ExcelBorderStyle.Thick;
                     }
-                case LineType.ltThin:
+                case LineType.Thin:
                     {
                         return ExcelBorderStyle.Thin;
                     }
-                case LineType.ltMedium:
+                case LineType.Medium:
                     {
                         return ExcelBorderStyle.Medium;
                     }

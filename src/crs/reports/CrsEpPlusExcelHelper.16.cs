@@ -32,7 +32,7 @@ namespace crs.reports
                         worksheet.Cells[range].Style.Border.DiagonalUp = line != default(LineType); break;
                     case BorderPosition.DiagonalDown:
                         worksheet.Cells[range].Style.Border.DiagonalDown = line != default(LineType); break;
-                    case BorderPosition.Outer:
+                    case BorderPosition.Around:
                         // Outer frames only the edge of the whole range, not each inner cell.
                         worksheet.Cells[range].Style.Border.BorderAround(ConverLineStyle(line)); break;
                     case BorderPosition.Diagonal:

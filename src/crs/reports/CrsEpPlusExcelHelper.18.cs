@@ -62,7 +62,7 @@ namespace crs.reports
                             i.Style.Border.DiagonalDown = true;
                         }
                         break;
-                    case BorderPosition.All:
+                    case BorderPosition.Around:
                         foreach (var i in worksheet.Cells[range])
                         {
                             // BorderAround on a single cell draws all four of its edges, so every
@@ -70,7 +70,7 @@ namespace crs.reports
                             i.Style.Border.BorderAround(ConverLineStyle(line));
                         }
                         break;
-                    case BorderPosition.Outline:
+                    case BorderPosition.DiagonalUp:
                         foreach (var i in worksheet.Cells[range])
                         {
                             i.Style.Border.Diagonal.Style = ConverLineStyle(line);

@@ -205,7 +205,7 @@ namespace crs.reports
 							foreach (MergeCell mergeCell1 in _mergedCells.Descendants<MergeCell>())
 							{
 								if (CheckCellInRange(mergeCell1.Reference.Value, colFrom, rowFrom) ==
-								    TypeMergeCell.InMerge)
+								    CellInRange.Inrange)
 								{
 									int mergeRowFrom;
 
@@ -311,7 +311,7 @@ namespace crs.reports
 															.Select(f => f.Text != null ? f.Text.Text : ""));
 												}
 
-												if (cellValue.IsNullOrEmpty())
+												if (string.IsNullOrEmpty(cellValue))
 												{
 													return 0;
 												}

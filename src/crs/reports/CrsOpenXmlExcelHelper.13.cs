@@ -26,7 +26,7 @@ namespace crs.reports
 			// Gives the formula's Reference when the cell has a formula, and the CellValue
 			// otherwise. Gives null when the cell is not found. The cell is looked up but never
 			// created.
-			if (ParseCell(worksheet,range,out cellReference,out rowIndex))
+			if (ParseCell(range,out cellReference,out rowIndex))
 			{
 				Cell cell;
 				if (GetOrCreateCell(worksheet, cellReference, rowIndex, out cell, false))
@@ -63,7 +63,7 @@ namespace crs.reports
 				// With no Columns element, one single-column entry is created for each name. A
 				// shown column gets width 10.
 				columns = new Columns();
-				foreach (var s in cols.Where(f => !f.IsNullOrEmpty()))
+				foreach (var s in cols.Where(f => !string.IsNullOrEmpty(f)))
 				{
 					var colNum = GetNumberByColumn(s);
 					columns.AppendChild(new Column()
@@ -77,7 +77,7 @@ namespace crs.reports
 				_sheet.Worksheet.AppendChild(columns);
 				return;
 			}
-			foreach (var s in cols.Where(f => !f.IsNullOrEmpty()))
+			foreach (var s in cols.Where(f => !string.IsNullOrEmpty(f)))
 			{
 				var colNum = GetNumberByColumn(s);
 				// Finds the Column range that covers colNum. Columns that are already hidden are

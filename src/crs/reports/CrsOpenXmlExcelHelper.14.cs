@@ -90,7 +90,7 @@ namespace crs.reports
                                 FontSize = textSize == null ? null : new DocumentFormat.OpenXml.Int32Value(textSize.Value * 100),
                                 Bold = bold == null ? null : new DocumentFormat.OpenXml.BooleanValue(bold.Value),
                                 Italic = italic == null ? null : new DocumentFormat.OpenXml.BooleanValue(italic.Value),
-                                Underline = underline
+                                Underline = (DocumentFormat.OpenXml.Drawing.TextUnderlineValues) underline
                             },
                             Text = new DocumentFormat.OpenXml.Drawing.Text(titleNewText)
                         });
@@ -124,7 +124,7 @@ namespace crs.reports
                     // title already has.
                     if (underline != XMLUnderlines.None)
                     {
-                        firstRun.RunProperties.Underline = underline;
+                        firstRun.RunProperties.Underline = (DocumentFormat.OpenXml.Drawing.TextUnderlineValues) underline;
                     }
 
                     // This replaces the run's text even when the run already existed, so

@@ -233,7 +233,7 @@ namespace crs.reports
             int rowFrom;
             string colTo;
             int rowTo;
-            if (!range.IsNullOrEmpty() && !col.IsNullOrEmpty() && row > 0 && ParseRange(range, out colFrom, out rowFrom, out colTo, out rowTo))
+            if (!string.IsNullOrEmpty(range) && !string.IsNullOrEmpty(col) && row > 0 && ParseRange(range, out colFrom, out rowFrom, out colTo, out rowTo))
             {
                 // The top-left cell is reported as First before the general bounds check, so
                 // callers can tell the anchor cell apart from other cells inside the range.
@@ -251,7 +251,7 @@ namespace crs.reports
 
         private void SetValue(object worksheet, string cellName, int cellRow, object value)
         {
-            if (cellRow <= 0 || cellName.IsNullOrEmpty())
+            if (cellRow <= 0 || string.IsNullOrEmpty(cellName))
             {
                 return;
             }

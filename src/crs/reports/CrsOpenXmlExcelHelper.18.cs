@@ -45,11 +45,11 @@ namespace crs.reports
 					newCellformat.FontId.InnerText != cellformat.FontId.InnerText)
 					return false;
 
-				if(cellformat.Border == null &&
-					newCellformat.Border != null)
+				if(cellformat.BorderId == null &&
+					newCellformat.BorderId != null)
 					return false;
-				if(cellformat.Border != null &&
-					newCellformat.Border.InnerText != cellformat.Border.InnerText)
+				if(cellformat.BorderId != null &&
+					newCellformat.BorderId.InnerText != cellformat.BorderId.InnerText)
 					return false;
 
 				if(cellformat.FillId == null &&
@@ -186,7 +186,7 @@ namespace crs.reports
 						{
 							// The plain-text path needs the whole span within the text; for text
 							// of 10 characters, charFrom 8 and count 3 fall to the run-based path.
-							if(itmFinded.Text != null && !itmFinded.Text.Text.IsNullOrEmpty() && itmFinded.Text.Text.Length >= charFrom + count)
+							if(itmFinded.Text != null && !string.IsNullOrEmpty(itmFinded.Text.Text) && itmFinded.Text.Text.Length >= charFrom + count)
 							{
 								var fontSize  = new FontSize();
 								var colorFont = GetSpreadsheetColor(System.Drawing.Color.Black.ToArgb());

@@ -65,14 +65,14 @@ namespace crs.reports
             PresetPatternValues.Weave,
             PresetPatternValues.Plaid,
             PresetPatternValues.Divot,
-            PresetPatternValues.DottedGrid,
+            PresetPatternValues.DotGrid,
             PresetPatternValues.DottedDiamond,
             PresetPatternValues.Shingle,
             PresetPatternValues.Trellis,
             PresetPatternValues.Sphere,
             PresetPatternValues.SmallGrid,
-            PresetPatternValues.SmallCheckerBoard,
-            PresetPatternValues.LargeCheckerBoard,
+            PresetPatternValues.SmallCheck,
+            PresetPatternValues.LargeCheck,
             PresetPatternValues.OpenDiamond,
             PresetPatternValues.SolidDiamond
         };

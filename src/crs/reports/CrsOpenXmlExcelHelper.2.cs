@@ -74,7 +74,7 @@ namespace crs.reports
             colBeginOffset = PixelsToEmu(colBeginOffset.Value);
             colEndOffset   = PixelsToEmu(colEndOffset.Value);
 
-            anchor.FromMarker = new FromMarker(new OpenXmlElement[]
+            anchor.FromMarker = new DocumentFormat.OpenXml.Drawing.Spreadsheet.FromMarker(new OpenXmlElement[]
             {
                 new ColumnId(colBegin.ToString()),
                 new ColumnOffset(colBeginOffset.ToString()),
@@ -86,7 +86,7 @@ namespace crs.reports
             // offsets. For example, row 5 gives a start RowId of 4 and an end RowId of 5.
             row = row + 1;
 
-            anchor.ToMarker = new ToMarker(new OpenXmlElement[]
+            anchor.ToMarker = new DocumentFormat.OpenXml.Drawing.Spreadsheet.ToMarker(new OpenXmlElement[]
             {
                 new ColumnId(colEnd.ToString()),
                 new ColumnOffset(colEndOffset.ToString()),
@@ -181,7 +181,7 @@ namespace crs.reports
             }
 
             // A null or empty string adds no text body, which leaves a plain rectangle.
-            if (!str.IsNullOrEmpty())
+            if (!string.IsNullOrEmpty(str))
             {
                 var text = new TextBody
                 {

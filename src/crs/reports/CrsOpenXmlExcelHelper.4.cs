@@ -73,7 +73,7 @@ namespace crs.reports
                         // the new row index.
                         ParseCell(cell.CellReference, out colLetter, out rowNumber);
                         //Корректирование ссылки ячейки
-                        if (!colLetter.IsNullOrEmpty())
+                        if (!string.IsNullOrEmpty(colLetter))
                         {
                             cell.CellReference = colLetter + rowIndex.ToString();
                         }
@@ -419,7 +419,7 @@ namespace crs.reports
         public override void SetFontColor(object worksheet, string range, int index)
         {
             // A null or empty address does nothing.
-            if (!range.IsNullOrEmpty())
+            if (!string.IsNullOrEmpty(range))
             {
                 var startColLetter = "";
                 var endColLetter = "";

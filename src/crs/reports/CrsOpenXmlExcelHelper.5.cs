@@ -16,7 +16,7 @@ using LinqToDB.Common;
 
             public override void SetTextUnderline(dynamic worksheet, string range, bool underline = true)
             {
-                if (range.IsNullOrEmpty())
+                if (string.IsNullOrEmpty(range))
                 {
                     return;
                 }
@@ -48,7 +48,7 @@ using LinqToDB.Common;
 
             public override void SetBackgroundColor(dynamic worksheet, string range, int index)
             {
-                if (range.IsNullOrEmpty())
+                if (string.IsNullOrEmpty(range))
                 {
                     return;
                 }

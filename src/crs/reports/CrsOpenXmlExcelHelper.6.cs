@@ -33,7 +33,7 @@ namespace crs.reports
         public override void SetBackgroundPatternFill(object worksheet, string range, PatternTypes patternType, int? patternColor = null)
         {
             // Null or empty range text returns before parsing, so nothing is styled.
-            if (range.IsNullOrEmpty())
+            if (string.IsNullOrEmpty(range))
                 return;
 
             // Range text such as "A1:C3" is tried first, so a single-cell text only reaches

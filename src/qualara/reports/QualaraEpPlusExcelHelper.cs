@@ -1,4 +1,5 @@
 using BLToolkit.Common;
+using crs.Common;
 using crs.Helpers;
 using crs.model.Reports;
 using NLog;

@@ -19,7 +19,7 @@ namespace crs.reports
 		public override void SetConditionRule(object worksheet, string[] ranges, string condition, ConditionTypes type = ConditionTypes.Expression, PatternTypes patternType = PatternTypes.None, int? textColor = null, int? backGroundColor = null, int? patternColor = null)
 		{
 			// Nothing happens when no ranges are given or the condition is empty.
-			if (ranges.Any() && !condition.IsNullOrEmpty())
+			if (ranges.Any() && !string.IsNullOrEmpty(condition))
 			{
 				ConditionalFormatting conditionalFormat;
 				// An existing rule is reused only when its whole serialized XML equals the
