@@ -1,5 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Security.Principal;
+using crs.Api;
+using crs.Helpers;
+using crs.reports;
+using Crs.Db;
+using LinqToDB;
 
 namespace crs
 {
@@ -10,7 +19,14 @@ namespace crs
 	public static class Program
 	{
 		static readonly Dictionary<string, Tuple<string, Func<string[], int>>> Commands =
-			new Dictionary<string, Tuple<string, Func<string[], int>>>(StringComparer.OrdinalIgnoreCase);
+			new Dictionary<string, Tuple<string, Func<string[], int>>>(StringComparer.OrdinalIgnoreCase)
+			{
+				["reports"] = Tuple.Create("[USER]", (Func<string[], int>)Reports),
+				["queue"] = Tuple.Create("REPORT_ID FROM TO OBJECTS_TYPE OBJECT_IDS [USER]", (Func<string[], int>)Queue),
+				["status"] = Tuple.Create("REQUEST_ID", (Func<string[], int>)Status),
+				["build"] = Tuple.Create("REPORT_ID FROM TO OBJECTS_TYPE OBJECT_IDS OUT_FILE [USER] [ARGS]", (Func<string[], int>)Build),
+				["build-queued"] = Tuple.Create("", (Func<string[], int>)BuildQueued),
+			};
 
 		public static int Main(string[] args)
 		{
@@ -31,7 +47,7 @@ namespace crs
 			}
 			catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
 			{
-				Console.Error.WriteLine(e.Message);
+				Console.Error.WriteLine(e is IndexOutOfRangeException ? "Не хватает аргументов: crs " + args[0] + " " + command.Item1 : e.Message);
 				return 1;
 			}
 		}
@@ -41,6 +57,92 @@ namespace crs
 			Console.WriteLine("Использование: crs <команда> [аргументы]");
 			foreach (var c in Commands)
 				Console.WriteLine($"  crs {c.Key} {c.Value.Item1}");
+		}
+
+		static IIdentity User(string[] args, int index) =>
+			new GenericIdentity(args.Length > index ? args[index] : Environment.UserName);
+
+		static DateTime Date(string s) => DateTime.ParseExact(s, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+
+		/// <summary>Отчет по аргументам REPORT_ID FROM TO OBJECTS_TYPE OBJECT_IDS (OBJECT_IDS через ';').</summary>
+		static ReportData Request(string[] args) => new ReportData
+		{
+			ReportID = Guid.Parse(args[1]),
+			DateFrom = Date(args[2]),
+			InclusiveDateTo = Date(args[3]),
+			ObjectsType = Guid.Parse(args[4]),
+			Objects = args[5].Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(Guid.Parse).ToArray(),
+		};
+
+		static int Reports(string[] args)
+		{
+			foreach (var r in CrsReportHelper.GetAllowedReports(User(args, 1)))
+				Console.WriteLine($"{r.ReportId}\t{r.Title}");
+			return 0;
+		}
+
+		static int Queue(string[] args)
+		{
+			var report = CrsReportHelper.BeginCreateReport(User(args, 6), Request(args));
+			Console.WriteLine(report.Dbid);
+			return 0;
+		}
+
+		static int Status(string[] args)
+		{
+			var report = CrsReportHelper.GetReport(Guid.Parse(args[1]));
+			if (report == null)
+			{
+				Console.Error.WriteLine($"Запрос {args[1]} не найден");
+				return 1;
+			}
+			Console.WriteLine($"Отчет: {report.ReportID}");
+			Console.WriteLine($"Период: {report.DateFrom:yyyy-MM-dd} - {report.InclusiveDateTo:yyyy-MM-dd}");
+			Console.WriteLine($"Объекты ({report.ObjectsType}): {string.Join(";", report.Objects)}");
+			Console.WriteLine($"Имя: {report.ReportName}");
+			Console.WriteLine($"Готов: {(report.IsReady ? "да" : "нет")}");
+			return 0;
+		}
+
+		static int Build(string[] args)
+		{
+			var report = Request(args);
+			var outFile = args[6];
+			report.Args = args.Length > 8 ? args[8] : null;
+			var info = CrsReportHelper.CreateCrsReport(report, User(args, 7).Name);
+			if (info.Body == null)
+			{
+				Console.Error.WriteLine("Отчет не построен (подробности в журнале)");
+				return 1;
+			}
+			File.WriteAllBytes(outFile, info.Body);
+			Console.WriteLine($"{outFile}: {info.Body.Length} байт, {info.Format}");
+			return 0;
+		}
+
+		/// <summary>Строит каждый запрос из очереди (CRS_report без времени окончания) и сохраняет отчет в его строке.</summary>
+		static int BuildQueued(string[] args)
+		{
+			using (var ctx = CrsDataHelper.CreateWellsiteContext())
+			{
+				var queued = ctx.CRS_report.Where(f => f.timeCreationEnd == null)
+					.Select(f => new { f.dbid, f.creatorName, f.reportArgs }).ToArray();
+				foreach (var q in queued)
+				{
+					var begin = DateTime.Now;
+					var report = CrsReportHelper.GetReport(q.dbid);
+					report.Args = q.reportArgs;
+					var info = CrsReportHelper.CreateCrsReport(report, q.creatorName);
+					ctx.CRS_report.Where(f => f.dbid == q.dbid)
+						.Set(f => f.timeCreationBegin, begin)
+						.Set(f => f.timeCreationEnd, DateTime.Now)
+						.Set(f => f.reportBytes, info.Body)
+						.Set(f => f.reportExtension, info.Format)
+						.Update();
+					Console.WriteLine($"{q.dbid}: {(info.Body == null ? "ошибка построения" : info.Body.Length + " байт")}");
+				}
+			}
+			return 0;
 		}
 	}
 }

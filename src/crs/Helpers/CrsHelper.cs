@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.Reflection;
+using System.Text.RegularExpressions;
 using NLog;
 
 namespace crs.Helpers
@@ -25,6 +28,28 @@ namespace crs.Helpers
 		public static HashSet<T> CrsToHashSet<T>(this IEnumerable<T> source)
 		{
 			return new HashSet<T>(source);
+		}
+
+		public static TValue CrsGetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue)
+		{
+			TValue value;
+			return dictionary.TryGetValue(key, out value) ? value : defaultValue;
+		}
+
+		/// <summary>Сравнение с шаблоном по правилам оператора Like: * - любые символы, ? - один, # - цифра.</summary>
+		public static bool CrsVbLike(string value, string pattern)
+		{
+			var regex = "^" + Regex.Replace(Regex.Escape(pattern).Replace(@"\*", ".*").Replace(@"\?", "."), "#", @"\d") + "$";
+			return value != null && Regex.IsMatch(value, regex);
+		}
+
+		/// <summary>Имя значения перечисления из DisplayAttribute (краткое или полное), иначе имя члена.</summary>
+		public static string GetEnumDisplayName(this Enum value, bool shortName = false)
+		{
+			var display = value.GetType().GetField(value.ToString())?.GetCustomAttribute<DisplayAttribute>();
+			if (display == null)
+				return value.ToString();
+			return (shortName ? display.GetShortName() : null) ?? display.GetName() ?? value.ToString();
 		}
 	}
 }

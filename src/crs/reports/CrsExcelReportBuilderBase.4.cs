@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using crs.model.Reports;
-using crs.reports.ReportObjects;
 
 namespace crs.reports
 {

@@ -3,14 +3,10 @@ namespace crs.reports
     using System.ComponentModel.DataAnnotations;
     using System.Drawing;
 
-    using Builders.Excel;
 
     using model;
-    using model.Model;
     using model.Reports;
 
-    using CrsException = crs.model.CrsException;
-    using ExcelCellDefinition = Builders.Excel.ExcelCellDefinition;
 
     #region  --Базовый класс Excel-отчетов--
     /// <summary>

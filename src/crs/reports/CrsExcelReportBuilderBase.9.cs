@@ -1,6 +1,5 @@
 using System.Drawing;
 using crs.model.Reports;
-using CrsExcelHelperBase = crs.model.ExcelExport.CrsExcelHelperBase;
 
 namespace crs.reports
 {

@@ -6,8 +6,6 @@ using System.Linq;
 using System.Security.Principal;
 using Crs.Db;
 using CodeJam;
-using CodeJam.IO;
-using CodeJam.Strings;
 using LinqToDB.Data;
 using crs.Helpers;
 using crs.model.Reports;

@@ -14,7 +14,6 @@ using CodeJam.Collections;
 using crs.Api;
 using crs.Helpers;
 using crs.model.Reports;
-using crs.Properties;
 using Crs.Db;
 using Crs.Db.Integration.Smb;
 using LinqToDB;
@@ -90,7 +89,7 @@ namespace crs.reports
                 var builders = CrsHelper.CrsToHashSet(builderTypes.Distinct())
                     .Select(f =>
                     {
-                        var attr = LinqToDB.Extensions.ReflectionExtensions.GetAttributes<ReportGuidAttribute>(f).FirstOrDefault();
+                        var attr = f.GetCustomAttributes<ReportGuidAttribute>(true).FirstOrDefault();
                         return attr != null ? new {attr.ReportId, Type = f} : null;
                     })
                     .Where(f => f != null)
@@ -430,7 +429,7 @@ namespace crs.reports
             var typeAccessor = TypeAccessor.GetAccessor(typeof (T));
             foreach (var member in typeAccessor.Members)
             {
-                var dAttr = member.GetAttribute<DisplayAttribute>();
+                var dAttr = member.MemberInfo.GetCustomAttribute<DisplayAttribute>();
                 if (dAttr == null)
                 {
                     continue;
@@ -444,7 +443,7 @@ namespace crs.reports
                 // last.
                 int order = dAttr.GetOrder() ?? Int32.MaxValue;
                 MemberAccessor urlMember = null;
-                var hlAttr = member.GetAttribute<HyperlinkMemberAttribute>();
+                var hlAttr = member.MemberInfo.GetCustomAttribute<HyperlinkMemberAttribute>();
                 if (hlAttr != null)
                 {
                     // The url member is looked up by name on the same type; a name that is not
@@ -1543,7 +1542,7 @@ namespace crs.reports
 
                 var projects = row
                     .Select(f => f)
-                    .OrderBy(f => pList.IndexOf(f.PlanId))
+                    .OrderBy(f => Array.IndexOf(pList, f.PlanId))
                     .ToArray();
                 for (var iGroupCol = 0; iGroupCol < groupCount; iGroupCol++)
                 {

@@ -1,0 +1,75 @@
+-- SAP costs: calculation sets, vendors, balance units, transactions, SPP-to-well links; drill plans.
+
+CREATE TABLE IF NOT EXISTS "TblSapCalculationSet" (
+	"dbid" uuid PRIMARY KEY,
+	"uidParent" uuid NULL,
+	"name" text NULL,
+	"isMto" boolean NOT NULL DEFAULT false
+);
+
+CREATE TABLE IF NOT EXISTS "CRS_SapVendor" (
+	"code" text PRIMARY KEY,
+	"uidSmbCompany" uuid NULL,
+	"VendorName" text NULL
+);
+
+CREATE TABLE IF NOT EXISTS "CRS_SapBe" (
+	"code" text PRIMARY KEY,
+	"uidSmbCompany" uuid NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS "TblSapTransaction" (
+	"dbid" uuid PRIMARY KEY,
+	"DzoCode" text NULL,
+	"WorkBreakdownStructure" text NULL,
+	"WorkBreakdownStructureName" text NULL,
+	"Contractor" text NULL,
+	"ContractorName" text NULL,
+	"CostItem" text NULL,
+	"CostItemName" text NULL,
+	"CostCategoryName" text NULL,
+	"IsCreditPc" boolean NOT NULL DEFAULT false,
+	"calculatedCategory" uuid NULL,
+	"calculatedSubCategory" uuid NULL,
+	"EkubrdServiceName" text NULL,
+	"InternalContract" text NULL,
+	"Ammount" numeric NOT NULL DEFAULT 0,
+	"TransactionDate" timestamp NOT NULL,
+	"ChargeDate" timestamp NULL,
+	"ActDate" timestamp NULL,
+	"DocumentDate" timestamp NULL,
+	"DeliveryDate" timestamp NULL
+);
+CREATE INDEX IF NOT EXISTS "TblSapTransaction_WorkBreakdownStructure" ON "TblSapTransaction" ("WorkBreakdownStructure");
+CREATE INDEX IF NOT EXISTS "TblSapTransaction_Contractor" ON "TblSapTransaction" ("Contractor");
+
+CREATE TABLE IF NOT EXISTS "CRS_SmbWell2Spp" (
+	"dbid" uuid PRIMARY KEY,
+	"uidSmbGtm" uuid NULL,
+	"uidSpp" text NULL
+);
+CREATE INDEX IF NOT EXISTS "CRS_SmbWell2Spp_uidSpp" ON "CRS_SmbWell2Spp" ("uidSpp");
+
+CREATE TABLE IF NOT EXISTS "CRS_drill_plan" (
+	"dbid" uuid PRIMARY KEY,
+	"planYear" integer NOT NULL,
+	"uidDzo" uuid NOT NULL,
+	"drillType" integer NOT NULL,
+	"planTypeName" text NULL
+);
+
+CREATE TABLE IF NOT EXISTS "CRS_drill_plan_value" (
+	"dbid" uuid PRIMARY KEY,
+	"uidPlan" uuid NOT NULL,
+	"parameter" text NOT NULL,
+	"year" integer NOT NULL,
+	"month" integer NOT NULL,
+	"wellType" integer NOT NULL,
+	"value" double precision NULL
+);
+
+CREATE TABLE IF NOT EXISTS "CRS_drill_plan_parameter" (
+	"id" text PRIMARY KEY,
+	"displayName" text NULL,
+	"uom" text NULL
+);

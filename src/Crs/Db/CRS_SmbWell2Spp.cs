@@ -1,0 +1,15 @@
+using System;
+using LinqToDB.Mapping;
+
+namespace Crs.Db
+{
+	/// <summary>Связь скважины (ГТМ) СМБ с элементом СПП САП.</summary>
+	[Table("CRS_SmbWell2Spp")]
+	public class CRS_SmbWell2Spp
+	{
+		[PrimaryKey, Column] public Guid dbid { get; set; }
+		[Column] public Guid? uidSmbGtm { get; set; }
+		/// <summary>Код элемента СПП (TblSapTransaction.WorkBreakdownStructure).</summary>
+		[Column] public string uidSpp { get; set; }
+	}
+}

@@ -1,0 +1,31 @@
+using System;
+using LinqToDB.Mapping;
+
+namespace Crs.Db
+{
+	/// <summary>Работа на скважине (ГТМ): бурение, ЗБС, углубление.</summary>
+	[Table("wsr_well_work")]
+	public class wsr_well_work
+	{
+		[PrimaryKey, Column] public Guid dbid { get; set; }
+		[Column] public Guid uidWell { get; set; }
+		[Column] public Guid? uidOperator { get; set; }
+
+		[Association(ThisKey = nameof(uidWell), OtherKey = nameof(wsr_well.dbid), CanBeNull = false)]
+		public wsr_well well { get; set; }
+
+		[Association(ThisKey = nameof(uidOperator), OtherKey = nameof(REF_operator.dbid))]
+		public REF_operator @operator { get; set; }
+
+		[Association(ThisKey = nameof(dbid), OtherKey = nameof(wsr_well_phase.dbid), CanBeNull = false)]
+		public wsr_well_phase well_phase { get; set; }
+	}
+
+	/// <summary>Фаза работы: вид бурения (REF_drill_type).</summary>
+	[Table("wsr_well_phase")]
+	public class wsr_well_phase
+	{
+		[PrimaryKey, Column] public Guid dbid { get; set; }
+		[Column] public Guid uidType { get; set; }
+	}
+}

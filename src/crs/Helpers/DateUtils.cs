@@ -1,0 +1,14 @@
+using System;
+
+namespace crs.Helpers
+{
+	/// <summary>Границы периодов.</summary>
+	public static class DateUtils
+	{
+		/// <summary>31 декабря года даты.</summary>
+		public static DateTime EndOfYear(this DateTime date)
+		{
+			return new DateTime(date.Year, 12, 31);
+		}
+	}
+}

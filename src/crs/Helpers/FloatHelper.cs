@@ -1,0 +1,15 @@
+using System;
+
+namespace crs.Helpers
+{
+	public static class FloatHelper
+	{
+		/// <summary>Погрешность сравнения чисел с плавающей точкой.</summary>
+		public const double Epsilon = 1e-9;
+
+		public static bool IsZero(this double value)
+		{
+			return Math.Abs(value) < Epsilon;
+		}
+	}
+}

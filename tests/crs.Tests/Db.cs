@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Crs.Db;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+using System.Linq;
+using Xunit;
+
+namespace crs.Tests
+{
+	/// <summary>Tests that touch the PostgreSQL databases run one at a time.</summary>
+	[CollectionDefinition("db", DisableParallelization = true)]
+	public class DbCollection
+	{
+	}
+
+	public static class Xlsx
+	{
+		/// <summary>Cell texts of a saved workbook's sheet, by reference (A1, B3, ...).</summary>
+		public static Dictionary<string, string> Cells(byte[] body, int sheetIndex, out string sheetName)
+		{
+			using (var doc = SpreadsheetDocument.Open(new MemoryStream(body), false))
+			{
+				var wb = doc.WorkbookPart;
+				var sheet = wb.Workbook.Sheets.Elements<Sheet>().ElementAt(sheetIndex - 1);
+				sheetName = sheet.Name;
+				var strings = wb.SharedStringTablePart?.SharedStringTable.Elements<SharedStringItem>().Select(f => f.InnerText).ToArray();
+				return ((WorksheetPart)wb.GetPartById(sheet.Id)).Worksheet.Descendants<Cell>()
+					.ToDictionary(c => c.CellReference.Value, c =>
+						c.DataType?.Value == CellValues.SharedString ? strings[int.Parse(c.CellValue.Text)]
+						: c.DataType?.Value == CellValues.InlineString ? c.InnerText
+						: c.CellValue?.Text);
+			}
+		}
+	}
+}
