@@ -4,6 +4,8 @@
 # db/*.sql into crs, stubs/ois/*.sql into ois, stubs/udpsys/*.sql into udpsys.
 # A database's schema `public` is dropped and reloaded only when its sql files changed
 # (their checksum is kept as the database's comment). Safe to run twice. Runs as root.
+# CRS_DB_SUFFIX (default empty) is appended to the database names, so that two working copies
+# with different schemas can each have their own databases (point their App.config files at them).
 set -euo pipefail
 cd "$(dirname "$0")/.."
 
@@ -38,6 +40,7 @@ load() { # load DB FILES...: creates DB if missing, reloads its schema when the 
   admin -c "COMMENT ON DATABASE $db IS 'schema $sum';"
 }
 shopt -s nullglob
-load crs db/*.sql
-load udpsys stubs/udpsys/*.sql
-load ois stubs/ois/*.sql
+sfx=${CRS_DB_SUFFIX:-}
+load "crs$sfx" db/*.sql
+load "udpsys$sfx" stubs/udpsys/*.sql
+load "ois$sfx" stubs/ois/*.sql
