@@ -35,28 +35,28 @@ namespace crs.reports
 					newCellformat.NumberFormatId != null)
 					return false;
 				if(cellformat.NumberFormatId != null &&
-					newCellformat.NumberFormatId.InnerText != cellformat.NumberFormatId.InnerText)
+					newCellformat.NumberFormatId?.InnerText != cellformat.NumberFormatId.InnerText)
 					return false;
 
 				if(cellformat.FontId == null &&
 					newCellformat.FontId != null)
 					return false;
 				if(cellformat.FontId != null &&
-					newCellformat.FontId.InnerText != cellformat.FontId.InnerText)
+					newCellformat.FontId?.InnerText != cellformat.FontId.InnerText)
 					return false;
 
 				if(cellformat.BorderId == null &&
 					newCellformat.BorderId != null)
 					return false;
 				if(cellformat.BorderId != null &&
-					newCellformat.BorderId.InnerText != cellformat.BorderId.InnerText)
+					newCellformat.BorderId?.InnerText != cellformat.BorderId.InnerText)
 					return false;
 
 				if(cellformat.FillId == null &&
 					newCellformat.FillId != null)
 					return false;
 				if(cellformat.FillId != null &&
-					newCellformat.FillId.InnerText != cellformat.FillId.InnerText)
+					newCellformat.FillId?.InnerText != cellformat.FillId.InnerText)
 					return false;
 
 				// An existing alignment only constrains the axes it sets, so a new format carrying
