@@ -18,7 +18,7 @@ CREATE TABLE IF NOT EXISTS "CRS_SapBe" (
 	"uidSmbCompany" uuid NOT NULL
 );
 
-CREATE TABLE IF NOT EXISTS "TblSapTransaction" (
+CREATE TABLE IF NOT EXISTS "CRS_SapTransaction" (
 	"dbid" uuid PRIMARY KEY,
 	"DzoCode" text NULL,
 	"WorkBreakdownStructure" text NULL,
@@ -40,15 +40,15 @@ CREATE TABLE IF NOT EXISTS "TblSapTransaction" (
 	"DocumentDate" timestamp NULL,
 	"DeliveryDate" timestamp NULL
 );
-CREATE INDEX IF NOT EXISTS "TblSapTransaction_WorkBreakdownStructure" ON "TblSapTransaction" ("WorkBreakdownStructure");
-CREATE INDEX IF NOT EXISTS "TblSapTransaction_Contractor" ON "TblSapTransaction" ("Contractor");
+CREATE INDEX IF NOT EXISTS "CRS_SapTransaction_WorkBreakdownStructure" ON "CRS_SapTransaction" ("WorkBreakdownStructure");
+CREATE INDEX IF NOT EXISTS "CRS_SapTransaction_Contractor" ON "CRS_SapTransaction" ("Contractor");
 
-CREATE TABLE IF NOT EXISTS "CRS_SmbWell2Spp" (
+CREATE TABLE IF NOT EXISTS "CRS_sap_spp" (
 	"dbid" uuid PRIMARY KEY,
 	"uidSmbGtm" uuid NULL,
 	"uidSpp" text NULL
 );
-CREATE INDEX IF NOT EXISTS "CRS_SmbWell2Spp_uidSpp" ON "CRS_SmbWell2Spp" ("uidSpp");
+CREATE INDEX IF NOT EXISTS "CRS_sap_spp_uidSpp" ON "CRS_sap_spp" ("uidSpp");
 
 CREATE TABLE IF NOT EXISTS "CRS_drill_plan" (
 	"dbid" uuid PRIMARY KEY,

@@ -9,6 +9,7 @@ using crs.Helpers;
 using crs.reports;
 using Crs.Db;
 using LinqToDB;
+using Newtonsoft.Json;
 
 namespace crs
 {
@@ -26,6 +27,12 @@ namespace crs
 				["status"] = Tuple.Create("REQUEST_ID", (Func<string[], int>)Status),
 				["build"] = Tuple.Create("REPORT_ID FROM TO OBJECTS_TYPE OBJECT_IDS OUT_FILE [USER] [ARGS]", (Func<string[], int>)Build),
 				["build-queued"] = Tuple.Create("", (Func<string[], int>)BuildQueued),
+				["well-card"] = Tuple.Create("GTM_ID OUT_FILE [USER]", (Func<string[], int>)WellCard),
+				["contractor-card"] = Tuple.Create("CONTRACTOR_ID FROM TO OUT_FILE [USER]", (Func<string[], int>)ContractorCard),
+				["chart"] = Tuple.Create("LEVEL PERIOD_MODE OBJECT_MODE PARAMETERS_JSON OUT_FILE", (Func<string[], int>)Chart),
+				["agreements"] = Tuple.Create("AGREEMENTS_JSON OUT_FILE", (Func<string[], int>)Agreements),
+				["drill-project"] = Tuple.Create("PLAN_ID OUT_FILE [USER]", (Func<string[], int>)DrillProject),
+				["excel-name"] = Tuple.Create("LEVEL DRILL_TYPE WELL_STATE END_DATE PERIOD_MODE OBJECT_MODE [OBJECT_ID] [MODULE] [PARAMETER_NAME]", (Func<string[], int>)ExcelName),
 			};
 
 		public static int Main(string[] args)
@@ -142,6 +149,45 @@ namespace crs
 					Console.WriteLine($"{q.dbid}: {(info.Body == null ? "ошибка построения" : info.Body.Length + " байт")}");
 				}
 			}
+			return 0;
+		}
+
+		static int Write(string outFile, byte[] body)
+		{
+			File.WriteAllBytes(outFile, body);
+			Console.WriteLine($"{outFile}: {body.Length} байт");
+			return 0;
+		}
+
+		static T EnumArg<T>(string s) where T : struct => (T)System.Enum.Parse(typeof(T), s, true);
+
+		static int WellCard(string[] args) => Write(args[2], CrsReportHelper.GetWellCardXls(new CrsReportHelper.GtmReportContext
+		{
+			Identity = User(args, 3),
+			UriBuilder = new UriBuilder("http://localhost/crsreport"),
+			GtmId = Guid.Parse(args[1]),
+		}));
+
+		static int ContractorCard(string[] args) => Write(args[4],
+			CrsReportHelper.GetContractorCardXls(User(args, 5), Guid.Parse(args[1]), Date(args[2]), Date(args[3]), null));
+
+		/// <summary>PARAMETERS_JSON: массив листов, каждый - массив ParameterOut.</summary>
+		static int Chart(string[] args) => Write(args[5], CrsReportHelper.CreateAnalylicChart(int.Parse(args[1]),
+			EnumArg<ParameterOut.PeriodGroupModeEnum>(args[2]), EnumArg<ParameterOut.ObjectGroupModeEnum>(args[3]),
+			JsonConvert.DeserializeObject<List<ParameterOut[]>>(File.ReadAllText(args[4]))));
+
+		static int Agreements(string[] args) => Write(args[2], CrsReportHelper.ExportAgreements(
+			JsonConvert.DeserializeObject<AgreementItem[]>(File.ReadAllText(args[1])),
+			new CrsReportHelper.ReportContextBase { UriBuilder = new UriBuilder("http://localhost/crsreport") }));
+
+		static int DrillProject(string[] args) => Write(args[2], CrsReportHelper.CreateDrillProjectReport(User(args, 3), Guid.Parse(args[1])));
+
+		static int ExcelName(string[] args)
+		{
+			Console.WriteLine(CrsReportHelper.GetExcelName(int.Parse(args[1]), EnumArg<DrillTypeEnum>(args[2]), EnumArg<WellStateEnum>(args[3]),
+				Date(args[4]), new string[0], EnumArg<ParameterOut.PeriodGroupModeEnum>(args[5]), EnumArg<ParameterOut.ObjectGroupModeEnum>(args[6]),
+				args.Length > 7 && args[7] != "" ? Guid.Parse(args[7]) : (Guid?)null,
+				args.Length > 8 ? args[8] : null, args.Length > 9 ? args[9] : null));
 			return 0;
 		}
 	}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Crs.Db;
 using DocumentFormat.OpenXml.Packaging;
@@ -32,6 +33,21 @@ namespace crs.Tests
 						: c.DataType?.Value == CellValues.InlineString ? c.InnerText
 						: c.CellValue?.Text);
 			}
+		}
+	}
+
+	public static class Xls
+	{
+		/// <summary>
+		/// Every sheet of a saved .xls/.xlsx workbook (NPOI), in order: its cell texts by reference, numbers
+		/// (dates too, as OLE dates) written invariantly.
+		/// </summary>
+		public static Dictionary<string, Dictionary<string, string>> Sheets(byte[] body)
+		{
+			var wb = NPOI.SS.UserModel.WorkbookFactory.Create(new MemoryStream(body));
+			return Enumerable.Range(0, wb.NumberOfSheets).Select(wb.GetSheetAt).ToDictionary(s => s.SheetName, s =>
+				s.Cast<NPOI.SS.UserModel.IRow>().SelectMany(r => r.Cells).ToDictionary(c => c.Address.ToString(), c =>
+					c.CellType == NPOI.SS.UserModel.CellType.Numeric ? c.NumericCellValue.ToString(CultureInfo.InvariantCulture) : c.StringCellValue));
 		}
 	}
 }

@@ -4,7 +4,7 @@ using LinqToDB.Mapping;
 namespace Crs.Db
 {
 	/// <summary>Проводка САП по элементу СПП (WorkBreakdownStructure) с рассчитанной статьей калькуляции.</summary>
-	[Table("TblSapTransaction")]
+	[Table("CRS_SapTransaction")]
 	public partial class TblSapTransaction
 	{
 		[PrimaryKey, Column] public Guid dbid { get; set; }

@@ -25,7 +25,9 @@ namespace crs.Api
 	/// <summary>Тип скважины по форме ДН-7.</summary>
 	public enum Dn7WellTypeEnum
 	{
+		[Display(Name = "ГС")]
 		Ground,
+		[Display(Name = "ННС")]
 		Sea,
 	}
 }

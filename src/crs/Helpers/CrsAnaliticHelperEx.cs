@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
 using System.Configuration;
 using System.Linq;
-using System.Reflection;
 using System.Security.Principal;
 using System.Threading.Tasks;
 using Crs.Db;
@@ -13,7 +11,7 @@ using LinqToDB;
 namespace crs.Helpers
 {
 	/// <summary>Карточки скважины и подрядчика по данным СМБ, САП и НПВ.</summary>
-	public static class CrsAnaliticHelperEx
+	public static partial class CrsAnaliticHelperEx
 	{
 		/// <summary>Ключ настроек: шаблон адреса договора в Lotus, {0} - номер договора.</summary>
 		public const string LotusAgreementUrlSetting = "LotusAgreementUrl";
@@ -109,9 +107,9 @@ namespace crs.Helpers
 				VnrEnd = well.vnrEndActual,
 				ExploitationBegin = well.exploitationBeginActual,
 				DrillRig = well.drillRig,
-				DrillType = GetDisplayName((DrillTypeEnum) well.drillType, false),
-				Dn7Type = GetDn7TypeName((Dn7WellTypeEnum) well.profileType),
-				CategoryType = GetDisplayName((WellCategoryEnum) well.categoryType, false),
+				DrillType = ((DrillTypeEnum) well.drillType).GetEnumDisplayName(),
+				Dn7Type = ((Dn7WellTypeEnum) well.profileType).GetEnumDisplayName(),
+				CategoryType = ((WellCategoryEnum) well.categoryType).GetEnumDisplayName(),
 				Contractors = contractors,
 				Parameters = parameters.ToArray(),
 				FinParameters = finParameters.ToArray(),
@@ -212,7 +210,7 @@ namespace crs.Helpers
 					return new ContractorCardItem.LineInfo
 					{
 						LineName = g.Key.LineName,
-						DrillType = GetDisplayName(g.Key.DrillType, true),
+						DrillType = g.Key.DrillType.GetEnumDisplayName(true),
 						Parameters = new[]
 						{
 							new CardParameter { DisplayName = "Затраты", Uom = "тыс. руб.", TrendValue = ammount / 1000 },
@@ -340,30 +338,6 @@ namespace crs.Helpers
 				.OrderBy(f => f.Item2.WellName)
 				.ThenBy(f => f.Item2.TimeBegin)
 				.ToArray();
-		}
-
-		/// <summary>Название значения перечисления из DisplayAttribute (Name или ShortName), иначе его имя.</summary>
-		private static string GetDisplayName(Enum value, bool shortName)
-		{
-			var field = value.GetType().GetField(value.ToString());
-			var attr = field?.GetCustomAttribute<DisplayAttribute>();
-			if (attr == null)
-				return value.ToString();
-			return (shortName ? attr.GetShortName() : attr.GetName()) ?? value.ToString();
-		}
-
-		/// <summary>Тип скважины ДН-7: ГС или ННС.</summary>
-		private static string GetDn7TypeName(Dn7WellTypeEnum type)
-		{
-			switch (type)
-			{
-				case Dn7WellTypeEnum.Ground:
-					return "ГС";
-				case Dn7WellTypeEnum.Sea:
-					return "ННС";
-				default:
-					return type.ToString();
-			}
 		}
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Security.Principal;
 using Crs.Db;
 using crs.Api;
@@ -12,28 +13,22 @@ namespace crs.Helpers
 {
 	public static partial class CrsDataHelper
 	{
-		/// <summary>Время жизни таблиц в кэше CrsGetTableFromCache.</summary>
-		private static readonly TimeSpan TableCacheLifetime = TimeSpan.FromMinutes(5);
-
-		private static readonly ConcurrentDictionary<string, Tuple<DateTime, object>> TableCache =
-			new ConcurrentDictionary<string, Tuple<DateTime, object>>();
+		/// <summary>Таблицы, прочитанные через соединение: живут, пока живо соединение.</summary>
+		private static readonly ConditionalWeakTable<DataConnection, ConcurrentDictionary<Tuple<Type, object>, object>> TableCache =
+			new ConditionalWeakTable<DataConnection, ConcurrentDictionary<Tuple<Type, object>, object>>();
 
 		/// <summary>
-		/// Строки таблицы T из кэша (на 5 минут, по строке подключения), в словаре по ключу keySelector.
+		/// Строки таблицы T, прочитанные этим соединением один раз, в словаре по ключу keySelector.
 		/// refresh - перечитать таблицу; cacheKey - дополнительная часть ключа кэша.
 		/// </summary>
 		public static IDictionary<TKey, T> CrsGetTableFromCache<TKey, T>(this DataConnection ctx, Func<T, TKey> keySelector,
 			bool refresh = false, object cacheKey = null)
 			where T : class
 		{
-			var key = typeof(T).FullName + "|" + ctx.ConnectionString + "|" + cacheKey;
-			Tuple<DateTime, object> cached;
-			if (refresh || !TableCache.TryGetValue(key, out cached) || DateTime.Now - cached.Item1 > TableCacheLifetime)
-			{
-				cached = Tuple.Create(DateTime.Now, (object) ctx.GetTable<T>().ToArray());
-				TableCache[key] = cached;
-			}
-			return ((T[]) cached.Item2).ToDictionary(keySelector);
+			var cache = TableCache.GetOrCreateValue(ctx);
+			var key = Tuple.Create(typeof(T), cacheKey);
+			var rows = refresh ? cache[key] = ctx.GetTable<T>().ToArray() : cache.GetOrAdd(key, _ => ctx.GetTable<T>().ToArray());
+			return ((T[]) rows).ToDictionary(keySelector);
 		}
 
 		/// <summary>
@@ -60,18 +55,18 @@ namespace crs.Helpers
 		{
 			var acl = DomainQueryHelper.GetUserAcl(ctx, identity, true);
 			if (acl == null)
-				return ctx.TblSapTransaction.Where(f => false);
+				return ctx.CRS_SapTransaction.Where(f => false);
 			if (acl.CompanyId == null)
-				return ctx.TblSapTransaction;
+				return ctx.CRS_SapTransaction;
 			var codes = ctx.CRS_SapBe.Where(f => f.uidSmbCompany == acl.CompanyId.Value).Select(f => f.code);
-			return ctx.TblSapTransaction.Where(f => codes.Contains(f.DzoCode));
+			return ctx.CRS_SapTransaction.Where(f => codes.Contains(f.DzoCode));
 		}
 
 		/// <summary>Связи элементов СПП со скважинами, доступными пользователю.</summary>
-		public static IQueryable<CRS_SmbWell2Spp> GetSppWithSmbWellsQuery(CrsContext ctx, IIdentity identity)
+		public static IQueryable<CRS_sap_spp> GetSppWithSmbWellsQuery(CrsContext ctx, IIdentity identity)
 		{
 			var wells = DomainQueryHelper.GetTableSmbWell(ctx, identity);
-			return ctx.CRS_SmbWell2Spp.Where(f => f.uidSmbGtm != null && wells.Any(w => w.uidSmbGtm == f.uidSmbGtm.Value));
+			return ctx.CRS_sap_spp.Where(f => f.uidSmbGtm != null && wells.Any(w => w.uidSmbGtm == f.uidSmbGtm.Value));
 		}
 
 		/// <summary>

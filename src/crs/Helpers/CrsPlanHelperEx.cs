@@ -7,7 +7,7 @@ using crs.Api;
 namespace crs.Helpers
 {
 	/// <summary>Планы бурения (CRS_drill_plan).</summary>
-	public static class CrsPlanHelperEx
+	public static partial class CrsPlanHelperEx
 	{
 		/// <summary>
 		/// План бурения с параметрами по месяцам и кварталам (квартальные значения - суммы месячных).

@@ -4,8 +4,8 @@ using LinqToDB.Mapping;
 namespace Crs.Db
 {
 	/// <summary>Связь скважины (ГТМ) СМБ с элементом СПП САП.</summary>
-	[Table("CRS_SmbWell2Spp")]
-	public class CRS_SmbWell2Spp
+	[Table("CRS_sap_spp")]
+	public class CRS_sap_spp
 	{
 		[PrimaryKey, Column] public Guid dbid { get; set; }
 		[Column] public Guid? uidSmbGtm { get; set; }
