@@ -38,6 +38,8 @@ CREATE TABLE IF NOT EXISTS "CRS_smb_well" (
 	"drillBeginActual" timestamp, "drillEndActual" timestamp, "explorationEndActual" timestamp,
 	"vnrBeginActual" timestamp, "vnrEndActual" timestamp, "exploitationBeginActual" timestamp,
 	"drillType" integer NOT NULL DEFAULT 0, "profileType" integer NOT NULL DEFAULT 0, "categoryType" integer NOT NULL DEFAULT 0,
-	"measuredDepthActual" double precision
+	"measuredDepthActual" double precision,
+	"dzoName" text, "uidSmbCompany" uuid NOT NULL DEFAULT '00000000-0000-0000-0000-000000000000',
+	"drillBeginPlanned" timestamp, "drillEndPlanned" timestamp, "uidProfileType" uuid
 );
 CREATE TABLE IF NOT EXISTS "CRS_smb_well_stage" ("dbid" uuid PRIMARY KEY, "uidSmbGtm" uuid NOT NULL);

@@ -22,6 +22,14 @@ namespace Crs.Db
 		[Column] public int profileType { get; set; }
 		[Column] public int categoryType { get; set; }
 		[Column] public double? measuredDepthActual { get; set; }
+		[Column] public string dzoName { get; set; }
+		[Column] public Guid uidSmbCompany { get; set; }
+		[Column] public DateTime? drillBeginPlanned { get; set; }
+		[Column] public DateTime? drillEndPlanned { get; set; }
+		[Column] public Guid? uidProfileType { get; set; }
+
+		[Association(ThisKey = nameof(uidProfileType), OtherKey = nameof(CRS_ref_profile_type.dbid))]
+		public CRS_ref_profile_type ref_profile_type { get; set; }
 	}
 
 	/// <summary>Этап скважины СМБ.</summary>

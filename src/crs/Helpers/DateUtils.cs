@@ -3,7 +3,7 @@ using System;
 namespace crs.Helpers
 {
 	/// <summary>Границы периодов.</summary>
-	public static class DateUtils
+	public static partial class DateUtils
 	{
 		/// <summary>31 декабря года даты.</summary>
 		public static DateTime EndOfYear(this DateTime date)

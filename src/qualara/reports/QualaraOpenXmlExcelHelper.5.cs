@@ -127,9 +127,9 @@ namespace crs.reports
                 // Column definitions touching the block are copied once per repeat with Min and
                 // Max moved by the block width times the repeat number.
                 var newCols = columns.Elements<Column>().Where(c => c.Max >= firstColIndexValue && c.Min <= secondColIndexValue);
-                // First throws unless some definition ends before the block; copies go in after
+                // Last throws unless some definition ends by the block's end; copies go in after
                 // it, each after the one before, so they stay in order.
-                Column lastCol = columns.Elements<Column>().First(c => c.Max < firstColIndexValue);
+                Column lastCol = columns.Elements<Column>().Last(c => c.Max <= secondColIndexValue);
                 for (int i = 1; i <= count; i++)
                 {
                     foreach (var col in newCols)
@@ -200,9 +200,9 @@ namespace crs.reports
                                 }
                             }
                             
-                            // The copy goes after the first cell of the row whose column is left
-                            // of the new column; First throws when there is none.
-                            Cell refCell = row.Elements<Cell>().First(c => GetNumberByColumn(c.CellReference) < newColNum);
+                            // The copy goes after the last cell of the row whose column is left
+                            // of the new column; Last throws when there is none.
+                            Cell refCell = row.Elements<Cell>().Last(c => GetColumnIndex(c.CellReference) < newColNum);
                             row.InsertAfter(newCell, refCell);
                         }
                     }

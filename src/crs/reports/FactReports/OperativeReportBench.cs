@@ -2,18 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlTypes;
-using Crs.Api;
 using Crs.Db;
 using Crs.Db.Integration.Smb;
 using CodeJam.Strings;
-using crs.helpers;
-using crs.reports.helpers;
 using DocumentFormat.OpenXml.Office2010.Excel;
 using DocumentFormat.OpenXml.Spreadsheet;
 using LinqToDB;
 using LinqToDB.Data;
 using crs.reports.FactReports.OperativeReportPrimitives;
-using Crs.Helpers;
+using crs.Helpers;
 using Row = DocumentFormat.OpenXml.Spreadsheet.Row;
 using DocumentFormat.OpenXml;
 
@@ -74,7 +71,7 @@ namespace crs.reports.FactReports
         {
             // Only a set of subsidiary companies is accepted. Any other object type stops the
             // report before the object query runs.
-            if (Crs.Db.Integration.Smb.v_company_structure.company != objectsType)
+            if (Crs.Db.v_company_structure.company != objectsType)
                 throw new InvalidOperationException("Исходными данными должны быть ДО");
 
             // This list is materialized once. It feeds the combined total and, unless it is
@@ -97,8 +94,8 @@ namespace crs.reports.FactReports
                 // выборка для всей компании ставит компанию в исходной таблице
                 // в качестве владельца бурящей скважины
                 // из-за этого в исходной выборке нет нужных ДО
-                materializedObjects = ctx
-                    .GetTableSmbWell(Identity /* без фильтра по ДО*/)
+                materializedObjects = DomainQueryHelper
+                    .GetTableSmbWell(ctx, Identity /* без фильтра по ДО*/)
                     .Where(well => well.drillEndActual.HasValue)
                     .Select(well => well.uidSmbCompany)
                     .Distinct()
@@ -147,12 +144,12 @@ namespace crs.reports.FactReports
                 // выборка для всей компании ставит компанию в исходной таблице
                 // в качестве владельца бурящей скважины
                 // из-за этого в исходной выборке нет нужных ДО
-                wellsCta = ctx.GetTableSmbWell(Identity /* без фильтра по ДО*/)
+                wellsCta = DomainQueryHelper.GetTableSmbWell(ctx, Identity /* без фильтра по ДО*/)
                     .Where(well => well.drillEndActual.HasValue);
             }
             else
             {
-                wellsCta = ctx.GetTableSmbWell(Identity)
+                wellsCta = DomainQueryHelper.GetTableSmbWell(ctx, Identity)
                     .Where(well => materializedObjects.Contains(well.uidSmbCompany))
                     .Where(well => well.drillEndActual.HasValue);
             }

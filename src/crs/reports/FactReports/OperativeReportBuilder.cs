@@ -1,6 +1,6 @@
 using System;
 using Crs.Db;
-using Crs.Helpers;
+using crs.Helpers;
 using System.Linq;
 using crs.model.Reports;
 

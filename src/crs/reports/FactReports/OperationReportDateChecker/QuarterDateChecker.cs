@@ -1,6 +1,7 @@
 using DrillProject.Chart.Base;
 
 using crs.reports.FactReports.OperativeReportPrimitives;
+using crs.Helpers;
 using System.Linq;
 using System.Collections.Generic;
 
@@ -30,11 +31,9 @@ namespace crs.reports.FactReports.OperationReportDateChecker
                 var quarterNumber = DateUtils.OnlyLastMonthQuarter(currentMonth.Date);
                 if (quarterNumber.HasValue && currentMonth.ColumnType == OperativeReportColumnType.Common)
                 {
-                    // Months are matched by quarter number only, so months of the same quarter in
-                    // different years are combined.
                     var diapazonOfMonthes = columns
                         .Where(col => col.ColumnType == OperativeReportColumnType.Common)
-                        .Where(col => DateUtils.Quarter(col.Date) == quarterNumber)
+                        .Where(col => col.Date.Year == currentMonth.Date.Year && DateUtils.Quarter(col.Date) == quarterNumber)
                         .ToList();
                     var monthColumn = new OperativeReportDataColumn(currentMonth.Date, OperativeReportColumnType.Quarter) { Name = string.Format("{0} {1}", DateUtils.Quarter(currentMonth.Date), Label) };
                     CalculateAggregatedData(monthColumn, diapazonOfMonthes);

@@ -39,16 +39,16 @@ namespace crs.reports.FactReports.OperativeReportPrimitives
                 };
 
             var items = itemsUnmaterilized.ToList();
-            // Days run from the window start, not from the planned begin, to the planned end,
-            // scaled by the share not marked as planNPV percent. Example: end 40 days after start
-            // with planNPV 25 gives 40 × 75 / 100 = 30 days. A null end gives 0 days.
+            // Days run from the planned begin to the planned end, scaled by the share not marked
+            // as planNPV percent. Example: end 40 days after begin with planNPV 25 gives
+            // 40 × 75 / 100 = 30 days. A null end gives 0 days.
             var days = items
                 .Select(item =>
                     new
                     {
                         item,
                         totalDays = 
-                            (float)(item.drillEndPlanned - startDateInclusive).GetValueOrDefault().TotalDays
+                            (float)(item.drillEndPlanned - item.drillBeginPlanned).GetValueOrDefault().TotalDays
                             * (100 - item.planNPV) / 100
                     });
 
