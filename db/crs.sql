@@ -28,7 +28,7 @@ CREATE TABLE IF NOT EXISTS "wsr_well" ("dbid" uuid PRIMARY KEY, "uidCluster" uui
 CREATE TABLE IF NOT EXISTS "wsr_well_cluster" ("dbid" uuid PRIMARY KEY, "uidLocality" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_well_work" ("dbid" uuid PRIMARY KEY, "uidWell" uuid NOT NULL, "uidOperator" uuid);
 CREATE TABLE IF NOT EXISTS "wsr_well_phase" ("dbid" uuid PRIMARY KEY, "uidType" uuid NOT NULL);
-CREATE TABLE IF NOT EXISTS "wsr_complex" ("dbid" uuid PRIMARY KEY, "uidWellPhase" uuid NOT NULL);
+CREATE TABLE IF NOT EXISTS "wsr_complex" ("dbid" uuid PRIMARY KEY, "uidWellPhase" uuid NOT NULL, "timeBegin" timestamp, "timeEnd" timestamp);
 CREATE TABLE IF NOT EXISTS "wsr_stage" ("dbid" uuid PRIMARY KEY, "uidComplex" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_losttime_incident" ("dbid" uuid PRIMARY KEY, "uidStage" uuid NOT NULL, "timeBegin" timestamp, "timeEnd" timestamp, "uidReason" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_v_install_activity" ("dbid" uuid PRIMARY KEY, "timeBegin" timestamp NOT NULL, "timeEnd" timestamp);
@@ -38,6 +38,17 @@ CREATE TABLE IF NOT EXISTS "CRS_smb_well" (
 	"drillBeginActual" timestamp, "drillEndActual" timestamp, "explorationEndActual" timestamp,
 	"vnrBeginActual" timestamp, "vnrEndActual" timestamp, "exploitationBeginActual" timestamp,
 	"drillType" integer NOT NULL DEFAULT 0, "profileType" integer NOT NULL DEFAULT 0, "categoryType" integer NOT NULL DEFAULT 0,
-	"measuredDepthActual" double precision
+	"measuredDepthActual" double precision,
+	"uidSmbWell" uuid, "uidSmbCluster" uuid, "uidNarZakazWell" uuid, "uidProduction" text,
+	"pilotPenetrationActual" double precision, "pilotDepthActual" double precision, "stadyKickoffDepth" double precision,
+	"vmrCompanyName" text, "explorationCompanyName" text,
+	"useRUS" boolean NOT NULL DEFAULT false, "useSVP" boolean NOT NULL DEFAULT false, "oisWellbore" integer,
+	"vmrBeginActual" timestamp, "vmrEndActual" timestamp,
+	"explorationBeginPlanned" timestamp, "explorationEndPlanned" timestamp, "explorationBeginActual" timestamp,
+	"vnrBeginPlanned" timestamp, "vnrEndPlanned" timestamp, "exploitationBeginPlanned" timestamp,
+	"debitMassActual" double precision, "debitMassPlanned" double precision, "debitVolumeActual" double precision, "debitVolumePlanned" double precision,
+	"mudTypes" text, "equipmentPumps" text, "equipmentCleaning" text, "equipmentBits" text, "equipmentDownholeMotors" text,
+	"grpCount" integer, "proppantVolumePlanned" double precision, "proppantVolumeActual" double precision, "perforationIntervalActual" double precision,
+	"timeCreation" timestamp NOT NULL DEFAULT now(), "timeEditing" timestamp NOT NULL DEFAULT now(), "creatorName" text, "editorName" text
 );
 CREATE TABLE IF NOT EXISTS "CRS_smb_well_stage" ("dbid" uuid PRIMARY KEY, "uidSmbGtm" uuid NOT NULL);

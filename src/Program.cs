@@ -9,6 +9,7 @@ using crs.Helpers;
 using crs.reports;
 using Crs.Db;
 using LinqToDB;
+using smb2crs;
 
 namespace crs
 {
@@ -26,6 +27,12 @@ namespace crs
 				["status"] = Tuple.Create("REQUEST_ID", (Func<string[], int>)Status),
 				["build"] = Tuple.Create("REPORT_ID FROM TO OBJECTS_TYPE OBJECT_IDS OUT_FILE [USER] [ARGS]", (Func<string[], int>)Build),
 				["build-queued"] = Tuple.Create("", (Func<string[], int>)BuildQueued),
+				["smb-load"] = Tuple.Create("[TIMEOUT_SECONDS]", (Func<string[], int>)SmbLoad),
+				["ois-load"] = Tuple.Create("", (Func<string[], int>)OisLoad),
+				["era-load"] = Tuple.Create("[--force]", (Func<string[], int>)EraLoad),
+				["cleanup"] = Tuple.Create("", (Func<string[], int>)Cleanup),
+				["precreate-reports"] = Tuple.Create("", (Func<string[], int>)PrecreateReports),
+				["integrate"] = Tuple.Create("", (Func<string[], int>)Integrate),
 			};
 
 		public static int Main(string[] args)
@@ -143,6 +150,77 @@ namespace crs
 				}
 			}
 			return 0;
+		}
+
+		static int SmbLoad(string[] args) => RunJob(() => Smb2CrsHelper.Load(null, args.Length > 1 ? args[1] : null));
+
+		static int OisLoad(string[] args) => RunJob(() => Smb2CrsHelper.LoadNewOisWells(null));
+
+		/// <summary>По расписанию (дни EraDays, раз в день) или сразу (--force); итог - в журнале интеграции.</summary>
+		static int EraLoad(string[] args)
+		{
+			var config = Smb2CrsHelper.LoadEraIntegrationConfig(null);
+			if (config == null)
+			{
+				Console.Error.WriteLine("Адрес Эра-ремонты (EraUrl) не задан в настройках");
+				return 1;
+			}
+			var force = args.Length > 1 && args[1] == "--force";
+			return RunJob(() => (force ? Smb2CrsHelper.ForceLoadEraInfo(config) : Smb2CrsHelper.LoadNewEraInfo(null, config)) || true);
+		}
+
+		static int Cleanup(string[] args) => RunJob(() =>
+		{
+			Smb2CrsHelper.CleanupData();
+			return true;
+		});
+
+		static int PrecreateReports(string[] args) => RunJob(() =>
+		{
+			Smb2CrsHelper.PreCreateRepors();
+			return true;
+		});
+
+		static int Integrate(string[] args) => RunJob(() =>
+		{
+			Smb2CrsHelper.ProcessDataIntegration(null, WindowsIdentity.GetCurrent());
+			return true;
+		});
+
+		/// <summary>
+		/// Выполняет задание интеграции, выводя его журнал на консоль, затем записи журнала интеграции,
+		/// сделанные за это время. 1 - задание сообщило о сбое: вернуло false, записало ошибку в журнал
+		/// или итог "с ошибками" в журнал интеграции.
+		/// </summary>
+		static int RunJob(Func<bool> job)
+		{
+			var errors = 0;
+			var config = new NLog.Config.LoggingConfiguration();
+			config.AddRule(NLog.LogLevel.Info, NLog.LogLevel.Fatal, new NLog.Targets.ConsoleTarget("console")
+				{ Layout = "${level:uppercase=true}: ${message}${onexception:${newline}${exception:format=tostring}}" });
+			config.AddRule(NLog.LogLevel.Error, NLog.LogLevel.Fatal, new NLog.Targets.MethodCallTarget("errors", (e, p) => errors++));
+			NLog.LogManager.Configuration = config;
+			var start = DateTime.Now.AddSeconds(-1);
+			bool ok;
+			try
+			{
+				ok = job();
+			}
+			catch (Exception e)
+			{
+				Console.Error.WriteLine(e);
+				ok = false;
+			}
+			NLog.LogManager.Flush();
+			using (var ctx = CrsDataHelper.CreateWellsiteContext())
+				foreach (var log in ctx.GetTable<CRS_integration_log>().Where(f => f.timeBegin >= start).OrderBy(f => f.timeBegin))
+				{
+					Console.WriteLine($"{log.systemName}: " + (log.isSuccess == null ? "итога нет"
+						: log.isSuccess.Value ? $"выполнена успешно, изменено {log.changesCount}"
+						: "выполнена с ошибками" + Environment.NewLine + log.messages));
+					ok &= log.isSuccess != false;
+				}
+			return ok && errors == 0 ? 0 : 1;
 		}
 	}
 }

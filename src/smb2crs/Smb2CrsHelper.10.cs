@@ -102,12 +102,12 @@ namespace smb2crs
 
                                         // The planned end is recomputed only when the planned
                                         // start changed, which has already marked the row as
-                                        // changed. It lies PlanVnrDuration days before the new
-                                        // start, so a duration of 5 puts it five days earlier.
+                                        // changed. It lies PlanVnrDuration days after the new
+                                        // start, so a duration of 5 puts it five days later.
                                         if (eraData.PlanVnrDuration != null &&
-                                            i.vnrEndPlanned != eraData.PlanVnrBegin.Value.AddDays(-eraData.PlanVnrDuration.Value))
+                                            i.vnrEndPlanned != eraData.PlanVnrBegin.Value.AddDays(eraData.PlanVnrDuration.Value))
                                         {
-                                            i.vnrEndPlanned = eraData.PlanVnrBegin.Value.AddDays(-eraData.PlanVnrDuration.Value);
+                                            i.vnrEndPlanned = eraData.PlanVnrBegin.Value.AddDays(eraData.PlanVnrDuration.Value);
                                         }
                                     }
                                     if (eraData.FactVnrBegin != null &&

@@ -1,4 +1,3 @@
-using Crs.Db.Data.Smb;
 using DrillProject.Common;
 using DrillProject.Data;
 using LinqToDB;
@@ -10,11 +9,8 @@ using System.Linq.Expressions;
 using System.Text;
 using Crs.Db;
 using CodeJam;
-using Crs.Db.Api.Well;
 using DocumentFormat.OpenXml.Drawing.Charts;
 using crs.model.Api;
-using crs.model.Api.Dto.GtmM;
-using crs.model.Api.Dto.Smb2Crs;
 using Newtonsoft.Json;
 
 

@@ -3,7 +3,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using Crs.Api.Smb;
 using crs.model.Api;
 using Crs.Db;
 using LinqToDB;
@@ -42,13 +41,15 @@ namespace smb2crs
     private static void FillCrsSmbPenetration(CrsContext ctx) {
       var srcQ1 = GetSmbWellPenetrations(ctx);
 
+      // PostgreSQL (before 17) has no WHEN NOT MATCHED BY SOURCE: the rows the source lacks are
+      // deleted before the merge.
+      ctx.CRS_smb_well_penetration.Where(t => !srcQ1.Select(s => s.uidBaseWork).Contains(t.uidBaseWork)).Delete();
       ctx.CRS_smb_well_penetration
          .Merge()
          .Using(srcQ1)
          .OnTargetKey()
          .InsertWhenNotMatched()
          .UpdateWhenMatchedAnd((t, s) => t.recVersion != s.recVersion)
-         .DeleteWhenNotMatchedBySource()
          .Merge();
     }
 

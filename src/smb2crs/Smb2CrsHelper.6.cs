@@ -5,7 +5,6 @@ using System.Configuration;
 using System.Globalization;
 using System.Linq;
 using crs.model.Api;
-using Cri.Well.Url;
 using Crs.Db;
 using LinqToDB;
 using NLog;

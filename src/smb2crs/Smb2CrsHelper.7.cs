@@ -9,7 +9,6 @@ using System.Text;
 
 using BLToolkit.Data;
 using CodeJam;
-using CodeJam.Strings;
 
 using crs.Common;
 using crs.Helpers;

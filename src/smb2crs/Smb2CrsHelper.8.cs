@@ -8,11 +8,9 @@ using System.Security.Principal;
 using BLToolkit.Data;
 using crs;
 using Crs.Db;
-using crs.Entities;
 using crs.Helpers;
 using crs.model.Api;
 using crs.reports;
-using CrsWellOperationReport.Api;
 using DrillProject.Common;
 using DrillProject.Data;
 using LinqToDB;
@@ -21,12 +19,8 @@ using LinqToDB.SqlQuery;
 using Newtonsoft.Json.Linq;
 using NLog;
 using Oracle.ManagedDataAccess.Client;
-using PetroViser.Drilling.Path;
 using PetroViser.Well.Path;
-using WmDatabase.ModelExtensions;
 using crs.Api;
-using crs.Api.Core;
-using crs.Persistent;
 
 namespace smb2crs
 {

@@ -4,7 +4,6 @@ namespace smb2crs
     using Crs.Db.Integration;
     using crs.Helpers;
     using crs.model.Api;
-    using crs.reports.Helpers;
     using LinqToDB;
     using Newtonsoft.Json;
     using NLog;
@@ -17,14 +16,14 @@ namespace smb2crs
     public static partial class Smb2CrsHelper
     {
 
-        private static void EraIntegration()
+        /// <summary>
+        /// Returns the number of wells changed, or -1 when the run stopped on a failure. The wells
+        /// are updated through the caller's context.
+        /// </summary>
+        private static int EraIntegration(CrsContext crsCtx, EraIntegrationConfig config)
         {
-            var crsCtx = new CrsContext();
-
             try
             {
-                var config = new EraIntegrationConfig();
-
                 // получить список скважин
                 var wells = crsCtx.CRS_smb_well
                     .Where(i => i.drillEndActual != null && i.drillEndActual >= DateTime.Today.AddYears(-1))
@@ -231,8 +230,8 @@ namespace smb2crs
                                         {
                                             CrsHelper.WriteEntry(Log, $"Ошибка интеграции с Эра-ремонты (перфорация) \n {ex.Message}");
                                         }
-                                    // Each well is saved at once with no shared transaction. Wells
-                                    // updated before a later failure stay saved.
+                                    // Each well is saved at once, within the caller's transaction
+                                    // when it has one open.
                                     if (shouldSave)
                                     {
                                         i.timeEditing = DateTime.Now;
@@ -251,7 +250,7 @@ namespace smb2crs
                         }
                     }
                 });
-
+                return changeItems;
             }
             catch (Exception ex)
             {
@@ -259,11 +258,7 @@ namespace smb2crs
                 // failed request ends the run.
                 CrsHelper.WriteEntry(Log, $"Ошибка интеграции с Эра-ремонты \n {ex.Message}");
             }
-            finally
-            {
-                // The context is disposed even when the run stops early.
-                crsCtx?.Dispose();
-            }
+            return -1;
         }
     }
 }

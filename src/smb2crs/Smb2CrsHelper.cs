@@ -10,22 +10,14 @@ using System.Net;
 using Newtonsoft.Json.Linq;
 using System.Collections;
 using Newtonsoft.Json;
-using crs.Integration.UDS;
 using Crs.Db;
-using crs.Db.CrsTableTypes;
-using CodeJam.Strings;
-using crs.integration.bit;
-using crs.model.uds;
-using crs.Wellsite.Bit2Crs;
 using LinqToDB;
 using LinqToDB.Data;
 using LinqToDB.Reflection;
 using LinqToDB.Linq;
 using NLog;
 using LinqToDB.Mapping;
-using crs.integration.bit.Models;
 using System.Net.Http;
-using DrillProject.Common.Helper;
 using System.Security.Principal;
 using LinqToDB.Common;
 
@@ -57,7 +49,7 @@ namespace smb2crs
             return ((TypeAccessor)TypeAccessor.GetAccessor(typeof(T))).Members
                 .Where(f =>
                 {
-                    var a = f.GetAttribute<ColumnAttribute>();
+                    var a = MappingSchema.Default.GetAttribute<ColumnAttribute>(typeof(T), f.MemberInfo);
                     return a != null && a.IsColumn && a.SkipOnInsert == false && a.SkipOnUpdate == false;
                 })
                 .Where(f => skipMembers.Contains(f.Name, StringComparer.InvariantCultureIgnoreCase) == false)
@@ -177,7 +169,7 @@ namespace smb2crs
         /// </summary>
         private static void FastInsertOrUpdateBatch<T>(this DataConnection crsCtx, ICollection<T> items, Func<T, object> keySelector, IIdentity identity, bool deleteNotInItems = false) where T : class, ITblBase
         {
-            var members = GetDbMembers<T>(((TypeAccessor)TypeAccessor.GetAccessor(typeof(TblBase))).Members.Where(f => f.GetAttribute<ColumnAttribute>() != null).Select(f => f.Name).ToArray());
+            var members = GetDbMembers<T>(((TypeAccessor)TypeAccessor.GetAccessor(typeof(TblBase))).Members.Where(f => MappingSchema.Default.GetAttribute<ColumnAttribute>(typeof(TblBase), f.MemberInfo) != null).Select(f => f.Name).ToArray());
             // ToDictionary throws if two database rows give the same key.
             var dictDbItems = crsCtx.GetTable<T>().ToDictionary(keySelector);
             var itemsForInsert = new List<T>();
@@ -215,10 +207,12 @@ namespace smb2crs
 
             if (itemsForInsert.Any())
             {
-                // All inserts go through one bulk copy inside their own transaction.
-                crsCtx.BeginTransaction();
+                // All inserts go through one bulk copy inside their own transaction, or the caller's
+                // when it has one open.
+                var ownTransaction = crsCtx.Transaction == null;
+                if (ownTransaction) crsCtx.BeginTransaction();
                 crsCtx.BulkCopy(itemsForInsert);
-                crsCtx.CommitTransaction();
+                if (ownTransaction) crsCtx.CommitTransaction();
             }
 
             // Updates run one by one through SafeExecute, so a failing row does not stop the rest.
@@ -487,7 +481,7 @@ namespace smb2crs
 
             var skipMembers = new[] { nameof(IRecUpdateInfo.creatorName), nameof(IRecUpdateInfo.timeCreation) };
             var info = TypeAccessor.GetAccessor<T>();
-            var descr = new EntityDescriptor(MappingSchema.Default, typeof(T));
+            var descr = MappingSchema.Default.GetEntityDescriptor(typeof(T));
             var bindings = new List<MemberBinding>();
             foreach (var column in descr.Columns.Where(f => !f.IsPrimaryKey).Where(f => !f.SkipOnUpdate).Where(f => !skipMembers.Contains(f.MemberName)))
             {

@@ -22,6 +22,45 @@ namespace Crs.Db
 		[Column] public int profileType { get; set; }
 		[Column] public int categoryType { get; set; }
 		[Column] public double? measuredDepthActual { get; set; }
+		/// <summary>Скважина СМБ, на которой ведется работа (ГТМ), и ее куст.</summary>
+		[Column] public Guid uidSmbWell { get; set; }
+		[Column] public Guid uidSmbCluster { get; set; }
+		[Column] public Guid? uidNarZakazWell { get; set; }
+		/// <summary>Код скважины в OIS Production (CRS_ois_well.wellId).</summary>
+		[Column] public string uidProduction { get; set; }
+		[Column] public double? pilotPenetrationActual { get; set; }
+		[Column] public double? pilotDepthActual { get; set; }
+		[Column] public double? stadyKickoffDepth { get; set; }
+		[Column] public string vmrCompanyName { get; set; }
+		[Column] public string explorationCompanyName { get; set; }
+		[Column] public bool useRUS { get; set; }
+		[Column] public bool useSVP { get; set; }
+		[Column] public int? oisWellbore { get; set; }
+		[Column] public DateTime? vmrBeginActual { get; set; }
+		[Column] public DateTime? vmrEndActual { get; set; }
+		[Column] public DateTime? explorationBeginPlanned { get; set; }
+		[Column] public DateTime? explorationEndPlanned { get; set; }
+		[Column] public DateTime? explorationBeginActual { get; set; }
+		[Column] public DateTime? vnrBeginPlanned { get; set; }
+		[Column] public DateTime? vnrEndPlanned { get; set; }
+		[Column] public DateTime? exploitationBeginPlanned { get; set; }
+		[Column] public double? debitMassActual { get; set; }
+		[Column] public double? debitMassPlanned { get; set; }
+		[Column] public double? debitVolumeActual { get; set; }
+		[Column] public double? debitVolumePlanned { get; set; }
+		[Column] public string mudTypes { get; set; }
+		[Column] public string equipmentPumps { get; set; }
+		[Column] public string equipmentCleaning { get; set; }
+		[Column] public string equipmentBits { get; set; }
+		[Column] public string equipmentDownholeMotors { get; set; }
+		[Column] public int? grpCount { get; set; }
+		[Column] public double? proppantVolumePlanned { get; set; }
+		[Column] public double? proppantVolumeActual { get; set; }
+		[Column] public double? perforationIntervalActual { get; set; }
+		[Column] public DateTime timeCreation { get; set; }
+		[Column] public DateTime timeEditing { get; set; }
+		[Column] public string creatorName { get; set; }
+		[Column] public string editorName { get; set; }
 	}
 
 	/// <summary>Этап скважины СМБ.</summary>

@@ -40,10 +40,11 @@ namespace Crs.Db
 	public class udp_Log
 	{
 		[PrimaryKey, Column] public Guid dbid { get; set; }
-		[Column] public DateTime time { get; set; }
+		[Column] public DateTime timeEvent { get; set; }
 		[Column] public string userName { get; set; }
 		[Column] public Guid uidModule { get; set; }
 		[Column] public string moduleName { get; set; }
-		[Column] public string operation { get; set; }
+		[Column] public string msgText { get; set; }
+		[Column] public string msgDetails { get; set; }
 	}
 }

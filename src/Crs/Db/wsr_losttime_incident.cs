@@ -34,5 +34,7 @@ namespace Crs.Db
 	{
 		[PrimaryKey, Column] public Guid dbid { get; set; }
 		[Column] public Guid uidWellPhase { get; set; }
+		[Column] public DateTime? timeBegin { get; set; }
+		[Column] public DateTime? timeEnd { get; set; }
 	}
 }

@@ -1,10 +1,14 @@
 using System;
+using Crs.Db;
 
 namespace crs.Api
 {
 	/// <summary>Запрос отчета: форма, период, объекты и состояние построения.</summary>
 	public class ReportData
 	{
+		/// <summary>Тип объектов "организация".</summary>
+		public static readonly Guid Company = v_company_structure.company;
+
 		public Guid Dbid { get; set; }
 		public Guid ReportID { get; set; }
 		public DateTime DateFrom { get; set; }

@@ -49,11 +49,11 @@ namespace crs.Helpers
 				ctx.Insert(new udp_Log
 				{
 					dbid = Guid.NewGuid(),
-					time = DateTime.Now,
+					timeEvent = DateTime.Now,
 					userName = identity.Name,
 					uidModule = moduleId,
 					moduleName = moduleName,
-					operation = operation,
+					msgText = operation,
 				});
 		}
 

@@ -10,7 +10,7 @@ namespace crs.Helpers
 	/// <summary>Общие вспомогательные методы: журнал и коллекции.</summary>
 	public static partial class CrsHelper
 	{
-		public static void WriteEntry(ILogger logger, string message)
+		public static void WriteEntry(this ILogger logger, string message)
 		{
 			logger.Info(message);
 		}

@@ -12,5 +12,7 @@ namespace Crs.Db.Integration.Smb
 		public static readonly Guid PeldaniaВосток = new Guid("5B2E9A10-0C3D-4E8F-A1B2-000000000005");
 		public static readonly Guid PeldaniaОренбург = new Guid("5B2E9A10-0C3D-4E8F-A1B2-000000000006");
 		public static readonly Guid PeldaniaНовыйПорт = new Guid("5B2E9A10-0C3D-4E8F-A1B2-000000000007");
+		/// <summary>Группа в целом.</summary>
+		public static readonly Guid PeldaNia = new Guid("5B2E9A10-0C3D-4E8F-A1B2-000000000000");
 	}
 }
