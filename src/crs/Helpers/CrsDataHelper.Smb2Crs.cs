@@ -11,7 +11,7 @@ namespace crs.Helpers
 {
 	public static partial class CrsDataHelper
 	{
-		private static readonly NLog.ILogger Log = NLog.LogManager.GetCurrentClassLogger();
+		private static readonly NLog.ILogger EventLogger = NLog.LogManager.GetCurrentClassLogger();
 		private static readonly ConcurrentQueue<string> Messages = new ConcurrentQueue<string>();
 
 		/// <summary>Дочерние общества СМБ, данные которых загружает интеграция.</summary>
@@ -37,7 +37,7 @@ namespace crs.Helpers
 		public static void LogEvent(IIdentity identity, Guid moduleId, string moduleName, string msgText, string msgDetails)
 		{
 			Messages.Enqueue(string.IsNullOrEmpty(msgDetails) ? msgText : msgText + Environment.NewLine + msgDetails);
-			CrsHelper.WriteEntry(Log, msgText);
+			CrsHelper.WriteEntry(EventLogger, msgText);
 			using (var ctx = CreateUdpsysContext())
 				ctx.Insert(new udp_Log
 				{
