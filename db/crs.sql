@@ -30,7 +30,8 @@ CREATE TABLE IF NOT EXISTS "wsr_well_work" ("dbid" uuid PRIMARY KEY, "uidWell" u
 CREATE TABLE IF NOT EXISTS "wsr_well_phase" ("dbid" uuid PRIMARY KEY, "uidType" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_complex" ("dbid" uuid PRIMARY KEY, "uidWellPhase" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_stage" ("dbid" uuid PRIMARY KEY, "uidComplex" uuid NOT NULL);
-CREATE TABLE IF NOT EXISTS "wsr_losttime_incident" ("dbid" uuid PRIMARY KEY, "uidStage" uuid NOT NULL, "timeBegin" timestamp, "timeEnd" timestamp, "uidReason" uuid NOT NULL);
+CREATE TABLE IF NOT EXISTS "wsr_losttime_incident" ("dbid" uuid PRIMARY KEY, "uidStage" uuid NOT NULL, "timeBegin" timestamp, "timeEnd" timestamp, "uidReason" uuid NOT NULL,
+	"uidCauserCompany" uuid, "uidCauserCompanyLine" uuid);
 CREATE TABLE IF NOT EXISTS "wsr_v_install_activity" ("dbid" uuid PRIMARY KEY, "timeBegin" timestamp NOT NULL, "timeEnd" timestamp);
 CREATE TABLE IF NOT EXISTS "CRS_smb_well" (
 	"uidSmbGtm" uuid PRIMARY KEY,
@@ -38,6 +39,10 @@ CREATE TABLE IF NOT EXISTS "CRS_smb_well" (
 	"drillBeginActual" timestamp, "drillEndActual" timestamp, "explorationEndActual" timestamp,
 	"vnrBeginActual" timestamp, "vnrEndActual" timestamp, "exploitationBeginActual" timestamp,
 	"drillType" integer NOT NULL DEFAULT 0, "profileType" integer NOT NULL DEFAULT 0, "categoryType" integer NOT NULL DEFAULT 0,
-	"measuredDepthActual" double precision
+	"measuredDepthActual" double precision,
+	"uidSmbCompany" uuid NOT NULL DEFAULT '00000000-0000-0000-0000-000000000000', "dzoName" text, "dzoShortName" text, "uidSmbLocality" uuid,
+	"explorationBeginActual" timestamp, "vmrEndActual" timestamp, "dataVvodaVOsnovnyeFondy" timestamp,
+	"dn7CodeActual" integer, "uidDrillCompany" uuid, "drillCompany" text,
+	"offsetActual" double precision, "pilotCount" integer, "grpCount" integer
 );
 CREATE TABLE IF NOT EXISTS "CRS_smb_well_stage" ("dbid" uuid PRIMARY KEY, "uidSmbGtm" uuid NOT NULL);

@@ -55,7 +55,9 @@ CREATE TABLE IF NOT EXISTS "CRS_drill_plan" (
 	"planYear" integer NOT NULL,
 	"uidDzo" uuid NOT NULL,
 	"drillType" integer NOT NULL,
-	"planTypeName" text NULL
+	"planTypeName" text NULL,
+	"planType" integer NOT NULL DEFAULT 0,
+	"planStatus" integer NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS "CRS_drill_plan_value" (

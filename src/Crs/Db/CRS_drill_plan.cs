@@ -10,9 +10,13 @@ namespace Crs.Db
 		[PrimaryKey, Column] public Guid dbid { get; set; }
 		[Column] public int planYear { get; set; }
 		[Column] public Guid uidDzo { get; set; }
-		/// <summary>Вид бурения (crs.Api.DrillTypeEnum).</summary>
+		/// <summary>Вид бурения (crs.DrillTypeEnum).</summary>
 		[Column] public int drillType { get; set; }
 		[Column] public string planTypeName { get; set; }
+		/// <summary>Вид плана (crs.DrillPlan.DrillPlanType).</summary>
+		[Column] public int planType { get; set; }
+		/// <summary>Состояние плана (crs.DrillPlan.DrillPlanStatus).</summary>
+		[Column] public int planStatus { get; set; }
 	}
 
 	/// <summary>Значение параметра плана бурения за месяц по типу скважин.</summary>
@@ -25,7 +29,7 @@ namespace Crs.Db
 		[Column] public string parameter { get; set; }
 		[Column] public int year { get; set; }
 		[Column] public int month { get; set; }
-		/// <summary>Тип скважины (crs.Api.Dn7WellTypeEnum).</summary>
+		/// <summary>Тип скважины (crs.Dn7WellTypeEnum).</summary>
 		[Column] public int wellType { get; set; }
 		[Column] public double? value { get; set; }
 	}

@@ -8,7 +8,13 @@ namespace Crs.Db
 	public partial class CrsContext : DataConnection
 	{
 		public CrsContext()
-			: base(new DataOptions().UsePostgreSQL(ConfigurationManager.ConnectionStrings["Crs"].ConnectionString))
+			: this("Crs")
+		{
+		}
+
+		/// <summary>База по строке подключения с именем connectionStringName.</summary>
+		public CrsContext(string connectionStringName)
+			: base(new DataOptions().UsePostgreSQL(ConfigurationManager.ConnectionStrings[connectionStringName].ConnectionString))
 		{
 		}
 

@@ -12,6 +12,9 @@ namespace Crs.Db
 		[Column] public DateTime? timeBegin { get; set; }
 		[Column] public DateTime? timeEnd { get; set; }
 		[Column] public Guid uidReason { get; set; }
+		/// <summary>Организация - виновник НПВ и ее направление (линия услуг).</summary>
+		[Column] public Guid? uidCauserCompany { get; set; }
+		[Column] public Guid? uidCauserCompanyLine { get; set; }
 
 		[Association(ThisKey = nameof(uidStage), OtherKey = nameof(wsr_stage.dbid), CanBeNull = false)]
 		public wsr_stage stage { get; set; }

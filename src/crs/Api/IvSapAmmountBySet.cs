@@ -14,8 +14,9 @@ namespace crs.Api
 		public int Year { get; set; }
 		public string SapContractorId { get; set; }
 		public string SapContractorName { get; set; }
-		public string SapDn7WellSubType { get; set; }
-		public string SapDn7WellType { get; set; }
+		/// <summary>Тип скважины по ДН-7 и код подтипа (0 - не задан) - скважины проводки.</summary>
+		public int SapDn7WellSubType { get; set; }
+		public Dn7WellTypeEnum? SapDn7WellType { get; set; }
 		public string SapDzoCode { get; set; }
 		public string SetName { get; set; }
 		public string SubSetName { get; set; }

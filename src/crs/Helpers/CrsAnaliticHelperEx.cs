@@ -345,8 +345,7 @@ namespace crs.Helpers
 		/// <summary>Название значения перечисления из DisplayAttribute (Name или ShortName), иначе его имя.</summary>
 		private static string GetDisplayName(Enum value, bool shortName)
 		{
-			var field = value.GetType().GetField(value.ToString());
-			var attr = field?.GetCustomAttribute<DisplayAttribute>();
+			var attr = CrsHelper.GetEnumDisplayAttribute(value);
 			if (attr == null)
 				return value.ToString();
 			return (shortName ? attr.GetShortName() : attr.GetName()) ?? value.ToString();

@@ -119,6 +119,9 @@ namespace crs.Helpers
 			var localities = ctx.wsr_well_work.Where(f => gtmIds.Contains(f.dbid))
 				.Select(f => new { f.dbid, f.well.well_cluster.uidLocality })
 				.ToDictionary(f => f.dbid, f => f.uidLocality);
+			var dn7 = ctx.CRS_smb_well.Where(f => gtmIds.Contains(f.uidSmbGtm))
+				.Select(f => new { f.uidSmbGtm, f.profileType, f.dn7CodeActual })
+				.ToDictionary(f => f.uidSmbGtm);
 			var vendors = ctx.CrsGetTableFromCache((Func<CRS_SapVendor, string> ) (f => f.code));
 			var calcSets = ctx.CrsGetTableFromCache((Func<TblSapCalculationSet, Guid>) (f => f.dbid));
 
@@ -165,6 +168,8 @@ namespace crs.Helpers
 						UidSubSet = k.calculatedSubCategory,
 						SmbLocalityId = k.gtm != null && localities.TryGetValue(k.gtm.Value, out locality) ? locality : Guid.Empty,
 						IsSubsetMto = sub != null && sub.isMto,
+						SapDn7WellType = k.gtm != null && dn7.ContainsKey(k.gtm.Value) ? (Dn7WellTypeEnum) dn7[k.gtm.Value].profileType : (Dn7WellTypeEnum?) null,
+						SapDn7WellSubType = k.gtm != null && dn7.ContainsKey(k.gtm.Value) ? dn7[k.gtm.Value].dn7CodeActual ?? 0 : 0,
 					};
 				})
 				.ToArray();

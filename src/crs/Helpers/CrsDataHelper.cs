@@ -12,9 +12,10 @@ namespace crs.Helpers
 		/// <summary>Самая ранняя дата данных системы.</summary>
 		public static readonly DateTime MidanoMinDate = new DateTime(2000, 1, 1);
 
-		public static CrsContext CreateWellsiteContext()
+		/// <summary>Контекст базы CRS; connectionStringName - другая строка подключения (null - "Crs").</summary>
+		public static CrsContext CreateWellsiteContext(string connectionStringName = null)
 		{
-			return new CrsContext();
+			return new CrsContext(connectionStringName ?? "Crs");
 		}
 
 		public static UdpsysContext CreateUdpsysContext()

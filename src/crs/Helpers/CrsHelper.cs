@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -46,10 +47,19 @@ namespace crs.Helpers
 		/// <summary>Имя значения перечисления из DisplayAttribute (краткое или полное), иначе имя члена.</summary>
 		public static string GetEnumDisplayName(this Enum value, bool shortName = false)
 		{
-			var display = value.GetType().GetField(value.ToString())?.GetCustomAttribute<DisplayAttribute>();
+			var display = GetEnumDisplayAttribute(value);
 			if (display == null)
 				return value.ToString();
 			return (shortName ? display.GetShortName() : null) ?? display.GetName() ?? value.ToString();
+		}
+
+		/// <summary>DisplayAttribute значения перечисления; у синонимов (имен одного значения) - тот, что его несет.</summary>
+		internal static DisplayAttribute GetEnumDisplayAttribute(Enum value)
+		{
+			return value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static)
+				.Where(f => Equals(f.GetValue(null), value))
+				.Select(f => f.GetCustomAttribute<DisplayAttribute>())
+				.FirstOrDefault(f => f != null);
 		}
 	}
 }

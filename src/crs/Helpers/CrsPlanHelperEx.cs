@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Principal;
+using Crs.Db;
 using crs.Api;
 
 namespace crs.Helpers

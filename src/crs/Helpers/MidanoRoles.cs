@@ -5,5 +5,8 @@ namespace crs.Helpers
 	{
 		/// <summary>Администраторы: видят все отчеты.</summary>
 		public static readonly string[] Admins = { "MIDANO_Admins" };
+
+		/// <summary>Читатели финансовых данных (затраты в отчетах).</summary>
+		public static readonly string[] FinReaders = { "MIDANO_FinReaders" };
 	}
 }

@@ -3,7 +3,7 @@ using System.ComponentModel.DataAnnotations;
 using crs.API;
 using crs.API.Controllers;
 using crs.Api.DatabaseConnection;
-using crs.Api.WellInfo;
+using static crs.Api.WellInfo;
 using crs.APIv2.Helpers;
 using crs.Helpers;
 using crs.Reports;

@@ -2,7 +2,7 @@
 using System.Linq;
 using Microsoft.CSharp.RuntimeBinder;
 using crs.Api;
-using crs.Api.WellInfo;
+using static crs.Api.WellInfo;
 using crs.Enums;
 using crs.Helpers;
 using crs.model.Drilling;

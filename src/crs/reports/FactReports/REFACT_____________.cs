@@ -43,7 +43,7 @@ namespace crs.reports.FactReports
             {
                 _headers = ctx.GetWellInfos(Identity, false, true,
 
-                        well => gtmIds.Contains(well.uidSmbGtm))
+                        new System.Linq.Expressions.Expression<Func<CRS_smb_well, bool>>[] { well => gtmIds.Contains(well.uidSmbGtm) })
 
                     .AsEnumerable();
             }

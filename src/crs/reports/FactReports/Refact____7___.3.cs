@@ -58,7 +58,7 @@ namespace crs.reports.FactReports
 			if (_headersBench == null)
 			{
 				//Получаем эталонные плановые данные по скважинам на текущий год и три следующих
-				_headersBench = CrsDataHelper.GetPlannedWellInfos(ctx, Identity, currentDate.Year, currentDate.AddYears(3).Year, planType: DrillPlanType.BusinessPlan).AssignPlanCosts(ctx);
+				_headersBench = CrsDataHelper.GetPlannedWellInfos(ctx, Identity, currentDate.Year, currentDate.AddYears(3).Year, type: DrillPlanType.BusinessPlan).AssignPlanCosts(ctx);
 			}
 
 			//получаем данные по скважинам ЭТАЛОН по объектам отчета
@@ -74,7 +74,7 @@ namespace crs.reports.FactReports
 				// The plan type value is the start month plus two, so a January start casts 3 and
 				// a December start casts 14 to DrillPlanType.
 				_headersPlan =
-					CrsDataHelper.GetPlannedWellInfos(ctx, Identity, CrsDataHelper.MidanoMinDate.Year, currentDate.AddYears(3).Year, planType: (DrillPlanType)(startDateInclusive.Month + 2))
+					CrsDataHelper.GetPlannedWellInfos(ctx, Identity, CrsDataHelper.MidanoMinDate.Year, currentDate.AddYears(3).Year, type: (DrillPlanType)(startDateInclusive.Month + 2))
 					.AssignPlanCosts(ctx);
 			}
 			//Получаем плановые данные

@@ -6,7 +6,7 @@ using crs.model;
 using crs.reports.Abstract;
 using crs.model.Reports;
 using crs.Api;
-using crs.Api.WellInfo;
+using static crs.Api.WellInfo;
 using OfficeOpenXml.Drawing;
 using OfficeOpenXml.Drawing.Chart;
 using OfficeOpenXml.Style;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Crs.Db;
 using crs.Helpers;
-using crs.Api.WellInfo;
+using static crs.Api.WellInfo;
 using crs.Api;
 using CrsWellsiteReportHelper;
 using CodeJam.Strings;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Crs.Db;
 using crs.Api;
-using crs.Api.WellInfo;
+using static crs.Api.WellInfo;
 using crs.Helpers;
 using Microsoft.VisualBasic;
 using Oracle.ManagedDataAccess.Client;

@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
-using crs.Api.WellInfo;
+using static crs.Api.WellInfo;
 using Crs.Db;
 using Crs.Db.Integration.Smb;
 using crs.Helpers;

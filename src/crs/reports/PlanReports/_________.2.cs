@@ -115,7 +115,7 @@ namespace crs.reports.PlanReports
 
                 var planTop = CrsDataHelper.GetPlannedWellInfos(ctx,
                     Identity,
-                    wellTypeId: drillPlanId);
+                    planId: drillPlanId);
                 var plan = planTop.ToArray();
 
                 if (gtmRequest != null && gtmRequest.Any() || clusterRequest != null && clusterRequest.Any())
@@ -127,7 +127,7 @@ namespace crs.reports.PlanReports
                     }
                     if (clusterRequest != null && clusterRequest.Any())
                     {
-                        applyFilter.AddRange(plan.Where(f => f.SmbClusterId.HasValue && clusterRequest.Contains(f.SmbClusterId.Value)));
+                        applyFilter.AddRange(plan.Where(f => clusterRequest.Contains(f.SmbClusterId)));
                     }
                     TraceInformation("'График ПРБ' ЭБ applyFilter, wellsCount = " + applyFilter.Count());
                     plan = applyFilter.ToArray();

@@ -1,19 +1,22 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace crs.Api
+namespace crs
 {
-	/// <summary>Назначение скважины (CRS_smb_well.categoryType).</summary>
+	/// <summary>Назначение скважины (CRS_smb_well.categoryType); 2 - газовая.</summary>
 	public enum WellCategoryEnum
 	{
 		[Display(Name = "Добывающая")]
-		Production,
+		Production = 0,
 		[Display(Name = "Нагнетательная")]
-		Injection,
+		Injection = 1,
+		Nagnetatelnaya = Injection,
+		[Display(Name = "Газовая")]
+		GasApprCond = 2,
 		[Display(Name = "Водозаборная")]
-		WaterSupply,
+		WaterSupply = 3,
 		[Display(Name = "Поглощающая")]
-		Disposal,
+		Disposal = 4,
 		[Display(Name = "Наблюдательная")]
-		Observation,
+		Observation = 5,
 	}
 }

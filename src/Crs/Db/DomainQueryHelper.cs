@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 using System.Security.Principal;
-using Crs.Db;
+using crs.Helpers;
 
-namespace crs.Helpers
+namespace Crs.Db
 {
 	/// <summary>Запросы к предметной области с учетом прав пользователя.</summary>
 	public static partial class DomainQueryHelper
