@@ -60,8 +60,8 @@ namespace crs.Helpers
 			var ids = wells.Select(f => f.SmbGtmId).ToArray();
 			if (withStatistics && ids.Any())
 			{
-				var penetrations = ctx.CRS_smb_well_penetration.Where(f => ids.Contains(f.uidSmbGtm)).ToArray().ToLookup(f => f.uidSmbGtm);
-				var incidents = ctx.wsr_losttime_incident.Where(f => ids.Contains(f.stage.complex.uidWellPhase) && f.timeBegin != null)
+				var penetrations = ctx.CRS_smb_well_penetration.Where(f => query.Any(w => w.uidSmbGtm == f.uidSmbGtm)).ToArray().ToLookup(f => f.uidSmbGtm);
+				var incidents = ctx.wsr_losttime_incident.Where(f => query.Any(w => w.uidSmbGtm == f.stage.complex.uidWellPhase) && f.timeBegin != null)
 					.Select(f => new { gtm = f.stage.complex.uidWellPhase, f.timeBegin, f.timeEnd, f.uidReason, f.uidCauserCompany, f.uidCauserCompanyLine })
 					.ToArray()
 					.ToLookup(f => f.gtm);
@@ -79,6 +79,7 @@ namespace crs.Helpers
 								LostTimeReasonId = f.uidReason,
 								CauserCompanyId = f.uidCauserCompany,
 								CauserCompanyLineId = f.uidCauserCompanyLine,
+								// НПВ берутся из записей об инцидентах.
 								IsIncident = true,
 								Duration = (long) (p.Item2 - p.Item1).TotalSeconds,
 							}))
