@@ -30,7 +30,8 @@ CREATE TABLE IF NOT EXISTS "wsr_well_work" ("dbid" uuid PRIMARY KEY, "uidWell" u
 CREATE TABLE IF NOT EXISTS "wsr_well_phase" ("dbid" uuid PRIMARY KEY, "uidType" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_complex" ("dbid" uuid PRIMARY KEY, "uidWellPhase" uuid NOT NULL, "timeBegin" timestamp, "timeEnd" timestamp);
 CREATE TABLE IF NOT EXISTS "wsr_stage" ("dbid" uuid PRIMARY KEY, "uidComplex" uuid NOT NULL);
-CREATE TABLE IF NOT EXISTS "wsr_losttime_incident" ("dbid" uuid PRIMARY KEY, "uidStage" uuid NOT NULL, "timeBegin" timestamp, "timeEnd" timestamp, "uidReason" uuid NOT NULL);
+CREATE TABLE IF NOT EXISTS "wsr_losttime_incident" ("dbid" uuid PRIMARY KEY, "uidStage" uuid NOT NULL, "timeBegin" timestamp, "timeEnd" timestamp, "uidReason" uuid NOT NULL,
+	"uidCauserCompany" uuid, "uidCauserCompanyLine" uuid);
 CREATE TABLE IF NOT EXISTS "wsr_v_install_activity" ("dbid" uuid PRIMARY KEY, "timeBegin" timestamp NOT NULL, "timeEnd" timestamp);
 CREATE TABLE IF NOT EXISTS "CRS_smb_well" (
 	"uidSmbGtm" uuid PRIMARY KEY,
@@ -51,6 +52,9 @@ CREATE TABLE IF NOT EXISTS "CRS_smb_well" (
 	"debitMassActual" double precision, "debitMassPlanned" double precision, "debitVolumeActual" double precision, "debitVolumePlanned" double precision,
 	"mudTypes" text, "equipmentPumps" text, "equipmentCleaning" text, "equipmentBits" text, "equipmentDownholeMotors" text,
 	"grpCount" integer, "proppantVolumePlanned" double precision, "proppantVolumeActual" double precision, "perforationIntervalActual" double precision,
-	"timeCreation" timestamp NOT NULL DEFAULT now(), "timeEditing" timestamp NOT NULL DEFAULT now(), "creatorName" text, "editorName" text
+	"timeCreation" timestamp NOT NULL DEFAULT now(), "timeEditing" timestamp NOT NULL DEFAULT now(), "creatorName" text, "editorName" text,
+	"dzoShortName" text, "uidSmbLocality" uuid, "dataVvodaVOsnovnyeFondy" timestamp,
+	"dn7CodeActual" integer, "uidDrillCompany" uuid, "drillCompany" text,
+	"offsetActual" double precision, "pilotCount" integer
 );
 CREATE TABLE IF NOT EXISTS "CRS_smb_well_stage" ("dbid" uuid PRIMARY KEY, "uidSmbGtm" uuid NOT NULL);

@@ -132,7 +132,10 @@ CREATE TABLE IF NOT EXISTS "CRS_ois_gosplan" (
 	"timeCreation" timestamp NOT NULL, "timeEditing" timestamp NOT NULL, "creatorName" text, "editorName" text,
 	PRIMARY KEY ("OM_1", "PR_1", "MS_1", "PL_1", "GG_1", "DD_1")
 );
-CREATE TABLE IF NOT EXISTS "CRS_smb_well_penetration" ("uidBaseWork" uuid PRIMARY KEY, "uidSmbGtm" uuid NOT NULL, "total" real, "effective" real, "recVersion" uuid NOT NULL);
+CREATE TABLE IF NOT EXISTS "CRS_smb_well_penetration" ("uidBaseWork" uuid PRIMARY KEY, "uidSmbGtm" uuid NOT NULL, "total" real, "effective" real, "recVersion" uuid NOT NULL,
+	"year" integer NOT NULL DEFAULT 0, "month" integer NOT NULL DEFAULT 0, "day" integer NOT NULL DEFAULT 0,
+	"penetration" double precision NOT NULL DEFAULT 0, "drillReason" uuid NOT NULL DEFAULT '00000000-0000-0000-0000-000000000000');
+CREATE INDEX IF NOT EXISTS "CRS_smb_well_penetration_uidSmbGtm" ON "CRS_smb_well_penetration" ("uidSmbGtm");
 CREATE TABLE IF NOT EXISTS "CRS_smb_well_stady_wellbore" ("dbid" uuid PRIMARY KEY, "uidSmbWell" uuid NOT NULL, "uidSmbWellbore" uuid NOT NULL, "uidSmbGtm" uuid NOT NULL, "recVersion" uuid NOT NULL, "timeCreation" timestamp NOT NULL, "timeEditing" timestamp NOT NULL, "creatorName" text, "editorName" text);
 CREATE TABLE IF NOT EXISTS "TblNarZakaz2Object" ("uidObject" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "CRS_integration_log" (

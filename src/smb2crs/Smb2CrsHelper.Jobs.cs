@@ -57,6 +57,10 @@ namespace smb2crs
 					uidSmbGtm = w.drill_activity.drill_stage_fact.drill_stage.stage.complex.uidWellPhase,
 					total = p.total,
 					effective = p.effective,
+					year = (w.drill_activity.activity.timeEnd ?? DateTime.MinValue).Year,
+					month = (w.drill_activity.activity.timeEnd ?? DateTime.MinValue).Month,
+					day = (w.drill_activity.activity.timeEnd ?? DateTime.MinValue).Day,
+					penetration = p.total ?? 0,
 				})
 				.ToArray()
 				.CheckRecVersions()

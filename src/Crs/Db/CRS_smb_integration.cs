@@ -3,7 +3,11 @@ using LinqToDB.Mapping;
 
 namespace Crs.Db
 {
-	/// <summary>Проходка работы бурения скважины СМБ: вся и эффективная (без ликвидированных по иным причинам стволов).</summary>
+	/// <summary>
+	/// Проходка работы бурения скважины СМБ: вся и эффективная (без ликвидированных по иным причинам
+	/// стволов), и за какие сутки (окончание работы); drillReason - причина перебуривания (пусто -
+	/// основное бурение).
+	/// </summary>
 	[Table("CRS_smb_well_penetration")]
 	public class CRS_smb_well_penetration : IRecVersion
 	{
@@ -12,6 +16,11 @@ namespace Crs.Db
 		[Column] public float? total { get; set; }
 		[Column] public float? effective { get; set; }
 		[Column] public Guid recVersion { get; set; }
+		[Column] public int year { get; set; }
+		[Column] public int month { get; set; }
+		[Column] public int day { get; set; }
+		[Column] public double penetration { get; set; }
+		[Column] public Guid drillReason { get; set; }
 	}
 
 	/// <summary>Дочерний ствол скважины СМБ, исследуемый при бурении.</summary>

@@ -69,7 +69,18 @@ namespace Crs.Db
 		[Column] public DateTime timeEditing { get; set; }
 		[Column] public string creatorName { get; set; }
 		[Column] public string editorName { get; set; }
+		[Column] public string dzoShortName { get; set; }
+		[Column] public Guid? uidSmbLocality { get; set; }
+		[Column] public DateTime? dataVvodaVOsnovnyeFondy { get; set; }
+		/// <summary>Код подтипа скважины по ДН-7.</summary>
+		[Column] public int? dn7CodeActual { get; set; }
+		[Column] public Guid? uidDrillCompany { get; set; }
+		[Column] public string drillCompany { get; set; }
+		/// <summary>Смещение забоя, м.</summary>
+		[Column] public double? offsetActual { get; set; }
+		[Column] public int? pilotCount { get; set; }
 	}
+
 
 	/// <summary>Этап скважины СМБ.</summary>
 	[Table("CRS_smb_well_stage")]

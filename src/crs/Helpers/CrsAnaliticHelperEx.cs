@@ -108,7 +108,7 @@ namespace crs.Helpers
 				ExploitationBegin = well.exploitationBeginActual,
 				DrillRig = well.drillRig,
 				DrillType = ((DrillTypeEnum) well.drillType).GetEnumDisplayName(),
-				Dn7Type = ((Dn7WellTypeEnum) well.profileType).GetEnumDisplayName(),
+				Dn7Type = ((Dn7WellTypeEnum) well.profileType).GetEnumDisplayName(true),
 				CategoryType = ((WellCategoryEnum) well.categoryType).GetEnumDisplayName(),
 				Contractors = contractors,
 				Parameters = parameters.ToArray(),

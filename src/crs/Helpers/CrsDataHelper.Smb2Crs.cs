@@ -21,15 +21,6 @@ namespace crs.Helpers
 			company.PeldaniaВосток, company.PeldaniaОренбург, company.PeldaniaНовыйПорт,
 		};
 
-		/// <summary>Контекст CRS; commandTimeout (секунды) - время ожидания команд, null - по умолчанию.</summary>
-		public static CrsContext CreateWellsiteContext(int? commandTimeout)
-		{
-			var ctx = new CrsContext();
-			if (commandTimeout != null)
-				ctx.CommandTimeout = commandTimeout.Value;
-			return ctx;
-		}
-
 		/// <summary>
 		/// Запись в журнал событий (udp_Log) с подробностями; сообщение пишется и в журнал программы и
 		/// остается в сообщениях текущего запуска интеграции (GetAllMessages).
