@@ -8,7 +8,10 @@ namespace crs.reports
     {
         FACT = 0,
         BP = 1,
-        PLAN = 2
+        PLAN = 2,
+        ACTUAL = 3,
+        DrillPlan = 4,
+        FORECAST = 5
     }
 
 }
