@@ -27,7 +27,7 @@ CREATE TABLE IF NOT EXISTS "CRS_ref_field" ("dbid" uuid PRIMARY KEY, "uidOwner" 
 CREATE TABLE IF NOT EXISTS "wsr_well" ("dbid" uuid PRIMARY KEY, "uidCluster" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_well_cluster" ("dbid" uuid PRIMARY KEY, "uidLocality" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_well_work" ("dbid" uuid PRIMARY KEY, "uidWell" uuid NOT NULL, "uidOperator" uuid);
-CREATE TABLE IF NOT EXISTS "wsr_well_phase" ("dbid" uuid PRIMARY KEY, "uidType" uuid NOT NULL);
+CREATE TABLE IF NOT EXISTS "wsr_well_phase" ("dbid" uuid PRIMARY KEY, "uidType" uuid NOT NULL, "uidDrillSchema" uuid, "uidWellCategory" uuid);
 CREATE TABLE IF NOT EXISTS "wsr_complex" ("dbid" uuid PRIMARY KEY, "uidWellPhase" uuid NOT NULL, "timeBegin" timestamp, "timeEnd" timestamp);
 CREATE TABLE IF NOT EXISTS "wsr_stage" ("dbid" uuid PRIMARY KEY, "uidComplex" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_losttime_incident" ("dbid" uuid PRIMARY KEY, "uidStage" uuid NOT NULL, "timeBegin" timestamp, "timeEnd" timestamp, "uidReason" uuid NOT NULL,
@@ -55,6 +55,7 @@ CREATE TABLE IF NOT EXISTS "CRS_smb_well" (
 	"timeCreation" timestamp NOT NULL DEFAULT now(), "timeEditing" timestamp NOT NULL DEFAULT now(), "creatorName" text, "editorName" text,
 	"dzoShortName" text, "uidSmbLocality" uuid, "dataVvodaVOsnovnyeFondy" timestamp,
 	"dn7CodeActual" integer, "uidDrillCompany" uuid, "drillCompany" text,
-	"offsetActual" double precision, "pilotCount" integer
+	"offsetActual" double precision, "pilotCount" integer,
+	"exploitationEndActual" timestamp, "uidGeoTarget" integer
 );
-CREATE TABLE IF NOT EXISTS "CRS_smb_well_stage" ("dbid" uuid PRIMARY KEY, "uidSmbGtm" uuid NOT NULL);
+CREATE TABLE IF NOT EXISTS "CRS_smb_well_stage" ("dbid" uuid PRIMARY KEY, "uidSmbGtm" uuid NOT NULL, "uidCasingKind" uuid, "casingDiameterActual" double precision);

@@ -57,7 +57,8 @@ CREATE TABLE IF NOT EXISTS "CRS_drill_plan" (
 	"drillType" integer NOT NULL,
 	"planTypeName" text NULL,
 	"planType" integer NOT NULL DEFAULT 0,
-	"planStatus" integer NOT NULL DEFAULT 0
+	"planStatus" integer NOT NULL DEFAULT 0,
+	"planKind" integer NOT NULL DEFAULT 0, "headApprovalDate" timestamp NULL
 );
 
 CREATE TABLE IF NOT EXISTS "CRS_drill_plan_value" (

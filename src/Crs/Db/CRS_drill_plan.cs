@@ -17,6 +17,9 @@ namespace Crs.Db
 		[Column] public int planType { get; set; }
 		/// <summary>Состояние плана (crs.DrillPlan.DrillPlanStatus).</summary>
 		[Column] public int planStatus { get; set; }
+		/// <summary>Род плана (crs.DrillPlan.DrillPlanKind) и дата утверждения руководителем.</summary>
+		[Column] public int planKind { get; set; }
+		[Column] public DateTime? headApprovalDate { get; set; }
 	}
 
 	/// <summary>Значение параметра плана бурения за месяц по типу скважин.</summary>

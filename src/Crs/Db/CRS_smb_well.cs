@@ -79,6 +79,8 @@ namespace Crs.Db
 		/// <summary>Смещение забоя, м.</summary>
 		[Column] public double? offsetActual { get; set; }
 		[Column] public int? pilotCount { get; set; }
+		[Column] public DateTime? exploitationEndActual { get; set; }
+		[Column] public int? uidGeoTarget { get; set; }
 	}
 
 
@@ -88,5 +90,7 @@ namespace Crs.Db
 	{
 		[PrimaryKey, Column] public Guid dbid { get; set; }
 		[Column] public Guid uidSmbGtm { get; set; }
+		[Column] public Guid? uidCasingKind { get; set; }
+		[Column] public double? casingDiameterActual { get; set; }
 	}
 }

@@ -27,5 +27,13 @@ namespace Crs.Db
 	{
 		[PrimaryKey, Column] public Guid dbid { get; set; }
 		[Column] public Guid uidType { get; set; }
+		[Column] public Guid? uidDrillSchema { get; set; }
+		[Column] public Guid? uidWellCategory { get; set; }
+
+		[Association(ThisKey = nameof(uidDrillSchema), OtherKey = nameof(wsr_drill_schema.dbid))]
+		public wsr_drill_schema drill_schema { get; set; }
+
+		[Association(ThisKey = nameof(uidWellCategory), OtherKey = nameof(CRS_ref_well_category.dbid))]
+		public CRS_ref_well_category well_category { get; set; }
 	}
 }

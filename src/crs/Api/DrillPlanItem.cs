@@ -29,5 +29,10 @@ namespace crs.Api
 		public string PlanTypeName { get; set; }
 		public Parameter[] ParsByMonth { get; set; }
 		public Parameter[] ParsByQuarter { get; set; }
+		/// <summary>ДО плана (строка с Guid), вид, род плана и дата утверждения руководителем.</summary>
+		public string PlanDzoId { get; set; }
+		public crs.DrillPlan.DrillPlanType PlanTypeId { get; set; }
+		public crs.DrillPlan.DrillPlanKind Kind { get; set; }
+		public DateTime? HeadApprovalDate { get; set; }
 	}
 }

@@ -37,4 +37,11 @@ namespace crs.DrillPlan
 		Утвержден = Approved,
 		Sok = 2,
 	}
+
+	/// <summary>Род плана бурения (CRS_drill_plan.planKind): план или задание.</summary>
+	public enum DrillPlanKind
+	{
+		Plan = 0,
+		Assignment = 1,
+	}
 }

@@ -76,6 +76,10 @@ namespace crs.Helpers
 					PlanTypeName = plan.planTypeName,
 					ParsByMonth = byMonth,
 					ParsByQuarter = byQuarter,
+					PlanDzoId = plan.uidDzo.ToString(),
+					PlanTypeId = (crs.DrillPlan.DrillPlanType) plan.planType,
+					Kind = (crs.DrillPlan.DrillPlanKind) plan.planKind,
+					HeadApprovalDate = plan.headApprovalDate,
 				};
 			}
 		}

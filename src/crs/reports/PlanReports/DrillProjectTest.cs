@@ -38,7 +38,7 @@ namespace crs.reports.PlanReports
 			{
 				// Each year touched by the work period is taken once, e.g. 2019-11-01..2021-02-01
 				// gives 2019, 2020, 2021; this replaces the passed years.
-				args.Years = Range.Create(minWork.Value, maxWork.Value)
+				args.Years = CodeJam.Ranges.Range.Create(minWork.Value, maxWork.Value)
 					.SplitByYears()
 					.Select(f => f.From.Value.Year)
 					.Distinct()

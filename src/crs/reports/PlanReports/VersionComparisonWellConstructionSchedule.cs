@@ -4,7 +4,6 @@ using System.Linq;
 using crs.Api;
 using crs.Helpers;
 using crs.model.Reports;
-using DrillProject.Data.Base;
 using DrillProject.Data.Reference;
 using DrillProject.Data.Setting;
 

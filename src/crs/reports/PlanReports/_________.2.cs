@@ -15,7 +15,7 @@ using System.Security.Principal;
 using crs.model;
 using crs.Helpers;
 using Newtonsoft.Json;
-using crs.Api.ReportData;
+using static crs.Api.ReportData;
 
 namespace crs.reports.PlanReports
 {
@@ -88,7 +88,7 @@ namespace crs.reports.PlanReports
                 SetExcelValue(GetWorksheet(1), "C1", actualDate);
 
                 string dzoName = "неизвестно";
-                if (!drillPlan.PlanDzoId.IsNullOrEmpty())
+                if (!string.IsNullOrEmpty(drillPlan.PlanDzoId))
                 {
                     var dzo = ctx.REF_v_well_owner.FirstOrDefault(f => Guid.Parse(drillPlan.PlanDzoId) == f.dbid);
                     if (dzo != null) dzoName = dzo.name;
@@ -405,7 +405,7 @@ namespace crs.reports.PlanReports
                                         var factWorksYearWlSh = factWorksYear[well.ActualSmbWellId.Value].ToArray();
 
                                         wellFact = wellFactSmb.wellName;
-                                        if (wellLocation.IsNullOrEmpty())
+                                        if (string.IsNullOrEmpty(wellLocation))
                                         {
 
                                             wellLocation = wellFactSmb.localityName;
@@ -415,9 +415,9 @@ namespace crs.reports.PlanReports
                                             wellClass = _refWellKindWsByWell[wellFactSmb.uidSmbGtm];
                                         }
 
-                                        if (!wellFactSmb.DrillRig.IsNullOrEmpty())
+                                        if (!string.IsNullOrEmpty(wellFactSmb.drillRig))
                                         {
-                                            derrick = wellFactSmb.DrillRig;
+                                            derrick = wellFactSmb.drillRig;
                                         }
 
                                         for (int month = 0; month < 12; month++)
@@ -507,11 +507,11 @@ namespace crs.reports.PlanReports
                                     }
 
                                     var wellNameTitle = "";
-                                    if (wellFact.IsNullOrEmpty())
+                                    if (string.IsNullOrEmpty(wellFact))
                                     {
                                         wellNameTitle = wellName + " " + wellLocation;
                                     }
-                                    else if (wellName.IsNullOrEmpty())
+                                    else if (string.IsNullOrEmpty(wellName))
                                     {
                                         wellNameTitle = wellFact + " " + wellLocation;
                                     }
@@ -612,9 +612,29 @@ namespace crs.reports.PlanReports
                             plannedSmbWells.Length);
                     }
 
+                    // The year's works and wells: plan works on the year's sheet, fact works up to
+                    // the actualization; wells in drilling in the year, and those to finish it,
+                    // by plan (all year, by the actualization) and in fact.
+                    bool IsDrawnPlanWork(PlanWellInfo.PlanWork work) => work.BeginDate < starPeriod.AddYears(1) && work.EndDate > starPeriod;
+                    bool IsDrawnFactWork(PlanWellInfo.PlanWork work) => work.BeginDate < endPeriod && work.EndDate > starPeriod;
+                    bool IsPlannedWell(PlanWellInfo well) => well.DrillBegin < starPeriod.AddYears(1) && (well.DrillEnd ?? well.DrillBegin) >= starPeriod;
+                    bool IsPlannedWellStarted(PlanWellInfo well) => well.DrillBegin < endPeriod;
+                    bool IsPlannedSmbWell(CRS_smb_well well) => well.drillBeginActual < endPeriod && (well.drillEndActual == null || well.drillEndActual >= starPeriod);
+                    bool IsFactFullPlan(PlanWellInfo well) => well.DrillEnd >= starPeriod && well.DrillEnd < starPeriod.AddYears(1);
+                    bool IsFactFullPlanStarted(PlanWellInfo well) => well.DrillEnd < endPeriod;
+                    bool IsFactFullSmbWell(CRS_smb_well well) => well.drillEndActual >= starPeriod && well.drillEndActual < endPeriod;
+
                 }
                 CrsHelper.WriteEntry(Log, "График ПРБ построен");
                 CrsHelper.FlushLog();
+
+                // Years and fact penetration that the sheets show: a year of the request (within
+                // the report period), with plan works or fact penetration in it.
+                bool IsReportYear(int year) => year >= startDateInclusive.Year && year <= finalDateExclusive.AddTicks(-1).Year;
+                bool IsPlanYear(int year) => data.years.Contains(year);
+                bool IsFactYear(int year) => data.years.Contains(year) && year <= actualDate.Year;
+                bool HasYearData(int year) => data.allYearsWithData.Contains(year);
+                bool IsReportFactWork(CRS_smb_well_penetration work) => data.years.Contains(work.year);
             }
             catch (Exception e)
             {

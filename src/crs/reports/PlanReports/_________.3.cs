@@ -5,7 +5,6 @@ using System.Linq;
 using Crs.Db;
 using crs.Api;
 using crs.Helpers;
-using Crs.Common;
 using crs.model.Reports;
 using DrillProject.Common;
 using DrillProject.Data.Reference;
@@ -16,10 +15,7 @@ namespace crs.reports.PlanReports
 {
     internal sealed partial class ГрафикПрб : CrsExcelReportBuilderBase
     {
-        private Dictionary<Guid, SettingGraphicParam> _settingGraphicParam;
 
-        private List<SettingWorkColor> _settingsWorkColors;
-        private CRS_smb_well_penetration[] _factWorks;
 
         #region Рисование легенды
 
@@ -48,7 +44,7 @@ namespace crs.reports.PlanReports
             {
                 // Entries sit 7 columns apart: the first at columns 2-3, the second at 9-10, the
                 // third at 16-17.
-                ExcelDrawShape(GetWorksheet(sheetNum), rowFrom, cellFrom: 2 + i * 7, cellTo: 3 + i * 7,
+                ExcelDrawShape(GetWorksheet(sheetNum), rowFrom, colBegin: 2 + i * 7, colEnd: 3 + i * 7,
                     borderColor: sObj.Item2.BorderColorArgb, backColor: sObj.Item2.BackgroundColorArgb,
                     patternFill: sObj.Item2.HatchStyle > 0 ? sObj.Item2.HatchStyle : (int?)null, patternColor: sObj.Item2.HatchStyle > 0 ? sObj.Item2.ForegroundColorArgb : (int?)null);
 

@@ -5,7 +5,6 @@ using DocumentFormat.OpenXml.Office2013.Word;
 using DocumentFormat.OpenXml.Spreadsheet;
 using DrillProject.Data;
 using DrillProject.Data.Setting;
-using DrillProject.Library.Reports;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
@@ -13,9 +12,6 @@ using crs.model.Reports;
 using IFont = NPOI.SS.UserModel.IFont;
 using LinqToDB;
 using LinqToDB.DataProvider;
-using crs.model.ПланированиеРаботНаbpync;
-using crs.model.БазаДанныхРНС;
-using DefaultBorderFormats = crs.reports.DefaultBorderFormats;
 
 namespace crs.reports.PlanReports
 {

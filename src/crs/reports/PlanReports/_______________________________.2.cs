@@ -4,9 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Crs.Db;
 using Crs.Db.Integration.Smb;
-using Crs.Reports.Models;
 using crs.model.Reports;
-using DrillProject.Common.NpoiWrapper;
 using Oracle.ManagedDataAccess.Client;
 
 namespace crs.reports.PlanReports

@@ -1,10 +1,9 @@
 using System;
 using System.Drawing;
 using System.Linq;
-using DrillProject.Chart.ChartControls;
 using DrillProject.Data.Reference;
 using crs.Api;
-using crs.Api.ReportData;
+using static crs.Api.ReportData;
 using Crs.Db;
 using crs.Helpers;
 using LinqToDB;
@@ -46,7 +45,7 @@ namespace crs.reports.PlanReports
                 }
 
                 var locName = groupBy == DrillPlanReportArgs.GroupModeEnumSecond.ByLocality ? row1.LocalityName : row1.DrillCompanyName + " " + row1.DrillBrigade;
-                SetExcelValue(GetWorksheet(2), "B" + pos, locName.IsNullOrEmpty() ? "(нет информации)" : locName);
+                SetExcelValue(GetWorksheet(2), "B" + pos, string.IsNullOrEmpty(locName) ? "(нет информации)" : locName);
                 SetExcelValue(GetWorksheet(2), "C" + pos, row1.ClusterName);
                 SetExcelValue(GetWorksheet(2), "D" + pos, groupBy != DrillPlanReportArgs.GroupModeEnumSecond.ByLocality ? row1.LocalityName : row1.DrillCompanyName ?? "(нет информации)");
                 
@@ -62,12 +61,12 @@ namespace crs.reports.PlanReports
                         var n_svo = "/НЕТ";
                         if (factWell != null)
                         {
-                            wellParams = factWell.DrillRig;
+                            wellParams = factWell.drillRig;
                             var wellFact = _smbWellData.FirstOrDefault(f => factWell.uidSmbGtm == f.uidSmbGtm);
                             if (wellFact != null && wellFact.useSVP == true)
                                 n_svo = "/ДА";
                             
-                            var pump = _pumps.FirstOrDefault(f => factWell.uidSmbGtm == f.Item1 && !f.Item2.IsNullOrEmpty());
+                            var pump = _pumps.FirstOrDefault(f => factWell.uidSmbGtm == f.Item1 && !string.IsNullOrEmpty(f.Item2));
                             if (pump != null)
                                 wellParams = wellParams + n_svo + "/" + pump.Item2;
                             else
@@ -81,7 +80,7 @@ namespace crs.reports.PlanReports
                     else
                     {
                         // wellParams is still empty here, so the planned rig is always taken.
-                        if (wellParams.IsNullOrEmpty())
+                        if (string.IsNullOrEmpty(wellParams))
                             wellParams += row1.DrillRig;
 
                         //ДИАМЕТР:

@@ -1,12 +1,8 @@
 using System;
 using System.Linq;
 using crs.model;
-using DrillProject.Data.Drill;
-using DrillProject.Data.Entity;
-using DrillProject.Data.Plan.Operative;
 using DrillProject.Data.Reference;
 using DrillProject.Data.Setting;
-using DrillProject.Data.Warehouse;
 using crs.model.Reports;
 
 namespace crs.reports.PlanReports

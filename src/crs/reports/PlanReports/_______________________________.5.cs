@@ -1,9 +1,7 @@
 using Crs.Db;
 using crs.Api;
 using crs.model;
-using crs.model.Plan;
 using crs.model.Reports;
-using CrsExcelHelper.NPOI;
 using DrillProject.Common.Helper;
 using DrillProject.Data.Reference;
 using DrillProject.Data.Setting;
@@ -14,34 +12,12 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using static crs.reports.CrsExcelHelperBase;
 
 namespace crs.reports.PlanReports
 {
-    [ReportGuid("62FC84E2-DAF2-4DD5-A57B-0529F909DE6C")]
-    internal sealed class ОперативныйГрафикБуренияСкважин : CrsExcelReportBuilderBase
+    internal sealed partial class ОперативныйГрафикБуренияСкважин : CrsExcelReportBuilderBase
     {
-        /// <summary>
-        /// Шаблоны штриховки для ячейки, применяется во встроенной библиотеке
-        /// </summary>
-        public IDictionary<int, PatternTypes> _patternsCell;
-
-        private List<SettingWorkColor> _settingsWorkColors;
-
-        /// <summary>
-        /// Все работы
-        /// </summary>
-        private static Dictionary<Guid, CRS_ref_work> _refWorkDictionary;
-
-        /// <summary>
-        /// Категории скважин
-        /// </summary>
-        private static Dictionary<Guid, CRS_ref_well_kind> _refWellKindDictionary;
-
-        /// <summary>
-        /// Формация
-        /// </summary>
-        private static Dictionary<Guid, CRS_ref_formation> _refFormationDictionary;
-
         private int DrawLegendSquare(int sheetNum,
             List<Tuple<Guid, SettingWorkColor>> legend,
             int rowFrom)
@@ -76,7 +52,7 @@ namespace crs.reports.PlanReports
                         fontStyle: new[] { FontStyle.Bold },
                         patternType: _patternsCell.ContainsKey(work.Item2.HatchStyle)
                             ? _patternsCell[work.Item2.HatchStyle]
-                            : PatternTypes.SolidForeground,
+                            : PatternTypes.Solid,
                         patternColor: work.Item2.HatchStyle <= 0 ? (int?)null : work.Item2.ForegroundColorArgb,
                         borderPositions:
                         new[] { BorderPosition.Around },

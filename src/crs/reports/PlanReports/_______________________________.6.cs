@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DrillProject.Common.Extension;
+using crs.Helpers;
 using crs.Api;
 using crs.model;
 using crs.model.Reports;
@@ -10,10 +10,9 @@ using System.Runtime.InteropServices;
 using System.Drawing;
 using Crs.Db;
 using DrillProject.Chart.Base;
-using DrillProject.Chart.Includes;
 using DrillProject.Data.Reference;
 using DrillProject.Data.Setting;
-using JetBrains.Annotations;
+using static crs.reports.CrsExcelHelperBase;
 
 namespace crs.reports.PlanReports
 {

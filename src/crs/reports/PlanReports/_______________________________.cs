@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DrillProject.Chart;
-using Crs.Model;
 using crs.model.Reports;
-using crs.model.DB;
-using crs.model.PlanModel;
-using crs.model.Tools;
 using Crs.Db;
 using DrillProject.Data.Setting;
 using NLog;

@@ -3,17 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Crs.Db;
 using crs.Api;
-using crs.Api.ReportData;
+using static crs.Api.ReportData;
 using crs.DrillPlan;
 using crs.Helpers;
 using crs.model.Reports;
-using CrsModel.Exceptions;
 using DrillProject.Chart;
-using DrillProject.Chart.DrawModel;
 using DrillProject.Common;
-using DrillProject.Data.Base;
 using DrillProject.Data.Reference;
-using DrillProject.Data.Reference.Admin;
 using DrillProject.Data.Setting;
 using LinqToDB;
 using Newtonsoft.Json;
@@ -148,7 +144,7 @@ namespace crs.reports.PlanReports
                 // sheet 1 title formulas concatenate E1 directly.
                 SetExcelValue(GetWorksheet(1), "E1", dt2.ToString("dd.MM.yy"));
                 SetExcelValue(GetWorksheet(1), "F1", dt2.ToString("HH:mm:ss"));
-                SetExcelValue(GetWorksheet(1), "G1", (" " + (LinqToDB.Common.Tools.IsNullOrEmpty(user) ? Identity.Name : user)));
+                SetExcelValue(GetWorksheet(1), "G1", (" " + (string.IsNullOrEmpty(user) ? Identity.Name : user)));
 
                 // Wells with no works are dropped here, so the filters and counts below never see
                 // them.
@@ -246,7 +242,7 @@ namespace crs.reports.PlanReports
                                     Id = p.hid ?? System.Guid.Empty,
                                     Name = p.value,
                                 }).Distinct(f => f.Id)
-                            .ToDictionary(f => f.Id, f => f.Id);
+                            .ToDictionary(f => f.Id, f => f);
                         TraceInformation("Справочники. RefPosition.");
 
                         _settingsWorkColors = (from f in ctx1.CRS_ui_work_settings
@@ -311,7 +307,7 @@ namespace crs.reports.PlanReports
                                         + "Невозможно прочитать спаравочники!");
                 }
 
-                _refWorkDictionary = ctx.CRS_ref_work.Distinct(f => f.dbid).ToDictionary(f => f.dbid, f => f.dbid);
+                _refWorkDictionary = ctx.CRS_ref_work.Distinct(f => f.dbid).ToDictionary(f => f.dbid, f => f);
                 TraceInformation("CRS_ref_work");
                 var wellKinds = ctx.CRS_ref_well_kind.ToList();
                 TraceInformation("CRS_ref_well_kind");
@@ -323,12 +319,12 @@ namespace crs.reports.PlanReports
                     dbid = Guid.Empty,
                     value = "Не определено или не задано"
                 });
-                _refWellKindDictionary = wellKinds.Distinct(f => f.dbid).ToDictionary(f => f.dbid, f => f.dbid);
+                _refWellKindDictionary = wellKinds.Distinct(f => f.dbid).ToDictionary(f => f.dbid, f => f);
                 _refWellCategoryDictionary =
-                    ctx.CRS_ref_well_category.Distinct(f => f.dbid).ToDictionary(f => f.dbid, f => f.dbid);
+                    ctx.CRS_ref_well_category.Distinct(f => f.dbid).ToDictionary(f => f.dbid, f => f);
                 TraceInformation("CRS_ref_well_category");
                 _refFormationDictionary =
-                    ctx.CRS_ref_formation.Distinct(f => f.dbid).ToDictionary(f => f.dbid, f => f.dbid);
+                    ctx.CRS_ref_formation.Distinct(f => f.dbid).ToDictionary(f => f.dbid, f => f);
                 TraceInformation("CRS_ref_formation");
 
                 _pumps = ctx.wsr_drill_pump.Where(dp => dp.rig_component.equipment_work.equipment.name != null)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using crs.model.Reports;
 using crs.Api;
-using crs.model.Orders;
 using NLog;
 using DrillProject.Data.Reference;
 using DrillProject.Data.Setting;
@@ -11,8 +10,7 @@ using DrillProject.Data;
 using LinqToDB.Common;
 using LinqToDB.Data;
 using Newtonsoft.Json;
-using crs.Api.ReportData;
-using static crs.Api.WellGraphBuilder;
+using static crs.Api.ReportData;
 
 namespace crs.reports.PlanReports
 {
@@ -27,11 +25,11 @@ namespace crs.reports.PlanReports
             // works.
             var workList = wells.SelectMany(f => f.Works.Select(g => new { well = f, work = g })).Where(f=>f.work.RefWorkId!=null).ToArray();
             // The pad name falls back to an empty string when no well has a locality name.
-            string clusterName = wells.Select(f => f.LocalityName).FirstOrDefault(f => !f.IsNullOrEmpty()) ?? "";
+            string clusterName = wells.Select(f => f.LocalityName).FirstOrDefault(f => !string.IsNullOrEmpty(f)) ?? "";
             SetExcelValue(GetWorksheet(sheetNum), $"B{currentRowOnSheet}", clusterName);
             if (wells.Any())
             {
-                SetExcelValue(GetWorksheet(sheetNum), "D" + currentRowOnSheet.ToString(), wells.Where(f => !f.ClusterName.IsNullOrEmpty()).Select(f => f.ClusterName).FirstOrDefault() ?? "(нет информации)");
+                SetExcelValue(GetWorksheet(sheetNum), "D" + currentRowOnSheet.ToString(), wells.Where(f => !string.IsNullOrEmpty(f.ClusterName)).Select(f => f.ClusterName).FirstOrDefault() ?? "(нет информации)");
             }
             //Показываем кол-во скважин
             SetExcelValue(GetWorksheet(sheetNum), "E" + currentRowOnSheet.ToString(), wells.Length.ToString());
@@ -139,21 +137,21 @@ namespace crs.reports.PlanReports
                     , new object[,] {
                         { "Подрядчик"
                             , worksWaitCost.Where(f=>f.work.RefWorkId==RefWork.Бурение && f.work.ContractorName!=null)
-                                .Select(f=>f.work.ContractorName).Union(wells.Where(f=>!f.DrillCompanyName.IsNullOrEmpty()).Select(f=>f.DrillCompanyName)).Distinct().FirstOrDefault()
+                                .Select(f=>f.work.ContractorName).Union(wells.Where(f=>!string.IsNullOrEmpty(f.DrillCompanyName)).Select(f=>f.DrillCompanyName)).Distinct().FirstOrDefault()
                         }
                     });
                 SetExcelValues(GetWorksheet(sheetNum), $"D{currentRowOnSheet + 1}:E{currentRowOnSheet + 1}"
                     , new object[,] {
                         { "БУ"
                             , worksWaitCost.Where(g=> RefWork.RigWorks.Contains(g.work.RefWorkId.Value)).Select(f=>f.work.RigName)
-                                .Union(wells.Where(f=>!f.DrillRig.IsNullOrEmpty()).Select(f=>f.DrillRig)).FirstOrDefault()
+                                .Union(wells.Where(f=>!string.IsNullOrEmpty(f.DrillRig)).Select(f=>f.DrillRig)).FirstOrDefault()
                         }
                     });
                 SetExcelValues(GetWorksheet(sheetNum), $"D{currentRowOnSheet + 2}:E{currentRowOnSheet + 2}"
                     , new object[,] {
                         { "бур. бригада"
-                            , worksWaitCost.Where(f=>f.work.RefWorkId==RefWork.Бурение && !f.work.BrigadeName.IsNullOrEmpty()).Select(f=>f.work.BrigadeName)
-                            .Union(wells.Where(f=>!f.DrillBrigade.IsNullOrEmpty()).Select(f=>f.DrillBrigade)).FirstOrDefault()??"(нет информации)"
+                            , worksWaitCost.Where(f=>f.work.RefWorkId==RefWork.Бурение && !string.IsNullOrEmpty(f.work.BrigadeName)).Select(f=>f.work.BrigadeName)
+                            .Union(wells.Where(f=>!string.IsNullOrEmpty(f.DrillBrigade)).Select(f=>f.DrillBrigade)).FirstOrDefault()??"(нет информации)"
                         }
                     });
                 // The first group's rows start one row above where the group's own info rows were

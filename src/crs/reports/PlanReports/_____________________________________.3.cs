@@ -3,18 +3,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using crs.ModelHelpers;
-using crs.Procs;
 using Crs.Db;
 using crs.model;
 using crs.Api;
-using crs.reports.ExcelReportParams;
 using crs.Helpers;
 using crs.model.Reports;
 using DrillProject.Common.Helper;
 using DrillProject.Data.Reference;
 using DrillProject.Data.Setting;
-using DrillProject.Obj.Reports;
 
 #endregion
 
@@ -22,8 +18,6 @@ namespace crs.reports.PlanReports
 {
     internal sealed partial class СравнениеГрафиковСтроительстваСкважин : CrsExcelReportBuilderBase
     {
-        private Dictionary<Guid, SettingGraphicParam> _settingGraphicParam;
-        private List<SettingWorkColor> _settingsWorkColors;
 
 
 

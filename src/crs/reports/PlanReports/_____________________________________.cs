@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using crs.entity;
 using crs.model.Reports;
 using DrillProject.Chart;
 using DrillProject.Data;
 using DrillProject.Data.Setting;
-using DrillProject.Data.Settings;
 using PetroViser.Well.Path;
 
 namespace crs.reports.PlanReports

@@ -2,19 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DrillProject.Data.Reference;
-using Qualara.Db;
-using qualara.Helpers;
-using qualara.Api;
+using Crs.Db;
+using crs.Helpers;
+using crs.Api;
 using DrillProject.Common.Helper;
 using DrillProject.Data.Setting;
-using static qualara.Api.PlanWellInfo;
+using static crs.Api.PlanWellInfo;
 
-namespace qualara.reports.PlanReports
+namespace crs.reports.PlanReports
 {
-    internal sealed partial class ГрафСтрваСкважинЭб : QualaraExcelReportBuilderBase
+    internal sealed partial class ГрафСтрваСкважинЭб : CrsExcelReportBuilderBase
     {
-        private Dictionary<Guid, SettingGraphicParam> _settingGraphicParam;
-        private List<SettingWorkColor> _settingsWorkColors;
 
         /// <summary>
         /// Отрисовать легенду

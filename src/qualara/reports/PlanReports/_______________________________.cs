@@ -1,12 +1,11 @@
 using System;
 using System.Linq;
-using qualara.model.Reports;
-using qualara.reports.Model;
-using qualara.Api;
+using crs.model.Reports;
+using crs.Api;
 
-namespace qualara.reports.PlanReports
+namespace crs.reports.PlanReports
 {
-    internal sealed partial class ОперативныйГрафикБуренияСкважин : QualaraExcelReportBuilderBase
+    internal sealed partial class ОперативныйГрафикБуренияСкважин : CrsExcelReportBuilderBase
     {
         /// <summary>
         /// Fills sheet 4 with business-plan vs current-plan figures per month. In each 2x12 block,
