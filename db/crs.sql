@@ -55,6 +55,10 @@ CREATE TABLE IF NOT EXISTS "CRS_smb_well" (
 	"timeCreation" timestamp NOT NULL DEFAULT now(), "timeEditing" timestamp NOT NULL DEFAULT now(), "creatorName" text, "editorName" text,
 	"dzoShortName" text, "uidSmbLocality" uuid, "dataVvodaVOsnovnyeFondy" timestamp,
 	"dn7CodeActual" integer, "uidDrillCompany" uuid, "drillCompany" text,
-	"offsetActual" double precision, "pilotCount" integer
+	"offsetActual" double precision, "pilotCount" integer,
+	"verticalDepthActual" double precision, "hLen1" double precision, "hLen2" double precision, "hLen3" double precision,
+	"uidDrillRig" uuid, "isInCluster" boolean NOT NULL DEFAULT false
 );
-CREATE TABLE IF NOT EXISTS "CRS_smb_well_stage" ("dbid" uuid PRIMARY KEY, "uidSmbGtm" uuid NOT NULL);
+CREATE TABLE IF NOT EXISTS "CRS_smb_well_stage" ("dbid" uuid PRIMARY KEY, "uidSmbGtm" uuid NOT NULL,
+	"uidStageKind" uuid NOT NULL DEFAULT '00000000-0000-0000-0000-000000000000', "uidCementContractor" uuid, "cementContractorName" text,
+	"casingDiameterActual" double precision, "casingShoeDepthActual" double precision);

@@ -38,7 +38,13 @@ CREATE TABLE IF NOT EXISTS "CRS_SapTransaction" (
 	"ChargeDate" timestamp NULL,
 	"ActDate" timestamp NULL,
 	"DocumentDate" timestamp NULL,
-	"DeliveryDate" timestamp NULL
+	"DeliveryDate" timestamp NULL,
+	"DzoName" text NULL,
+	"EkubrdService" text NULL,
+	"ChargeDocumentMark" text NULL,
+	"uidSmbGtm" uuid NULL,
+	"IsExcludedSpp" boolean NOT NULL DEFAULT false,
+	"DrillType" integer NOT NULL DEFAULT 0
 );
 CREATE INDEX IF NOT EXISTS "CRS_SapTransaction_WorkBreakdownStructure" ON "CRS_SapTransaction" ("WorkBreakdownStructure");
 CREATE INDEX IF NOT EXISTS "CRS_SapTransaction_Contractor" ON "CRS_SapTransaction" ("Contractor");

@@ -156,7 +156,7 @@ CREATE TABLE IF NOT EXISTS "wsr_drill_base_work" (
 CREATE TABLE IF NOT EXISTS "REF_action_specific" ("dbid" uuid PRIMARY KEY, "uidAction" uuid NOT NULL, "uidDetail" uuid);
 CREATE TABLE IF NOT EXISTS "wsr_drill_time_balance" ("dbid" uuid PRIMARY KEY, "uidDrillBaseWork" uuid NOT NULL, "uidActionSpecific" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_trajectory_point" ("dbid" uuid PRIMARY KEY, "azimuth" double precision, "zenith" double precision, "depth" double precision);
-CREATE TABLE IF NOT EXISTS "wsr_equipment" ("dbid" uuid PRIMARY KEY, "uidClass" uuid NOT NULL);
+CREATE TABLE IF NOT EXISTS "wsr_equipment" ("dbid" uuid PRIMARY KEY, "uidClass" uuid NOT NULL, "name" text);
 CREATE TABLE IF NOT EXISTS "wsr_equipment_work" ("dbid" uuid PRIMARY KEY, "uidWellPhase" uuid NOT NULL, "uidEquipment" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_bha_component" ("dbid" uuid PRIMARY KEY, "uidEquipmentWork" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_bha_element" ("dbid" uuid PRIMARY KEY, "uidBhaComponent" uuid NOT NULL);

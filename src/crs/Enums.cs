@@ -55,6 +55,12 @@ namespace crs
 		P_Drill_V,
 		P_Drill_N,
 		P_Gst,
+		/// <summary>Бурение шло в периоде (CrsReportBase.GetGtmIds).</summary>
+		Drilling,
+		/// <summary>Бурение закончено до конца периода.</summary>
+		Success,
+		/// <summary>Бурение закончено в периоде (законченные бурением скважины).</summary>
+		Production,
 	}
 
 	/// <summary>

@@ -79,6 +79,13 @@ namespace Crs.Db
 		/// <summary>Смещение забоя, м.</summary>
 		[Column] public double? offsetActual { get; set; }
 		[Column] public int? pilotCount { get; set; }
+		/// <summary>Вертикальная глубина, м; длины горизонтальных участков, м; буровая установка (REF_v_drill_rig); скважина в кусте.</summary>
+		[Column] public double? verticalDepthActual { get; set; }
+		[Column] public double? hLen1 { get; set; }
+		[Column] public double? hLen2 { get; set; }
+		[Column] public double? hLen3 { get; set; }
+		[Column] public Guid? uidDrillRig { get; set; }
+		[Column] public bool isInCluster { get; set; }
 	}
 
 
@@ -88,5 +95,11 @@ namespace Crs.Db
 	{
 		[PrimaryKey, Column] public Guid dbid { get; set; }
 		[Column] public Guid uidSmbGtm { get; set; }
+		/// <summary>Вид этапа (Crs.Db.Integration.Smb.ref_stage_kind), цементировавший колонну подрядчик, диаметр колонны и глубина башмака, м.</summary>
+		[Column] public Guid uidStageKind { get; set; }
+		[Column] public Guid? uidCementContractor { get; set; }
+		[Column] public string cementContractorName { get; set; }
+		[Column] public double? casingDiameterActual { get; set; }
+		[Column] public double? casingShoeDepthActual { get; set; }
 	}
 }

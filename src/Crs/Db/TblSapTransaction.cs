@@ -29,5 +29,15 @@ namespace Crs.Db
 		[Column] public DateTime? ActDate { get; set; }
 		[Column] public DateTime? DocumentDate { get; set; }
 		[Column] public DateTime? DeliveryDate { get; set; }
+		/// <summary>
+		/// Название ДО, код услуги ЕКУ БРД, отметка документа начисления (проводка по справке), скважина (ГТМ)
+		/// и вид бурения (crs.DrillTypeEnum) проводки, как их определила загрузка САП; элемент СПП исключен из обработки.
+		/// </summary>
+		[Column] public string DzoName { get; set; }
+		[Column] public string EkubrdService { get; set; }
+		[Column] public string ChargeDocumentMark { get; set; }
+		[Column] public Guid? uidSmbGtm { get; set; }
+		[Column] public bool IsExcludedSpp { get; set; }
+		[Column] public int DrillType { get; set; }
 	}
 }

@@ -9,6 +9,7 @@ namespace Crs.Db
 	{
 		[PrimaryKey, Column] public Guid dbid { get; set; }
 		[Column] public Guid uidClass { get; set; }
+		[Column] public string name { get; set; }
 	}
 
 	/// <summary>Работа оборудования на фазе скважины.</summary>

@@ -29,5 +29,10 @@ namespace crs.Api
 		public string PlanTypeName { get; set; }
 		public Parameter[] ParsByMonth { get; set; }
 		public Parameter[] ParsByQuarter { get; set; }
+		/// <summary>ДО плана (строкой), вид и состояние плана, название для журнала.</summary>
+		public string PlanDzoId { get; set; }
+		public crs.DrillPlan.DrillPlanType PlanTypeId { get; set; }
+		public crs.DrillPlan.DrillPlanStatus PlanStatus { get; set; }
+		public string PlanName { get; set; }
 	}
 }

@@ -5,7 +5,7 @@ using System.Linq;
 namespace crs.Helpers
 {
 	/// <summary>Соответствие организаций СМБ и балансовых единиц (кодов ДО) САП (таблица CRS_SapBe).</summary>
-	public static class CrsIntegrationHelper
+	public static partial class CrsIntegrationHelper
 	{
 		private static readonly TimeSpan MapLifetime = TimeSpan.FromMinutes(5);
 		private static readonly object MapLock = new object();

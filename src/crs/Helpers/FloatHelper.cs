@@ -11,5 +11,11 @@ namespace crs.Helpers
 		{
 			return Math.Abs(value) < Epsilon;
 		}
+
+		/// <summary>Округление до digits знаков, половина - от нуля.</summary>
+		public static double Round(double value, int digits)
+		{
+			return Math.Round(value, digits, MidpointRounding.AwayFromZero);
+		}
 	}
 }

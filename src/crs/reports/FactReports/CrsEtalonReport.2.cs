@@ -6,12 +6,8 @@ using System.ComponentModel.DataAnnotations;
 using System.IO;
 using System.Linq;
 using crs.Api;
-using crs.Api.Helpers;
-using crs.Api.ParameterOut;
-using crs.BusinessLogic.Task;
-using crs.Exceptions;
+using static crs.Api.ParameterOut;
 using crs.Helpers;
-using crs.Reports;
 using Crs.Db;
 using Crs.Db.Integration.Smb;
 using crs.model.Reports;
@@ -21,7 +17,7 @@ using OfficeOpenXml;
 using OfficeOpenXml.Style;
 using OfficeOpenXml.Style.XmlAccess;
 using OfficeOpenXml.Table;
-using File = Crs.Db.File;
+using DataType = System.ComponentModel.DataAnnotations.DataType;
 
 #endregion
 
@@ -45,7 +41,7 @@ namespace crs.reports.FactReports
             // Enum order defines the column order: the first member is column 1. Cells are later
             // addressed by casting a member to int, so each member's numeric value must equal its
             // position.
-            var columns = Enum.GetValues(typeof(CrsEtalonReportColumn)).Cast<CrsEtalonReportColumn>().ToArray();
+            var columns = Enum.GetValues(typeof(CrsEtalonReportColumn)).Cast<CrsEtalonReportColumn>().Distinct().ToArray();
             var idx = 1;
             foreach (var column in columns)
             {
@@ -118,14 +114,14 @@ namespace crs.reports.FactReports
                     .ToLookup(f => f.uidSmbGtm);
 
                 var stageContractorMap = 
-                    ctx.GetTable<CRS_smb_well_stage>().Where(f => uidGtms.Contains(f.uidSmbWell))
+                    ctx.GetTable<CRS_smb_well_stage>().Where(f => uidGtms.Contains(f.uidSmbGtm))
                         .Select(f => new {
-                            f.uidSmbWell,
+                            f.uidSmbGtm,
                             f.uidStageKind,
                             f.uidCementContractor,
                             contractorName = f.cementContractorName,
                         })
-                    .ToLookup(f => f.uidSmbWell);
+                    .ToLookup(f => f.uidSmbGtm);
 
                 var spp = CrsDataHelper.GetSmbWell2SppLookup(ctx, Identity);
 
@@ -133,7 +129,7 @@ namespace crs.reports.FactReports
                     .ToLookup(f => f.UidGtm, f => f.TimeBegin);
 
                 var t1 = tp;
-                var t2 = t1;
+                var t2 = nextTp;
 
                 // Named styles are shared by the whole workbook, so each one is created only if it
                 // is absent. Creating a style with a name that already exists would clash.

@@ -7,14 +7,11 @@ namespace crs.reports.FactReports
 	using System.Linq;
 	using System.Linq.Expressions;
 	using Api;
-	using Api.ParameterOut;
-	using Crs.Api.v2.ParameterIn;
-	using Crs.Api.v2.ParameterOut;
+	using static crs.Api.ParameterOut;
 	using Crs.Db;
 	using Crs.Db.Integration.Smb;
 	using crs.Helpers;
 	using DrillProject.Common;
-	using DrillProject.Excel;
 	using LinqToDB;
 	using LinqToDB.Data;
 	using model.Reports;
@@ -23,10 +20,9 @@ namespace crs.reports.FactReports
 	using NPOI.SS.UserModel;
 	using OfficeOpenXml;
 	using OfficeOpenXml.Style;
-	using Reports;
 	using System.Data;
 	using System.Data.SqlClient;
-	using Server;
+	using DataType = System.ComponentModel.DataAnnotations.DataType;
 
 	partial class CrsEtalonReport : CrsReportBase
 	{

@@ -1,7 +1,7 @@
 using crs.Api;
 using crs.DrillPlan;
 using crs.Helpers;
-using crs.Reports;
+using crs.model.Reports;
 using Crs.Db;
 using Crs.Db.Integration.Smb;
 using DrillProject.Common.Helper;
@@ -21,7 +21,7 @@ namespace crs.reports.FactReports
         {
             var plans = CrsPlanHelperEx.GetDrillPlans(ctx, Identity)
                 .Where(f => f.PlanTypeId == DrillPlanType.AnnualDistribution)
-                .Where(f => f.PlanStatus == DrillPlanStatusEnum.Approved)
+                .Where(f => f.PlanStatus == DrillPlanStatus.Approved)
                 .Where(f => MathHelper.InRange(f.PlanYear, tMinInclusive.Year, tMaxExclusive.Year))
                 .Distinct(f => new { f.DzoShortName, f.PlanDrillType })
                 .ToArray();

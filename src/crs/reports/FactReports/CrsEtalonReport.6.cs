@@ -1,15 +1,8 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using crs.API;
-using crs.API.Controllers;
-using crs.Api.DatabaseConnection;
 using static crs.Api.WellInfo;
-using crs.APIv2.Helpers;
 using crs.Helpers;
-using crs.Reports;
-using crs.Services;
 using crs.model;
-using crs.model.Plan;
 using crs.model.Reports;
 using Newtonsoft.Json;
 using NLog;
@@ -19,13 +12,12 @@ namespace crs.reports.FactReports
     /// <summary>
     /// 5934e40b-d335-43ed-99a7-5f698b426efb
     /// </summary>
-    [ReportGuid("5934E40B-D335-43ED-99A7-5F698B426EFB")]
     internal partial class CrsEtalonReport : CrsReportBase
     {
         /// <summary>
         /// Columns of this report, each with a display name and, for most, a data type. The numbers
-        /// run from 1 to 72 with no gaps or repeats, so a new column should take 73, and existing
-        /// numbers should not be reused or shifted.
+        /// run from 1 to 72 with no gaps (the synonyms at the end name columns already here), so a
+        /// new column should take 73, and existing numbers should not be reused or shifted.
         /// </summary>
         private enum CrsEtalonReportColumn
         {
@@ -263,6 +255,36 @@ namespace crs.reports.FactReports
             Бурилась = 71,
             [Display(Name = "В освоении")]
             ВОсвоении = 72,
+
+            /// <summary>
+            /// The names the month-by-month sheet writes under: synonyms of the columns above (the
+            /// same numbers), so they add no columns.
+            /// </summary>
+            РотСкв = ЭффективнаяПроходкаКал,
+            РотСкв_Закбур = ЭффективнаяПроходкаПоЗакБурениеСкважинам,
+            РотСкнСовм = ОбщаяПроходкаКал,
+            РотСкнСовм_Закбур = ОбщаяПроходкаПоЗакБурениеСкважинам,
+            ВремяРотСкв = ТОбщееКал,
+            Нпв = ТНпвКал,
+            ДоляНпвВремениРбскв = НпвPc,
+            ВремяРотСкв_Закбур = ТОбщееПоЗакБурениеСкважинам,
+            Нпв_Закбур = ТНпвПоЗакБурениеСкважинам,
+            ДоляНпвВремениРбсквЗакбур = НпвPcОбщее,
+            УдельныйРасходНпвМ = СкоростьБуренияКал,
+            УдельныйРасходНпвМЗакбур = СкоростьБуренияПоЗакБурениеСкважинам,
+            Скоростьбурения = КоммерчСкоростьКал,
+            СкоростьбурстьЗакбур = КоммерчСкоростьПоЗакБурениеСкважинам,
+            СапВсего = СтоимостьСкважины,
+            СапРасшифровка = СтоимостьСкважиныСтатьи,
+            СапВсегоЗакбур = СтоимостьСкважиныОбщая,
+            СапРасшифЗакбур = СтоимостьСкважиныОбщаяСтатьи,
+            Спп = SppIds,
+            Нрв = КолВоАварийЗаПериод,
+            Нрв_Закбур = КолВоАварийЗаОбщее,
+            ВремяЗадв2 = ТОсвоениеКал,
+            ВремяЗадв1 = ТОсвоениеОбщее,
+            КолонкаПробитаЭкс = Бурилась,
+            Задвоений1 = ВОсвоении,
         }
     }
 }

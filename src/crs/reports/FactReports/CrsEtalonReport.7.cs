@@ -1,16 +1,8 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using crs.Exports;
-using crs.Extentions;
-using crs.Logger;
-using crs.Model.Reports;
-using crs.model.Reports.Reporting;
-using crs.model.Reports.Service;
-using crs.Reports;
-using crs.Service;
+using crs.model.Reports;
 using DocumentFormat.OpenXml.Drawing.ChartDrawing;
 using NLog;
-using Workaround;
 
 namespace crs.reports.FactReports
 {

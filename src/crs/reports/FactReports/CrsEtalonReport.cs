@@ -1,12 +1,8 @@
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using crs.Entities;
 using crs.Helpers;
 using crs.model.Reports;
-using crs.Operations.DrillPeriods;
-using crs.Operations.DrillPeriods.Wellbore;
-using crs.Reports;
 using Crs.Db;
 using LinqToDB;
 using LinqToDB.Linq;
@@ -27,8 +23,9 @@ namespace crs.reports.FactReports
             using (var package = new ExcelPackage())
             {
                 // The three sheets query the wellsite database over the whole date range, so the
-                // timeout is raised fivefold from whatever the context was created with.
-                ctx.CommandTimeout *= 5;
+                // timeout is raised fivefold from whatever the context was created with (linq2db 6
+                // keeps -1 until one is set: the provider's default, 30 s for Npgsql).
+                ctx.CommandTimeout = (ctx.CommandTimeout < 0 ? 30 : ctx.CommandTimeout) * 5;
                 var workbook = package.Workbook;
                
                 // Sheets are added in call order, which fixes their tab order in the workbook:

@@ -2,7 +2,6 @@ using crs.Api;
 using Crs.Db;
 using Crs.Db.Integration.Smb;
 using crs.Helpers;
-using crs.Reports;
 using crs.model.Reports;
 using LinqToDB;
 using NPOI.HSSF.UserModel;
@@ -136,14 +135,14 @@ namespace crs.reports.FactReports
                     contractorName = f.contractorShortName ?? f.contractorName,
                 })
                 .ToLookup(f => f.uidSmbGtm);
-            var stgs = ctx.GetTable<CRS_smb_well_stage>().Where(f => uidGtms.Contains(f.uidSmbWell))
+            var stgs = ctx.GetTable<CRS_smb_well_stage>().Where(f => uidGtms.Contains(f.uidSmbGtm))
                 .Select(f => new
                 {
-                    f.uidSmbWell,
+                    f.uidSmbGtm,
                     f.uidStageKind,
                     contractorName = f.cementContractorName,
                 })
-                .ToLookup(f => f.uidSmbWell);
+                .ToLookup(f => f.uidSmbGtm);
 
             var columnHeaderRow = sheet.CreateRow(0);
             var columnNameRow = sheet.CreateRow(1);
@@ -253,7 +252,7 @@ namespace crs.reports.FactReports
                     }
                     dataRow.CreateCellWithStyle((int)JalbetixReportColumn.ДатаНачалаБурения, dtStyle).SetCellValue(well.DrillBegin.Value);
                     dataRow.CreateCellWithStyle((int)JalbetixReportColumn.ДатаОкончанияБурения, dtStyle).SetCellValue(well.DrillEnd.Value);
-                    dataRow.CreateCell((int)JalbetixReportColumn.ПробуренныйЗабой).SetCellValue(well.MeasuredDepth);
+                    dataRow.CreateCell((int)JalbetixReportColumn.ПробуренныйЗабой).SetCellValue(well.MeasuredDepth.GetValueOrDefault());
                     
                     {
                         var lineMap = new Dictionary<JalbetixReportColumn, Guid[]>

@@ -7,9 +7,8 @@ using System.Security.Principal;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
 using crs.model.Reports;
-using crs.Api.ParameterOut;
+using static crs.Api.ParameterOut;
 using Crs.Db;
-using crs.Reports;
 using LinqToDB;
 using LinqToDB.Data;
 using NLog;
@@ -34,7 +33,7 @@ namespace crs.reports.FactReports
                 #region вспомогательные функции и данные
                 // Only the next-period function is used here. It steps a date forward by one
                 // month.
-                CrsAnaliticHelperEx.GetPeriodFunctions(PeriodGroupModeEnum.Monthly, out _, out _, out var nextPeriod);
+                CrsAnaliticHelperEx.GetPeriodFunctions(PeriodGroupModeEnum.Month, out _, out _, out var nextPeriod);
 
                 // This builds one date per month from DtMinInclusive up to but not including
                 // DtMaxExclusive. Distinct keeps the first date seen for each year and month. For

@@ -1,9 +1,7 @@
 using Crs.Db;
-using Crs.Db.Dss;
 using Crs.Db.Integration.Smb;
 using crs.Helpers;
 using crs.model.Reports;
-using crs.Reports;
 using Newtonsoft.Json;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
@@ -16,8 +14,6 @@ using System.Globalization;
 using System.Linq;
 using NLog;
 using System.ComponentModel.DataAnnotations;
-using Crs.Helpers.Cache;
-using Crs.Helpers.Bpm;
 
 namespace crs.reports.FactReports
 {
