@@ -56,6 +56,10 @@ CREATE TABLE IF NOT EXISTS "CRS_smb_well" (
 	"dzoShortName" text, "uidSmbLocality" uuid, "dataVvodaVOsnovnyeFondy" timestamp,
 	"dn7CodeActual" integer, "uidDrillCompany" uuid, "drillCompany" text,
 	"offsetActual" double precision, "pilotCount" integer,
-	"exploitationEndActual" timestamp, "uidGeoTarget" integer
+	"exploitationEndActual" timestamp, "uidGeoTarget" integer,
+	"verticalDepthActual" double precision, "hLen1" double precision, "hLen2" double precision, "hLen3" double precision,
+	"uidDrillRig" uuid, "isInCluster" boolean NOT NULL DEFAULT false
 );
-CREATE TABLE IF NOT EXISTS "CRS_smb_well_stage" ("dbid" uuid PRIMARY KEY, "uidSmbGtm" uuid NOT NULL, "uidCasingKind" uuid, "casingDiameterActual" double precision);
+CREATE TABLE IF NOT EXISTS "CRS_smb_well_stage" ("dbid" uuid PRIMARY KEY, "uidSmbGtm" uuid NOT NULL, "uidCasingKind" uuid, "casingDiameterActual" double precision,
+	"uidStageKind" uuid NOT NULL DEFAULT '00000000-0000-0000-0000-000000000000', "uidCementContractor" uuid, "cementContractorName" text,
+	"casingShoeDepthActual" double precision);

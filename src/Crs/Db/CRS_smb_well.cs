@@ -81,6 +81,13 @@ namespace Crs.Db
 		[Column] public int? pilotCount { get; set; }
 		[Column] public DateTime? exploitationEndActual { get; set; }
 		[Column] public int? uidGeoTarget { get; set; }
+		/// <summary>Вертикальная глубина, м; длины горизонтальных участков, м; буровая установка (REF_v_drill_rig); скважина в кусте.</summary>
+		[Column] public double? verticalDepthActual { get; set; }
+		[Column] public double? hLen1 { get; set; }
+		[Column] public double? hLen2 { get; set; }
+		[Column] public double? hLen3 { get; set; }
+		[Column] public Guid? uidDrillRig { get; set; }
+		[Column] public bool isInCluster { get; set; }
 	}
 
 
@@ -92,5 +99,10 @@ namespace Crs.Db
 		[Column] public Guid uidSmbGtm { get; set; }
 		[Column] public Guid? uidCasingKind { get; set; }
 		[Column] public double? casingDiameterActual { get; set; }
+		/// <summary>Вид этапа (Crs.Db.Integration.Smb.ref_stage_kind), цементировавший колонну подрядчик, диаметр колонны и глубина башмака, м.</summary>
+		[Column] public Guid uidStageKind { get; set; }
+		[Column] public Guid? uidCementContractor { get; set; }
+		[Column] public string cementContractorName { get; set; }
+		[Column] public double? casingShoeDepthActual { get; set; }
 	}
 }

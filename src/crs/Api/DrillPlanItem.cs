@@ -34,5 +34,7 @@ namespace crs.Api
 		public crs.DrillPlan.DrillPlanType PlanTypeId { get; set; }
 		public crs.DrillPlan.DrillPlanKind Kind { get; set; }
 		public DateTime? HeadApprovalDate { get; set; }
+		public crs.DrillPlan.DrillPlanStatus PlanStatus { get; set; }
+		public string PlanName { get; set; }
 	}
 }
