@@ -55,6 +55,16 @@ CREATE TABLE IF NOT EXISTS "CRS_smb_well" (
 	"timeCreation" timestamp NOT NULL DEFAULT now(), "timeEditing" timestamp NOT NULL DEFAULT now(), "creatorName" text, "editorName" text,
 	"dzoShortName" text, "uidSmbLocality" uuid, "dataVvodaVOsnovnyeFondy" timestamp,
 	"dn7CodeActual" integer, "uidDrillCompany" uuid, "drillCompany" text,
-	"offsetActual" double precision, "pilotCount" integer
+	"offsetActual" double precision, "pilotCount" integer,
+	"isEnergyStandalone" boolean NOT NULL DEFAULT false, "isRoadStandalone" boolean NOT NULL DEFAULT false,
+	"pilotEliminatedByGeoReason" integer, "wellboreCount" integer, "isMultiBottomHoles" boolean NOT NULL DEFAULT false,
+	"hLen1" double precision, "hLen2" double precision, "hLen3" double precision, "verticalDepthActual" double precision,
+	"mudCompany" text, "nnbCompany" text,
+	"vmrMobilizationCountActual" integer, "vmrPereezdCountActual" integer, "vmrPeredvizkiCountActual" integer,
+	"vmrMontageCountActual" integer, "vmrPrimaryMontageCountActual" integer, "vmrDemontageCountActual" integer,
+	"isAmbarDrilling" boolean, "dataSdachiActual" timestamp
 );
-CREATE TABLE IF NOT EXISTS "CRS_smb_well_stage" ("dbid" uuid PRIMARY KEY, "uidSmbGtm" uuid NOT NULL);
+CREATE TABLE IF NOT EXISTS "CRS_smb_well_stage" ("dbid" uuid PRIMARY KEY, "uidSmbGtm" uuid NOT NULL,
+	"uidSmbWell" uuid NOT NULL DEFAULT '00000000-0000-0000-0000-000000000000', "uidStageKind" uuid NOT NULL DEFAULT '00000000-0000-0000-0000-000000000000',
+	"casingShoeDepthActual" double precision, "mdTopActual" double precision, "casingDiameterActual" double precision,
+	"stageTimeBegin" timestamp, "stageTimeEnd" timestamp, "opsTimeBegin" timestamp, "opsTimeEnd" timestamp);

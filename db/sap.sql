@@ -46,7 +46,8 @@ CREATE INDEX IF NOT EXISTS "CRS_SapTransaction_Contractor" ON "CRS_SapTransactio
 CREATE TABLE IF NOT EXISTS "CRS_sap_spp" (
 	"dbid" uuid PRIMARY KEY,
 	"uidSmbGtm" uuid NULL,
-	"uidSpp" text NULL
+	"uidSpp" text NULL,
+	"designSolution" text NULL
 );
 CREATE INDEX IF NOT EXISTS "CRS_sap_spp_uidSpp" ON "CRS_sap_spp" ("uidSpp");
 

@@ -148,7 +148,8 @@ CREATE TABLE IF NOT EXISTS "wsr_drill_stage" ("dbid" uuid PRIMARY KEY, "uidStage
 CREATE TABLE IF NOT EXISTS "wsr_drill_stage_fact" ("dbid" uuid PRIMARY KEY, "uidDrillStage" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_drill_activity" ("dbid" uuid PRIMARY KEY, "uidActivity" uuid NOT NULL, "uidDrillStageFact" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_welltrack" ("dbid" uuid PRIMARY KEY, "uidKind" uuid NOT NULL);
-CREATE TABLE IF NOT EXISTS "wsr_wellbore" ("dbid" uuid PRIMARY KEY, "uidWelltrack" uuid NOT NULL, "uidLiquidationReason" uuid);
+CREATE TABLE IF NOT EXISTS "wsr_wellbore" ("dbid" uuid PRIMARY KEY, "uidWelltrack" uuid NOT NULL, "uidLiquidationReason" uuid,
+	"uidWell" uuid NOT NULL DEFAULT '00000000-0000-0000-0000-000000000000');
 CREATE TABLE IF NOT EXISTS "wsr_drill_base_work" (
 	"dbid" uuid PRIMARY KEY, "uidDrillActivity" uuid NOT NULL, "uidWellbore" uuid NOT NULL,
 	"penetration" real, "mdStart" double precision, "mdFinal" double precision
@@ -156,7 +157,7 @@ CREATE TABLE IF NOT EXISTS "wsr_drill_base_work" (
 CREATE TABLE IF NOT EXISTS "REF_action_specific" ("dbid" uuid PRIMARY KEY, "uidAction" uuid NOT NULL, "uidDetail" uuid);
 CREATE TABLE IF NOT EXISTS "wsr_drill_time_balance" ("dbid" uuid PRIMARY KEY, "uidDrillBaseWork" uuid NOT NULL, "uidActionSpecific" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_trajectory_point" ("dbid" uuid PRIMARY KEY, "azimuth" double precision, "zenith" double precision, "depth" double precision);
-CREATE TABLE IF NOT EXISTS "wsr_equipment" ("dbid" uuid PRIMARY KEY, "uidClass" uuid NOT NULL);
+CREATE TABLE IF NOT EXISTS "wsr_equipment" ("dbid" uuid PRIMARY KEY, "uidClass" uuid NOT NULL, "name" text);
 CREATE TABLE IF NOT EXISTS "wsr_equipment_work" ("dbid" uuid PRIMARY KEY, "uidWellPhase" uuid NOT NULL, "uidEquipment" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_bha_component" ("dbid" uuid PRIMARY KEY, "uidEquipmentWork" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_bha_element" ("dbid" uuid PRIMARY KEY, "uidBhaComponent" uuid NOT NULL);

@@ -11,5 +11,11 @@ namespace CodeJam.Strings
 		{
 			return string.Join(separator, values);
 		}
+
+		/// <summary>True for null or an empty string.</summary>
+		public static bool IsNullOrEmpty(this string str)
+		{
+			return string.IsNullOrEmpty(str);
+		}
 	}
 }

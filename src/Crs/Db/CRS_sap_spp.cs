@@ -11,5 +11,7 @@ namespace Crs.Db
 		[Column] public Guid? uidSmbGtm { get; set; }
 		/// <summary>Код элемента СПП (TblSapTransaction.WorkBreakdownStructure).</summary>
 		[Column] public string uidSpp { get; set; }
+		/// <summary>Проектное решение о сопоставлении элемента СПП скважине.</summary>
+		[Column] public string designSolution { get; set; }
 	}
 }

@@ -79,6 +79,33 @@ namespace Crs.Db
 		/// <summary>Смещение забоя, м.</summary>
 		[Column] public double? offsetActual { get; set; }
 		[Column] public int? pilotCount { get; set; }
+		/// <summary>Автономность по энергоснабжению и по дорогам.</summary>
+		[Column] public bool isEnergyStandalone { get; set; }
+		[Column] public bool isRoadStandalone { get; set; }
+		/// <summary>Пилотные стволы, ликвидированные по геологическим причинам; всего стволов.</summary>
+		[Column] public int? pilotEliminatedByGeoReason { get; set; }
+		[Column] public int? wellboreCount { get; set; }
+		/// <summary>Многоствольная скважина (МСС).</summary>
+		[Column] public bool isMultiBottomHoles { get; set; }
+		/// <summary>Длины горизонтальных участков стволов, м.</summary>
+		[Column] public double? hLen1 { get; set; }
+		[Column] public double? hLen2 { get; set; }
+		[Column] public double? hLen3 { get; set; }
+		[Column] public double? verticalDepthActual { get; set; }
+		/// <summary>Подрядчики по буровым растворам и по ННБ.</summary>
+		[Column] public string mudCompany { get; set; }
+		[Column] public string nnbCompany { get; set; }
+		/// <summary>Число мобилизаций, переездов, передвижек, монтажей, первичных монтажей и демонтажей БУ.</summary>
+		[Column] public int? vmrMobilizationCountActual { get; set; }
+		[Column] public int? vmrPereezdCountActual { get; set; }
+		[Column] public int? vmrPeredvizkiCountActual { get; set; }
+		[Column] public int? vmrMontageCountActual { get; set; }
+		[Column] public int? vmrPrimaryMontageCountActual { get; set; }
+		[Column] public int? vmrDemontageCountActual { get; set; }
+		/// <summary>Амбарное бурение (null - не указано).</summary>
+		[Column] public bool? isAmbarDrilling { get; set; }
+		/// <summary>Дата сдачи скважины.</summary>
+		[Column] public DateTime? dataSdachiActual { get; set; }
 	}
 
 
@@ -88,5 +115,17 @@ namespace Crs.Db
 	{
 		[PrimaryKey, Column] public Guid dbid { get; set; }
 		[Column] public Guid uidSmbGtm { get; set; }
+		/// <summary>Скважина СМБ этапа и вид этапа (обсадная колонна).</summary>
+		[Column] public Guid uidSmbWell { get; set; }
+		[Column] public Guid uidStageKind { get; set; }
+		/// <summary>Глубина башмака, кровля и диаметр колонны (м).</summary>
+		[Column] public double? casingShoeDepthActual { get; set; }
+		[Column] public double? mdTopActual { get; set; }
+		[Column] public double? casingDiameterActual { get; set; }
+		/// <summary>Сроки этапа и его операций.</summary>
+		[Column] public DateTime? stageTimeBegin { get; set; }
+		[Column] public DateTime? stageTimeEnd { get; set; }
+		[Column] public DateTime? opsTimeBegin { get; set; }
+		[Column] public DateTime? opsTimeEnd { get; set; }
 	}
 }

@@ -16,6 +16,7 @@ namespace Crs.Db
 	public static class REF_wellbore_kind
 	{
 		public static readonly Guid ПИЛОТНЫЙ = new Guid("6C1D2E30-7A4B-4C5D-9E0F-000000000011");
+		public static readonly Guid БОКОВОЙ = new Guid("6C1D2E30-7A4B-4C5D-9E0F-000000000012");
 	}
 
 	/// <summary>Причины ликвидации стволов.</summary>

@@ -74,6 +74,8 @@ namespace Crs.Db
 		[PrimaryKey, Column] public Guid dbid { get; set; }
 		[Column] public Guid uidWelltrack { get; set; }
 		[Column] public Guid? uidLiquidationReason { get; set; }
+		/// <summary>Скважина ствола.</summary>
+		[Column] public Guid uidWell { get; set; }
 
 		[Association(ThisKey = nameof(uidWelltrack), OtherKey = nameof(wsr_welltrack.dbid), CanBeNull = false)]
 		public wsr_welltrack welltrack { get; set; }

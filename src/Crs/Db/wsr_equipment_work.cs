@@ -9,6 +9,8 @@ namespace Crs.Db
 	{
 		[PrimaryKey, Column] public Guid dbid { get; set; }
 		[Column] public Guid uidClass { get; set; }
+		/// <summary>Марка оборудования.</summary>
+		[Column] public string name { get; set; }
 	}
 
 	/// <summary>Работа оборудования на фазе скважины.</summary>

@@ -46,7 +46,7 @@ namespace crs.reports
 						Priority = priority
 					};
 					conditionalFormat.AppendChild(surroundingRule);
-					surroundingRule.AppendChild(new DocumentFormat.OpenXml.Office.Excel.Formula(condition));
+					surroundingRule.AppendChild(new Formula(condition));
 					// New blocks go after the last conditionalFormatting. Otherwise they go after
 					// tableParts, then mergeCells, then sheetData. If none of these exist, the
 					// block is never attached.

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Crs.Db;
-using Crs.Helpers;
+using crs.Helpers;
 using crs.model.Reports;
 
 namespace crs.reports.FactReports

@@ -1,4 +1,3 @@
-using crs.Model;
 using DocumentFormat.OpenXml.Packaging;
 using System;
 using System.Collections.Generic;
@@ -36,7 +35,7 @@ namespace crs.reports.FactReports
             // applied, because their ranges would end above row 11.
             if (rowCount <= 0)
             {
-                builder.RemoveExcelSheets(9);
+                builder.RemoveExcelSheets(new[] { 9 });
                 RemovePrototypeMonthsInAllotments(builder);
                 return;
             }
@@ -105,7 +104,7 @@ namespace crs.reports.FactReports
             {
                 if (builder is CrsOpenXmlExcelHelper)
                 {
-                    if (builder.Workbook.WorkbookPart != null && builder.Workbook.WorkbookPart.WorksheetParts != null)
+                    if (((SpreadsheetDocument)builder.Workbook).WorkbookPart != null && ((SpreadsheetDocument)builder.Workbook).WorkbookPart.WorksheetParts != null)
                     {
                         var sheets = ((SpreadsheetDocument)builder.Workbook).WorkbookPart.Workbook.Sheets;
                         if (sheets != null && sheets.Count() >= 8)
@@ -116,7 +115,7 @@ namespace crs.reports.FactReports
                             var sheet = (DocumentFormat.OpenXml.Spreadsheet.Sheet)sheets.ElementAt(8);
                             if (sheet != null)
                             {
-                                builder.Workbook.WorkbookPart.DeletePart(sheet.Id);
+                                ((SpreadsheetDocument)builder.Workbook).WorkbookPart.DeletePart(sheet.Id);
                                 sheet.Remove();
                             }
                         }
@@ -209,7 +208,7 @@ namespace crs.reports.FactReports
                 }
                 else
                 {
-                    builder.RemoveExcelSheets(9);
+                    builder.RemoveExcelSheets(new[] { 9 });
                 }
             }
 

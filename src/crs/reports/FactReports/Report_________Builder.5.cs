@@ -1,6 +1,6 @@
 using System.Linq;
-using crs.Builders;
 using Crs.Db;
+using crs.Api;
 using crs.Helpers;
 
 namespace crs.reports.FactReports

@@ -5,9 +5,8 @@ using Crs.Db;
 using crs.Helpers;
 using static crs.Api.WellInfo;
 using crs.Api;
-using CrsWellsiteReportHelper;
+using static crs.reports.CrsWellsiteReportHelper;
 using CodeJam.Strings;
-using crs.model.Models;
 
 namespace crs.reports.FactReports
 {

@@ -9,14 +9,9 @@ using DrillProject.Common;
 using NPOI.HSSF.Model;
 using NPOI.HSSF.Record.CF;
 using Crs.Db;
-using tables = crs.reports.Tables.PlanningTable;
-using chart = crs.reports.Chart.Charts;
 using System.Collections.Generic;
 using CodeJam;
-using static crs.reports.Tables.PlanningTable;
-using CodeJam.Extensions;
 using Oracle.ManagedDataAccess.Client;
-using OT = Crs.Db.OilTransaction;
 using Newtonsoft.Json;
 
 namespace crs.reports.FactReports

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Crs.Db;
+using crs.Api;
 using crs.Helpers;
 using FtnDb = Crs.Db.CrsContext;
 
@@ -926,7 +927,7 @@ namespace crs.reports.FactReports
 					
 				// Подготовка площадки
 				var sapPrepEx = sapPrepAlt.ToList();
-				// Site preparation contractors, base index 549, total at 562. The amounts are not
+				// Site preparation contractors, base index 548, total at 562. The amounts are not
 				// removed from sapPrepAlt, which is no longer used afterwards.
 				if (sapPrepEx.Any())
 				{
@@ -935,12 +936,12 @@ namespace crs.reports.FactReports
 					{
 						var cmpNameWorkDast = costContractors.ContrPreprSite
 							                      .FirstOrDefault(f => f.NameContractor == valueTuple.Key)
-						                      ?? costContractors.ContrOsvSupervise
+						                      ?? costContractors.ContrPreprSite
 							                      .FirstOrDefault(f => f.NameContractor == "(нет информации)");
 
 						if (cmpNameWorkDast != null)
 						{
-							obj[iterator, cmpNameWorkDast.Number + 549 + delta] =
+							obj[iterator, cmpNameWorkDast.Number + 548 + delta] =
 								valueTuple.Sum(f => f.Ammount);
 						}
 					}

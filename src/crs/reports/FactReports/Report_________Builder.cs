@@ -5,9 +5,7 @@ using NPOI.SS.UserModel;
 using NPOI.HPSF;
 
 using BLToolkit.Data;
-using crs.common;
 using crs.model;
-using crs.reports.Reports;
 
 namespace crs.reports.FactReports {
     partial class ReportФактЭбЗбсBuilder {

@@ -7,7 +7,7 @@ using static crs.Api.WellInfo;
 using Crs.Db;
 using Crs.Db.Integration.Smb;
 using crs.Helpers;
-using crs.reports.Helpers;
+using crs.Api;
 using DocumentFormat.OpenXml.Spreadsheet;
 using NLog;
 using OfficeOpenXml;
@@ -419,7 +419,7 @@ namespace crs.reports.FactReports
                 else
                     PageCurrentYear[iterator, 113] = "Без амбарное";
 
-                PageCurrentYear[iterator, 114] = well.DrillRig;
+                PageCurrentYear[iterator, 114] = well.drillRig;
                 PageCurrentYear[iterator, 115] = well.useSVP ? "да" : "нет";
 
                 var rig = rigsCurY[well.uidSmbWell].FirstOrDefault();

@@ -4,21 +4,14 @@ using System.ComponentModel.DataAnnotations;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
 using Oracle.ManagedDataAccess.Client;
-using Qualara.Db;
-using qualara.Api;
-using qualara.Api.Exceptions;
-using qualara.Api.WellStages;
-using qualara.Excel;
-using qualara.Excel.ExternalBuilder;
-using qualara.Excel.StyleBase;
-using qualara.Helpers;
-using qualara.model;
+using Crs.Db;
+using crs.Api;
+using crs.Helpers;
+using crs.model;
 using LinqToDB;
 using NLog;
-using xEnumerableExtensions = Qualara.Db.xEnumerableExtensions;
-using xLinq2DbExtensions = Qualara.Db.xLinq2DbExtensions;
 
-namespace qualara.reports.FactReports
+namespace crs.reports.FactReports
 {
     internal partial class ReportФактЭбЗбсBuilder
     {

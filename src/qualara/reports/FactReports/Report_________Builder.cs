@@ -1,11 +1,11 @@
 using System;
-using qualara.model;
-using qualara.reports;
+using crs.model;
+using crs.reports;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using Color = System.Drawing.Color;
 
-namespace qualara.reports.FactReports
+namespace crs.reports.FactReports
 {
     internal partial class ReportФактЭбЗбсBuilder
     {

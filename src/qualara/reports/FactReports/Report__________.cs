@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 
-using qualara.Model;
-
 using System.Windows.Forms;
 using CodeJam.Strings;
 using DocumentFormat.OpenXml;
@@ -16,7 +14,7 @@ using DocumentFormat.OpenXml.ExtendedProperties;
 using DocumentFormat.OpenXml.CustomXmlSchemaReferences;
 using DocumentFormat.OpenXml.CustomProperties;
 
-namespace qualara.reports.FactReports
+namespace crs.reports.FactReports
 {
     partial class ReportФактЭбЗбсBuilder
     {
