@@ -58,8 +58,11 @@ CREATE TABLE IF NOT EXISTS "CRS_smb_well" (
 	"offsetActual" double precision, "pilotCount" integer,
 	"exploitationEndActual" timestamp, "uidGeoTarget" integer,
 	"verticalDepthActual" double precision, "hLen1" double precision, "hLen2" double precision, "hLen3" double precision,
-	"uidDrillRig" uuid, "isInCluster" boolean NOT NULL DEFAULT false
+	"uidDrillRig" uuid, "isInCluster" boolean NOT NULL DEFAULT false,
+	"isEnergyStandalone" boolean NOT NULL DEFAULT false, "isRoadStandalone" boolean NOT NULL DEFAULT false, "pilotEliminatedByGeoReason" integer, "wellboreCount" integer, "isMultiBottomHoles" boolean NOT NULL DEFAULT false, "mudCompany" text, "nnbCompany" text, "vmrMobilizationCountActual" integer, "vmrPereezdCountActual" integer, "vmrPeredvizkiCountActual" integer, "vmrMontageCountActual" integer, "vmrPrimaryMontageCountActual" integer, "vmrDemontageCountActual" integer, "isAmbarDrilling" boolean, "dataSdachiActual" timestamp
 );
 CREATE TABLE IF NOT EXISTS "CRS_smb_well_stage" ("dbid" uuid PRIMARY KEY, "uidSmbGtm" uuid NOT NULL, "uidCasingKind" uuid, "casingDiameterActual" double precision,
 	"uidStageKind" uuid NOT NULL DEFAULT '00000000-0000-0000-0000-000000000000', "uidCementContractor" uuid, "cementContractorName" text,
-	"casingShoeDepthActual" double precision);
+	"casingShoeDepthActual" double precision,
+	"uidSmbWell" uuid NOT NULL DEFAULT '00000000-0000-0000-0000-000000000000', "mdTopActual" double precision,
+	"stageTimeBegin" timestamp, "stageTimeEnd" timestamp, "opsTimeBegin" timestamp, "opsTimeEnd" timestamp);

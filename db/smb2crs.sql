@@ -148,7 +148,8 @@ CREATE TABLE IF NOT EXISTS "wsr_drill_stage" ("dbid" uuid PRIMARY KEY, "uidStage
 CREATE TABLE IF NOT EXISTS "wsr_drill_stage_fact" ("dbid" uuid PRIMARY KEY, "uidDrillStage" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_drill_activity" ("dbid" uuid PRIMARY KEY, "uidActivity" uuid NOT NULL, "uidDrillStageFact" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_welltrack" ("dbid" uuid PRIMARY KEY, "uidKind" uuid NOT NULL);
-CREATE TABLE IF NOT EXISTS "wsr_wellbore" ("dbid" uuid PRIMARY KEY, "uidWelltrack" uuid NOT NULL, "uidLiquidationReason" uuid);
+CREATE TABLE IF NOT EXISTS "wsr_wellbore" ("dbid" uuid PRIMARY KEY, "uidWelltrack" uuid NOT NULL, "uidLiquidationReason" uuid,
+	"uidWell" uuid NOT NULL DEFAULT '00000000-0000-0000-0000-000000000000');
 CREATE TABLE IF NOT EXISTS "wsr_drill_base_work" (
 	"dbid" uuid PRIMARY KEY, "uidDrillActivity" uuid NOT NULL, "uidWellbore" uuid NOT NULL,
 	"penetration" real, "mdStart" double precision, "mdFinal" double precision

@@ -88,6 +88,28 @@ namespace Crs.Db
 		[Column] public double? hLen3 { get; set; }
 		[Column] public Guid? uidDrillRig { get; set; }
 		[Column] public bool isInCluster { get; set; }
+		/// <summary>Автономность по энергоснабжению и по дорогам.</summary>
+		[Column] public bool isEnergyStandalone { get; set; }
+		[Column] public bool isRoadStandalone { get; set; }
+		/// <summary>Пилотные стволы, ликвидированные по геологическим причинам; всего стволов.</summary>
+		[Column] public int? pilotEliminatedByGeoReason { get; set; }
+		[Column] public int? wellboreCount { get; set; }
+		/// <summary>Многоствольная скважина (МСС).</summary>
+		[Column] public bool isMultiBottomHoles { get; set; }
+		/// <summary>Подрядчики по буровым растворам и по ННБ.</summary>
+		[Column] public string mudCompany { get; set; }
+		[Column] public string nnbCompany { get; set; }
+		/// <summary>Число мобилизаций, переездов, передвижек, монтажей, первичных монтажей и демонтажей БУ.</summary>
+		[Column] public int? vmrMobilizationCountActual { get; set; }
+		[Column] public int? vmrPereezdCountActual { get; set; }
+		[Column] public int? vmrPeredvizkiCountActual { get; set; }
+		[Column] public int? vmrMontageCountActual { get; set; }
+		[Column] public int? vmrPrimaryMontageCountActual { get; set; }
+		[Column] public int? vmrDemontageCountActual { get; set; }
+		/// <summary>Амбарное бурение (null - не указано).</summary>
+		[Column] public bool? isAmbarDrilling { get; set; }
+		/// <summary>Дата сдачи скважины.</summary>
+		[Column] public DateTime? dataSdachiActual { get; set; }
 	}
 
 
@@ -104,5 +126,13 @@ namespace Crs.Db
 		[Column] public Guid? uidCementContractor { get; set; }
 		[Column] public string cementContractorName { get; set; }
 		[Column] public double? casingShoeDepthActual { get; set; }
+		/// <summary>Скважина СМБ этапа и вид этапа (обсадная колонна).</summary>
+		[Column] public Guid uidSmbWell { get; set; }
+		[Column] public double? mdTopActual { get; set; }
+		/// <summary>Сроки этапа и его операций.</summary>
+		[Column] public DateTime? stageTimeBegin { get; set; }
+		[Column] public DateTime? stageTimeEnd { get; set; }
+		[Column] public DateTime? opsTimeBegin { get; set; }
+		[Column] public DateTime? opsTimeEnd { get; set; }
 	}
 }
