@@ -24,8 +24,8 @@ CREATE TABLE IF NOT EXISTS "REF_locality" ("dbid" uuid PRIMARY KEY, "name" text,
 CREATE TABLE IF NOT EXISTS "REF_operator" ("dbid" uuid PRIMARY KEY, "uidCompany" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "REF_operator2locality" ("uidOperator" uuid NOT NULL, "uidLocality" uuid NOT NULL, PRIMARY KEY ("uidOperator", "uidLocality"));
 CREATE TABLE IF NOT EXISTS "CRS_ref_field" ("dbid" uuid PRIMARY KEY, "uidOwner" uuid NOT NULL, "uidWSLocality" uuid, "value" text, "reducedValue" text);
-CREATE TABLE IF NOT EXISTS "wsr_well" ("dbid" uuid PRIMARY KEY, "uidCluster" uuid NOT NULL);
-CREATE TABLE IF NOT EXISTS "wsr_well_cluster" ("dbid" uuid PRIMARY KEY, "uidLocality" uuid NOT NULL);
+CREATE TABLE IF NOT EXISTS "REF_well" ("dbid" uuid PRIMARY KEY, "uidCluster" uuid NOT NULL, "name" text);
+CREATE TABLE IF NOT EXISTS "REF_well_cluster" ("dbid" uuid PRIMARY KEY, "uidLocality" uuid NOT NULL, "name" text);
 CREATE TABLE IF NOT EXISTS "wsr_well_work" ("dbid" uuid PRIMARY KEY, "uidWell" uuid NOT NULL, "uidOperator" uuid);
 CREATE TABLE IF NOT EXISTS "wsr_well_phase" ("dbid" uuid PRIMARY KEY, "uidType" uuid NOT NULL);
 CREATE TABLE IF NOT EXISTS "wsr_complex" ("dbid" uuid PRIMARY KEY, "uidWellPhase" uuid NOT NULL, "timeBegin" timestamp, "timeEnd" timestamp);

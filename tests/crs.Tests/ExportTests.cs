@@ -54,8 +54,8 @@ namespace crs.Tests
 			using (var ctx = CrsDataHelper.CreateWellsiteContext())
 			{
 				ctx.Insert(new REF_company { dbid = Contractor, name = "ООО Бурсервис", abbrName = "БС" });
-				ctx.Insert(new wsr_well_cluster { dbid = cluster, uidLocality = Guid.NewGuid() });
-				ctx.Insert(new wsr_well { dbid = well, uidCluster = cluster });
+				ctx.Insert(new REF_well_cluster { dbid = cluster, uidLocality = Guid.NewGuid() });
+				ctx.Insert(new REF_well { dbid = well, uidCluster = cluster });
 				ctx.Insert(new wsr_well_work { dbid = Gtm, uidWell = well });
 				ctx.Insert(new CRS_smb_well
 				{
@@ -86,8 +86,8 @@ namespace crs.Tests
 				using (var ctx = CrsDataHelper.CreateWellsiteContext())
 				{
 					ctx.REF_company.Where(f => f.dbid == Contractor).Delete();
-					ctx.GetTable<wsr_well_cluster>().Where(f => f.dbid == cluster).Delete();
-					ctx.GetTable<wsr_well>().Where(f => f.dbid == well).Delete();
+					ctx.GetTable<REF_well_cluster>().Where(f => f.dbid == cluster).Delete();
+					ctx.GetTable<REF_well>().Where(f => f.dbid == well).Delete();
 					ctx.wsr_well_work.Where(f => f.dbid == Gtm).Delete();
 					ctx.CRS_smb_well.Where(f => f.uidSmbGtm == Gtm).Delete();
 					ctx.CRS_sap_spp.Where(f => f.uidSmbGtm == Gtm).Delete();

@@ -11,8 +11,8 @@ namespace Crs.Db
 		[Column] public Guid uidWell { get; set; }
 		[Column] public Guid? uidOperator { get; set; }
 
-		[Association(ThisKey = nameof(uidWell), OtherKey = nameof(wsr_well.dbid), CanBeNull = false)]
-		public wsr_well well { get; set; }
+		[Association(ThisKey = nameof(uidWell), OtherKey = nameof(REF_well.dbid), CanBeNull = false)]
+		public REF_well well { get; set; }
 
 		[Association(ThisKey = nameof(uidOperator), OtherKey = nameof(REF_operator.dbid))]
 		public REF_operator @operator { get; set; }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using NLog;
-using crs.Exchange.Mail.Model;
 using crs.Helpers;
 using System.Drawing;
 using System.Windows.Forms;
@@ -25,7 +24,7 @@ namespace crs.reports.FactReports
 			try
 			{
 				TraceInformation($"БЭР-1");
-				var q1 = crs.Helpers.CRS_ReportHelper.GetWellWorkQuery(ctx, this.Identity, objects, objectsType);
+				var q1 = crs.reports.CRS_ReportHelper.GetWellWorkQuery(ctx, this.Identity, objects, objectsType);
 				var q2 = q1.Select(f => new { gtm = f.dbid, DzoId = f.@operator.dbid }).ToArray();
 				var gtmIds = q2.Select(f => f.gtm).ToArray();
 				// Distinct subsidiary ids, since several well works can share one operator.
@@ -157,7 +156,7 @@ namespace crs.reports.FactReports
 					vals[7, ress.Length] = string.Format(f3, 10, Help.GetColumnByNumber(ress.Length + 1));
 					// The range "B3:{0}10" is 8 rows by n+1 columns, the same shape as vals; with
 					// 3 subsidiaries it is B3:E10, where E holds the totals.
-					SetExcelFormulaValues(ws1, string.Format(f2, Help.GetColumnByNumber(ress.Length + 2)), vals);
+					SetExcelFormulaValues(GetWorksheet(1), string.Format(f2, Help.GetColumnByNumber(ress.Length + 2)), vals);
 				}
 				CrsHelper.WriteEntry(CrsExcelReportBuilderBase.Log, "БЭР-1 построен");
 				CrsHelper.FlushLog();

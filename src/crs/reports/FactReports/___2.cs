@@ -8,6 +8,7 @@ using crs.model.Reports;
 using System.Runtime.InteropServices;
 using Crs.Db;
 using System.Net.Http.Headers;
+using static crs.reports.CrsExcelHelperBase;
 
 namespace crs.reports.FactReports
 {

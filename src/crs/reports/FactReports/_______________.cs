@@ -34,15 +34,17 @@ namespace crs.reports.FactReports
 					well = new Crs.Db.REF_well()
 					{
 						dbid = f.well.dbid,
+						name = f.well.name,
 						well_cluster = new Crs.Db.REF_well_cluster()
 						{
+							name = f.well.well_cluster.name,
 							locality = f.well.well_cluster.locality
 						}
 					}
 				}).ToArray();
 				var wellIds = wells.Select(f => f.dbid).ToArray();
 				var incidents = CRS_ReportHelper.GetSMBWellIncidentByWells(ctx, wellIds, startDateInclusive, finalDateExclusive).ToArray();
-				var localities = wells.GroupBy(f => f.well.well_cluster.locality).ToArray();
+				var localities = wells.GroupBy(f => f.well.well_cluster.locality?.dbid).ToArray();
 
 				var refReasons = ctx.REF_losttime_reason.Select(f => new { dbid = f.dbid, value = f.value }).ToLookup(f => f.dbid);
 
@@ -102,9 +104,9 @@ namespace crs.reports.FactReports
 
 								values[i, 0] = fnum;
 
-								if (!string.IsNullOrEmpty(l.Key?.name))
+								if (!string.IsNullOrEmpty(l.First().well.well_cluster.locality?.name))
 								{
-									values[i, 1] = l.Key.name;
+									values[i, 1] = l.First().well.well_cluster.locality.name;
 								}
 								else
 								{

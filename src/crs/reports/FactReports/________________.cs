@@ -5,7 +5,8 @@ using System.Linq;
 using crs.Helpers;
 using crs.model.Reports;
 using Crs.Db;
-using Crs.Db.Integration;
+using Smb = Crs.Db.Integration.Smb;
+using crs.Api;
 using LinqToDB.Common;
 using NLog;
 
@@ -407,7 +408,7 @@ namespace crs.reports.FactReports
 						SetExcelValues(worksheet, $"{colls[0]}{b}:{colls[4]}{b + values.GetLength(0) - 1}", values);
 						// The chart number advances for every subsidiary, even those without data,
 						// so chart names stay tied to subsidiary position.
-						AddPie3DChartData((chartNum + num - 1).ToString(), $"{colls[4]}{b}:{colls[4]}{b + values.GetLength(0) - 1}",
+						AddPie3DChartData(chartNum.ToString(), $"{colls[4]}{b}:{colls[4]}{b + values.GetLength(0) - 1}",
 							$"{colls[2]}{b}:{colls[2]}{b + values.GetLength(0) - 1}");
 
 						b += values.GetLength(0);
@@ -512,7 +513,7 @@ namespace crs.reports.FactReports
 				{
 					Name = f.Key.SmbContractorId.HasValue && _companiesNames.ContainsKey(f.Key.SmbContractorId.Value)
 						? _companiesNames[f.Key.SmbContractorId.Value].Item2 :
-							(f.Key.SapContractorName.IsNullOrEmpty() ? "(нет информации)" : f.Key.SapContractorName),
+							(string.IsNullOrEmpty(f.Key.SapContractorName) ? "(нет информации)" : f.Key.SapContractorName),
 					Sets = f.ToArray()
 				})
 				.ToArray();

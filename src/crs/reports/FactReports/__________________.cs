@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using Crs.Db;
-using crs.model.Helpers;
 using crs.model.Reports;
-using crs.model.Reports.Helpers;
 using System.Drawing.Imaging;
 using crs.Helpers;
 using Crs.Db.Integration.Smb;
