@@ -1,38 +1,27 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace crs.Helpers
 {
-	/// <summary>Элементы СПП САП.</summary>
+	/// <summary>Элементы СПП (WorkBreakdownStructure) проводок САП.</summary>
 	public static class SppHelper
 	{
-		private static readonly TimeSpan MapLifetime = TimeSpan.FromMinutes(5);
-		private static readonly object MapLock = new object();
-		private static Tuple<DateTime, Dictionary<string, DrillTypeEnum>> _sppDrillTypes;
+		private static readonly char[] Separators = { '-', '.', '/', '_', ' ' };
 
 		/// <summary>
-		/// Вид бурения элемента СПП: вид бурения скважин (CRS_smb_well), связанных с ним (CRS_sap_spp); несвязанный
-		/// элемент - эксплуатационное бурение. Соответствие перечитывается раз в 5 минут.
+		/// Вид бурения по коду элемента СПП: часть кода (между "-", ".", "/", "_", пробелами) с кратким
+		/// названием вида (ЭБ, ЗБС, ПРБ, Угл., ВЗС); код без такой части - эксплуатационное бурение.
 		/// </summary>
 		public static DrillTypeEnum GetDrillTypeFromSpp(this string spp)
 		{
-			lock (MapLock)
+			var parts = (spp ?? "").Split(Separators, StringSplitOptions.RemoveEmptyEntries);
+			foreach (var type in Enum.GetValues(typeof(DrillTypeEnum)).Cast<DrillTypeEnum>().Distinct())
 			{
-				if (_sppDrillTypes == null || DateTime.Now - _sppDrillTypes.Item1 > MapLifetime)
-				{
-					using (var ctx = CrsDataHelper.CreateWellsiteContext())
-						_sppDrillTypes = Tuple.Create(DateTime.Now,
-							(from l in ctx.CRS_sap_spp
-							 from w in ctx.CRS_smb_well.Where(w => w.uidSmbGtm == l.uidSmbGtm)
-							 select new { l.uidSpp, w.drillType })
-							.ToArray()
-							.Where(f => f.uidSpp != null)
-							.GroupBy(f => f.uidSpp)
-							.ToDictionary(f => f.Key, f => (DrillTypeEnum) f.Min(g => g.drillType)));
-				}
-				return spp != null ? _sppDrillTypes.Item2.CrsGetValueOrDefault(spp, DrillTypeEnum.Eb) : DrillTypeEnum.Eb;
+				var shortName = type.GetEnumDisplayName(true).TrimEnd('.');
+				if (parts.Any(f => string.Equals(f, shortName, StringComparison.OrdinalIgnoreCase)))
+					return type;
 			}
+			return DrillTypeEnum.Eb;
 		}
 	}
 }
