@@ -61,7 +61,7 @@ namespace crs.Tests
 				Assert.Equal(new DateTime(2024, 1, 31).ToOADate(), Convert.ToDouble(ws.Cells["D2"].Value));
 				Assert.Equal("Факт", ws.Cells["A5"].Value);
 				Assert.Equal(10d, Convert.ToDouble(ws.Cells["B4"].Value));
-				Assert.Equal("B4*2", ws.Cells["B5"].Formula.TrimStart('='));
+				Assert.Equal("B4*2", ws.Cells["B5"].Formula);
 				Assert.True(ws.Cells["A4"].Style.Font.Bold);
 				Assert.False(ws.Cells["A5"].Style.Font.Bold);
 			}

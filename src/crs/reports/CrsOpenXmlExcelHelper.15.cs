@@ -281,7 +281,7 @@ namespace crs.reports
                     // application recalculates it when the file is opened.
                     if (text.Length > 0 && text[0] == '=')
                     {
-                        cell.CellFormula = new CellFormula(text);
+                        cell.CellFormula = new CellFormula(text.Substring(1));
                         cell.CellValue = null;
                         return;
                     }
@@ -393,7 +393,7 @@ namespace crs.reports
                 var text = value.ToString();
                 if (text.Length > 0 && text[0] == '=')
                 {
-                    cell.CellFormula = new CellFormula(text);
+                    cell.CellFormula = new CellFormula(text.Substring(1));
                     return;
                 }
                 cell.DataType = CellValues.String;
