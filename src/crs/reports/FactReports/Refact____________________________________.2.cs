@@ -2,8 +2,6 @@ using Crs.Db;
 using crs.Api;
 using crs.Helpers;
 using crs.model.Reports;
-using crs.Project.Helpers;
-using crs.reports.Dal;
 using NLog;
 using System;
 using System.Collections.Generic;

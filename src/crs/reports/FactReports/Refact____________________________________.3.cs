@@ -1,7 +1,6 @@
 using Crs.Db;
 using crs.model;
 using crs.model.Reports;
-using crs.model.Reports.BufferSheets;
 using OfficeOpenXml;
 
 using System;

@@ -7,7 +7,7 @@ using System.Security.Principal;
 namespace crs.reports.FactReports {
     using Api;
     using DrillPlan;
-    using Help = ОтчетПоСтроительствуСкважинЗбсУглубл.Help;
+    using Help = crs.reports.Help;
 
     /// <summary>
     /// Отчет по строительству скважин ЗБС УГЛУБЛ

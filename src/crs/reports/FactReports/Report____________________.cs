@@ -1,6 +1,4 @@
 using crs.Api;
-using Crs.Api;
-using Crs.Api.Reports;
 using Crs.Db;
 using crs.model.Reports;
 using OfficeOpenXml;
@@ -30,6 +28,10 @@ namespace crs.reports.FactReports
 
             Obj = hd.Where(f => f.Item2.DrillType == DrillTypeEnum.ЗаОбсаживающимХвостовиком).ToArray();
             row = DoBuildRb(sheet, Obj, row, startDateInclusive, finalDateExclusive);
+
+            // The third table, after the liner table, holds the lateral wells again by ГС/ННС.
+            Obj = hd.Where(f => f.Item2.DrillType == DrillTypeEnum.ЗабойнаяБоковая).ToArray();
+            DoBuildZbs(sheet, Obj, row, startDateInclusive, finalDateExclusive);
         }
     }
     #endregion
