@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using crs.Api;
-using crs.Api.Helpers;
 using crs.Helpers;
 using crs.model;
 using crs.model.Reports;
@@ -14,9 +13,6 @@ namespace crs.reports.FactReports
 {
 	sealed partial class RefactБурениеТэпЭб : CrsExcelReportBuilderBase
 	{
-		DateTime _endDate;
-		private IDictionary<Guid, Guid> rltr2Root;
-
 		string GetLongNpv(DataConnection ctx, WellInfo[] wells)
 		{
 			// The month start is taken from the day before _endDate, so an end date on the 1st

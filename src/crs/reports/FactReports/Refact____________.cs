@@ -79,7 +79,7 @@ namespace crs.reports.FactReports
 
 				// Blank drilling company names get a placeholder so later grouping and output
 				// never see an empty name.
-				allWell.ForEach(f=> { if(f.Item2.DrillCompanyName.IsNullOrEmpty()) f.Item2.DrillCompanyName = "(нет информации)";});
+				allWell.ForEach(f=> { if(string.IsNullOrEmpty(f.Item2.DrillCompanyName)) f.Item2.DrillCompanyName = "(нет информации)";});
 
 				var allDzo = allWell.GroupBy(f => f.Item2.SmbDzoId).ToArray();
 				var dzosIds = allDzo.Select(g => g.Key).Distinct().ToArray(); 
@@ -91,10 +91,13 @@ namespace crs.reports.FactReports
 						f => new { f.dbid, f.company.name }).ToDictionary(f=>f.dbid);
 				var start = 1;
 				// The template holds one set of three sheets; extra copies are added for every
-				// subsidiary beyond the first.
+				// subsidiary beyond the first. Each sheet of the set is copied in turn (the OpenXml
+				// helper's CopyExcelSheets copies only the first sheet).
 				if (allDzo.Any() && allDzo.Length > 1)
 				{
-					CopyExcelSheets(allDzo.Length -1);
+					for (var copy = 1; copy < allDzo.Length; copy++)
+						for (var s = 1; s <= 3; s++)
+							CopyExcelSheet(s, 1);
 				}
 
 

@@ -6,7 +6,6 @@ using NPOI.SS.UserModel;
 
 namespace crs.reports.FactReports
 {
-    [ReportGuid("{1DBD0CBA-C05E-47CA-ABDD-DBF378DC17F2}")]
     internal sealed partial class RefactБурениеТэпЭб : CrsExcelReportBuilderBase
     {
         /// <summary>
