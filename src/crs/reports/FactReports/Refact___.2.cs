@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
-using crs.model.DrillingOperationParams;
-using crs.model.FactDrillingOperation;
-using crs.model.Interfaces;
-using crs.model.Intervals;
-using crs.model.Planning;
 using crs.model.Reports;
 
 namespace crs.reports.FactReports
 {
-  internal sealed partial class RefactНпз : CrsExcelReportBuilderBase
+  internal abstract partial class RefactНпз : CrsExcelReportBuilderBase
   {
     /// <summary>
     /// Maps each company id to its root company's id and name; built once per report builder

@@ -3,7 +3,7 @@ using crs.model.Reports;
 namespace crs.reports.FactReports
 {
     [ReportGuid("{CEF9D3CF-A1ED-48F8-BFCB-FB8755307EC2}")]
-    sealed partial class RefactФормаEжемесячнойОтчетностиБурение : CrsExcelReportBuilderBase
+    abstract partial class RefactФормаEжемесячнойОтчетностиБурение : CrsExcelReportBuilderBase
     {
         /// <summary>
         /// Template file name must match the stored spreadsheet template exactly.
