@@ -30,7 +30,8 @@ CREATE TABLE IF NOT EXISTS "CRS_drill_plan_well" (
 	"vnrBegin" timestamp NULL, "vnrEnd" timestamp NULL,
 	"exploitationBegin" timestamp NULL,
 	"uidWellPhase" uuid NULL, "rigUpActual" timestamp NULL, "autonomyOnPower" boolean NULL,
-	"plnCorGlub" double precision NOT NULL DEFAULT 0, "actCorGlub" double precision NOT NULL DEFAULT 0
+	"plnCorGlub" double precision NOT NULL DEFAULT 0, "actCorGlub" double precision NOT NULL DEFAULT 0,
+	"isDeleted" integer NOT NULL DEFAULT 0
 );
 CREATE INDEX IF NOT EXISTS "CRS_drill_plan_well_uidPlan" ON "CRS_drill_plan_well" ("uidPlan");
 

@@ -188,5 +188,81 @@ namespace crs.Tests
 				Assert.Equal(60 / 91.0, Number(b["H9"]), 9);
 			}
 		}
+
+		[Fact]
+		public void OperativeFootageWritesAColumnPerSubsidiaryUpToTheLastSurveyLoaded()
+		{
+			Guid d1 = Guid.NewGuid(), d2 = Guid.NewGuid(), pad1 = Guid.NewGuid(), pad2 = Guid.NewGuid(), pad3 = Guid.NewGuid(), tbu = Guid.NewGuid(), plan = Guid.NewGuid();
+			Guid w1 = Guid.NewGuid(), w2 = Guid.NewGuid(), w3 = Guid.NewGuid(), w4 = Guid.NewGuid();
+			var pads = new[] { pad1, pad2, pad3 };
+			var wells = new[] { w1, w2, w3, w4 };
+			using (var ctx = new DrillingDataContext())
+			{
+				foreach (var o in new[] { Tuple.Create(d1, "ДО-Т1"), Tuple.Create(d2, "ДО-Т2"), Tuple.Create(tbu, "БК-1") })
+					ctx.Insert(new DrillingOrg { ORG_MODIF_ID = o.Item1, NAME = o.Item2 });
+				foreach (var o in new[] { Tuple.Create(pad1, d1), Tuple.Create(pad2, d1), Tuple.Create(tbu, d1), Tuple.Create(pad3, d2) })
+					ctx.Insert(new DrillingUpperOrg { ORG_MODIF_ID = o.Item1, UPPER_ORG = o.Item2 });
+				// Well types: 3 ЭБ, 1 ЗБС, 12 ПРБ, 7 not drilled.
+				foreach (var w in new[] { Tuple.Create(w1, 3), Tuple.Create(w2, 1), Tuple.Create(w3, 12), Tuple.Create(w4, 7) })
+				{
+					ctx.Insert(new DrillingWell { ID = w.Item1 });
+					ctx.Insert(new WELL_TEMPLATE { ID = w.Item1, WELL_TYPE = w.Item2 });
+				}
+				foreach (var a in new[]
+				{
+					Tuple.Create(w1, pad1, d1, new DateTime(2024, 3, 15, 18, 0, 0)),
+					// An older survey of the same well, under the other subsidiary: not the actual one.
+					Tuple.Create(w1, pad1, d2, new DateTime(2024, 3, 14, 18, 0, 0)),
+					Tuple.Create(w2, pad2, d1, new DateTime(2024, 3, 15, 12, 0, 0)),
+					Tuple.Create(w3, pad3, d2, new DateTime(2024, 3, 15, 10, 0, 0)),
+					Tuple.Create(w4, pad3, d2, new DateTime(2024, 3, 15, 10, 0, 0)),
+				})
+					ctx.Insert(new AzimuthSurveyInfo { AZIMUTH_SURVEY_ID = Guid.NewGuid(), WellID = a.Item1, PAD_ID = a.Item2, DZO_ID = a.Item3, TBU_ID = tbu, WELL_DEPTH = 2500, ROW_TIME = a.Item4 });
+				foreach (var p in new[] { Tuple.Create(pad1, 15, 120.0, Guid.Empty), Tuple.Create(pad1, 14, 90.0, Guid.Empty), Tuple.Create(pad2, 15, 40.0, Guid.Empty),
+					Tuple.Create(pad3, 15, 25.0, Guid.Empty), Tuple.Create(pad3, 15, 60.0, Guid.NewGuid()) })
+					ctx.Insert(new CRS_smb_well_penetration { uidBaseWork = Guid.NewGuid(), uidSmbGtm = p.Item1, year = 2024, month = 3, day = p.Item2, penetration = p.Item3, drillReason = p.Item4 });
+				ctx.Insert(new CRS_drill_plan { dbid = plan, planYear = 2024, uidDzo = d1, planType = (int) DrillPlanType.BusinessPlan, planStatus = (int) DrillPlanStatus.Approved });
+				// 3100 m over March, finished in March; and a well deleted from the plan.
+				foreach (var deleted in new[] { 0, 1 })
+					ctx.Insert(new CRS_drill_plan_well
+					{
+						dbid = Guid.NewGuid(), uidPlan = plan, uidSmbGtm = Guid.NewGuid(), drillType = (int) DrillTypeEnum.Eb, drillCompany = "БК-1", depth = 3100,
+						drillBegin = new DateTime(2024, 3, 1), drillEnd = new DateTime(2024, 4, 1), explorationEnd = new DateTime(2024, 3, 10), isDeleted = deleted,
+					});
+			}
+			try
+			{
+				var info = CrsReportHelper.CreateCrsReport(new ReportData
+				{
+					ReportID = CrsReportHelper.RefactОперативнаяИнформацияПоБурениюПроходка, DateFrom = new DateTime(2024, 3, 1), InclusiveDateTo = new DateTime(2024, 3, 15),
+					ObjectsType = v_company_structure.company, Objects = new[] { d1, d2 },
+				}, "tester");
+				var cells = Xlsx.Cells(info.Body, 1, out var sheetName);
+				Assert.Equal("Производственное бурение", sheetName);
+				var a = cells.Single(f => f.Value == "ДО-Т1").Key.TrimEnd('9');
+				var b = cells.Single(f => f.Value == "ДО-Т2").Key.TrimEnd('9');
+				Func<string, int, string> cell = (col, row) => cells[col + row];
+				// Wells finished (plan), ЗБС fact of the day, ПРБ fact of the day (the re-drilling left out),
+				// ЭБ plan and fact of the day, plan of the month and year, contractors.
+				Assert.Equal(new[] { "1", "40", "0", "100", "120", "3100", "3100", "БК-1" },
+					new[] { cell(a, 10), cell(a, 13), cell(a, 19), cell(a, 24), cell(a, 25), cell(a, 26), cell(a, 28), cell(a, 30) });
+				Assert.Equal(new[] { "0", "25", "0" }, new[] { cell(b, 10), cell(b, 19), cell(b, 25) });
+				Assert.Contains("Конец отчётного (текущего) дня: 2024-03-15 18:00", cells["B120"]);
+			}
+			finally
+			{
+				using (var ctx = new DrillingDataContext())
+				{
+					ctx.Org.Where(f => f.ORG_MODIF_ID == d1 || f.ORG_MODIF_ID == d2 || f.ORG_MODIF_ID == tbu).Delete();
+					ctx.UpperOrgs.Where(f => f.UPPER_ORG == d1 || f.UPPER_ORG == d2).Delete();
+					ctx.AzimuthSurveyInfo.Where(f => wells.Contains(f.WellID)).Delete();
+					ctx.Well.Where(f => wells.Contains(f.ID)).Delete();
+					ctx.WELL_TEMPLATE.Where(f => wells.Contains(f.ID)).Delete();
+					ctx.CRS_smb_well_penetration.Where(f => pads.Contains(f.uidSmbGtm)).Delete();
+					ctx.CRS_drill_plan_well.Where(f => f.uidPlan == plan).Delete();
+					ctx.CRS_drill_plan.Where(f => f.dbid == plan).Delete();
+				}
+			}
+		}
 	}
 }

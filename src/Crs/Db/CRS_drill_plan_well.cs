@@ -50,6 +50,7 @@ namespace Crs.Db
 		[Column] public bool? autonomyOnPower { get; set; }
 		[Column] public double plnCorGlub { get; set; }
 		[Column] public double actCorGlub { get; set; }
+		[Column] public int isDeleted { get; set; }
 	}
 
 	/// <summary>Работа плановой скважины (бурение, освоение, передвижка...).</summary>

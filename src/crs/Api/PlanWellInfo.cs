@@ -56,5 +56,7 @@ namespace crs.Api
 
 		public PlanWork[] Works { get; set; } = new PlanWork[0];
 		public PlanDelay[] Delays { get; set; } = new PlanDelay[0];
+		/// <summary>Скважина удалена из плана (1).</summary>
+		public int IsDeleted { get; set; }
 	}
 }

@@ -148,5 +148,12 @@ namespace crs.Api
 
 		/// <summary>НПВ по вине заказчика: виновник - ДО скважины.</summary>
 		public NpvBalanceItem[] OpsNpvZak => NpvItems.Where(f => f.CauserCompanyId == SmbDzoId).ToArray();
+
+		/// <summary>По замеру инклинометрии: глубина по стволу и по вертикали, м, подрядчик (ТБУ), замер, выгружать ли в Excel.</summary>
+		public float Deep { get; set; }
+		public float DeepTvd { get; set; }
+		public Guid SmbOrgId { get; set; }
+		public Guid SmbAzimuthSurveyUID { get; set; }
+		public bool IsExportToExcel { get; set; }
 	}
 }

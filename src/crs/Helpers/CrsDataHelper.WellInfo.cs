@@ -208,6 +208,7 @@ namespace crs.Helpers
 						RigName = g.rigName,
 					}).ToArray(),
 					Delays = delays[w.dbid].Select(g => new PlanWellInfo.PlanDelay { ReasonRefId = g.uidReason, CountCoring = g.countCoring }).ToArray(),
+					IsDeleted = w.isDeleted,
 				};
 				well.MonthStats = WellInfoCalculator.CalcPlanMonthStats(well);
 				return well;

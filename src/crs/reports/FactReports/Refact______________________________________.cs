@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Linq;
-using BLToolkit.Data.Linq;
 using crs.Api;
 using Crs.Db;
 using crs.Helpers;
@@ -14,7 +13,7 @@ using OfficeOpenXml.Style;
 namespace crs.reports.FactReports
 {
     [ReportGuid("{3B816F6C-1AEB-4D8B-96A2-47CC415DC228}")]
-    internal sealed class RefactОперативнаяИнформацияПоБурениюПроходка : CrsExcelReportBuilderBase
+    internal sealed partial class RefactОперативнаяИнформацияПоБурениюПроходка : CrsExcelReportBuilderBase
     {
         /// <summary>
         /// One row per subsidiary and contractor pair. Footage is split into three drilling types
