@@ -55,6 +55,8 @@ CREATE TABLE IF NOT EXISTS "CRS_smb_well" (
 	"timeCreation" timestamp NOT NULL DEFAULT now(), "timeEditing" timestamp NOT NULL DEFAULT now(), "creatorName" text, "editorName" text,
 	"dzoShortName" text, "uidSmbLocality" uuid, "dataVvodaVOsnovnyeFondy" timestamp,
 	"dn7CodeActual" integer, "uidDrillCompany" uuid, "drillCompany" text,
-	"offsetActual" double precision, "pilotCount" integer
+	"offsetActual" double precision, "pilotCount" integer,
+	"vmrMobilizationCountActual" integer, "vmrPereezdCountActual" integer, "vmrPrimaryMontageCountActual" integer,
+	"vmrMontageCountActual" integer, "vmrDemontageCountActual" integer
 );
 CREATE TABLE IF NOT EXISTS "CRS_smb_well_stage" ("dbid" uuid PRIMARY KEY, "uidSmbGtm" uuid NOT NULL);

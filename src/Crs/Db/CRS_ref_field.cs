@@ -8,7 +8,7 @@ namespace Crs.Db
 	public class CRS_ref_field
 	{
 		[PrimaryKey, Column] public Guid dbid { get; set; }
-		[Column] public Guid uidOwner { get; set; }
+		[Column] public Guid? uidOwner { get; set; }
 		[Column] public Guid? uidWSLocality { get; set; }
 		[Column] public string value { get; set; }
 		[Column] public string reducedValue { get; set; }

@@ -79,6 +79,12 @@ namespace Crs.Db
 		/// <summary>Смещение забоя, м.</summary>
 		[Column] public double? offsetActual { get; set; }
 		[Column] public int? pilotCount { get; set; }
+		/// <summary>Число мобилизаций, переездов, первичных монтажей, монтажей и демонтажей буровой (ручной ввод).</summary>
+		[Column] public int? vmrMobilizationCountActual { get; set; }
+		[Column] public int? vmrPereezdCountActual { get; set; }
+		[Column] public int? vmrPrimaryMontageCountActual { get; set; }
+		[Column] public int? vmrMontageCountActual { get; set; }
+		[Column] public int? vmrDemontageCountActual { get; set; }
 	}
 
 

@@ -3,12 +3,7 @@ using System.Linq;
 using Microsoft.CSharp.RuntimeBinder;
 using crs.Api;
 using static crs.Api.WellInfo;
-using crs.Enums;
 using crs.Helpers;
-using crs.model.Drilling;
-using crs.model.LaborProtection;
-using crs.model.Utils;
-using crs.model.Wells;
 using crs.model.Reports;
 #region Used assemblies
 

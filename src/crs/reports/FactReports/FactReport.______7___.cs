@@ -1,18 +1,14 @@
 using System;
 using System.Data;
 using System.Linq;
-using Crs.Api;
 using Crs.Db;
 using crs.model;
-using crs.model.Helpers;
 using crs.model.Reports;
-using DrillProject.OilField;
 using LinqToDB;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
-using WorkbookVersion = DrillProject.OilField.WorkbookVersion;
 
 namespace crs.reports.FactReports
 {

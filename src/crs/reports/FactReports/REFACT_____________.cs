@@ -2,16 +2,12 @@ using System;
 using System.Linq;
 using System.Security.Principal;
 using Crs.Db;
-using Crs.Db.Domain.Acl;
 using Crs.Db.Integration.Smb;
-using Crs.Db.Integration.Sok;
-using Crs.Reports;
 using crs.Api;
 using crs.DrillPlan;
 using crs.Helpers;
 using crs.model.Reports;
 using LinqToDB.Data;
-using PetroviserUtils;
 
 namespace crs.reports.FactReports
 {

@@ -1,8 +1,6 @@
-using crs.model.Beats;
-using Crs.Api;
 using Crs.Db;
 using DrillProject;
-using Gen.Cascade;
+using LinqToDB;
 using LinqToDB.Data;
 using OfficeOpenXml;
 using PetroViser;

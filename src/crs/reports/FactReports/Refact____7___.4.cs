@@ -89,7 +89,7 @@ namespace crs.reports.FactReports
                     // Only the per-field sheets are renamed. The first sheet keeps its name.
                     if (idx > 1)
                     {
-                        var fieldName = ctx.GetFieldName(ppdnObjectGroup.Objects.First());
+                        var fieldName = CRS_ReportHelper.GetFieldName(ctx, ppdnObjectGroup.Objects.First());
                         SetExcelSheetName(worksheet, fieldName);
                     }
 

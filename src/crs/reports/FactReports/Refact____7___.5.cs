@@ -35,7 +35,7 @@ namespace crs.reports.FactReports
                 SetData(worksheet, gtmLine, date.Year, TypeOfWellInfo.BP, date.Month);
                 // Months after the start month get forecast data. Earlier months and the start
                 // month itself get actual data.
-                SetData(worksheet, gtmLine + 1, date.Year, (date.Month > startDateInclusive.Month) ? TypeOfWellInfo.FORECAST : TypeOfWellInfo.FACT, date.Month);
+                SetData(worksheet, gtmLine + 1, date.Year, (date.Month > startDateInclusive.Month) ? TypeOfWellInfo.PLAN : TypeOfWellInfo.FACT, date.Month);
 
                 gtmLine += 3;
 

@@ -1,5 +1,6 @@
 using Crs.Db;
 using Crs.Db.Integration.Smb;
+using crs.Api;
 using crs.Helpers;
 using crs.model.Reports;
 using System;
@@ -131,7 +132,7 @@ namespace crs.reports.FactReports
               this.SetExcelSheetName(workSheet, fieldName);
             }
 
-            this.FillWorksheet(ctx, startDateInclusive, workSheet, startOfYear);
+            this.FillWorksheet(startDateInclusive, workSheet, startOfYear);
 
             // A red tab marks a sheet that FillWorksheet left without values.
             if (!_hasValues)

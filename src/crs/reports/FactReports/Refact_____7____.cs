@@ -41,8 +41,8 @@ namespace crs.reports.FactReports
                 // year.
                 SetData(worksheet, row + 1, month.Year,
                     month.Month > startDateInclusive.Month
-                        ? TypeOfWellInfo.FACT
-                        : TypeOfWellInfo.BP,
+                        ? TypeOfWellInfo.PLAN
+                        : TypeOfWellInfo.FACT,
                     month.Month);
                 // Each month takes three rows, three more after each quarter-end month, and three
                 // more after December.
