@@ -59,7 +59,7 @@ namespace crs
 			{
 				return command.Item2(args);
 			}
-			catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+			catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is MemberAccessException)
 			{
 				Console.Error.WriteLine(e is IndexOutOfRangeException ? "Не хватает аргументов: crs " + args[0] + " " + command.Item1 : e.Message);
 				return 1;
