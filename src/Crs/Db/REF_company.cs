@@ -11,5 +11,8 @@ namespace Crs.Db
 		[Column] public string name { get; set; }
 		[Column] public string abbrName { get; set; }
 		[Column] public string fullName { get; set; }
+
+		/// <summary>Головная организация группы.</summary>
+		public static readonly Guid RootCompany = Integration.Smb.company.PeldaNia;
 	}
 }

@@ -33,6 +33,8 @@ namespace Crs.Db
 	{
 		[PrimaryKey, Column] public string userName { get; set; }
 		[Column] public Guid? uidCompany { get; set; }
+		/// <summary>Балансовая единица САП организации.</summary>
+		[Column] public string Be { get; set; }
 	}
 
 	/// <summary>Журнал событий.</summary>

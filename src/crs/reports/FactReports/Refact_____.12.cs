@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using crs.model.Planing;
 using crs.model.Reports;
 using DocumentFormat.OpenXml.Drawing.Charts;
-using PetroViser.Well.Path.Elements;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Presentation;
 

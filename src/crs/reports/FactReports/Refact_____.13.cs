@@ -12,8 +12,7 @@ namespace crs.reports.FactReports
     /// graphic frame's shape name, so renaming a shape in the template makes that method silently
     /// do nothing.
     /// </summary>
-    [ReportGuid("{B0C5EC79-910B-4652-ABFF-013B8148F2E0}")]
-    internal sealed class RefactДбиВр : CrsExcelReportBuilderBase
+    internal sealed partial class RefactДбиВр : CrsExcelReportBuilderBase
     {
         /// <summary>
         /// Fills the fact and fact/forecast bar chart named "PELDEREN-Новый порт" plus prefix. It
@@ -186,7 +185,7 @@ namespace crs.reports.FactReports
                         }
                     }
                     // The month marker is searched for only when the chart frame itself was found.
-                    var shape = slidePart.Slide.CommonSlideData.ShapeTree.Elements<Shape>().FirstOrDefault(f => (string)f.NonVisualShapeProperties.NonVisualDrawingProperties.Name == squareName);
+                    var shape = slidePart.Slide.CommonSlideData.ShapeTree.Elements<DocumentFormat.OpenXml.Presentation.Shape>().FirstOrDefault(f => (string)f.NonVisualShapeProperties.NonVisualDrawingProperties.Name == squareName);
                     {
                         if (shape != null)
                         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using crs.Api;
 using Crs.Db;
 using crs.model.Reports;
 using NPOI.HSSF.UserModel;

@@ -4,16 +4,11 @@ using NPOI.XSSF.UserModel;
 using NPOI.SS.Util;
 using System;
 using System.Linq;
-using crs.reports.Local.Data;
-using crs.model.DTO;
 using Microsoft.CSharp;
 using NLog;
 using System.Data.SqlClient;
 using NPOI.SS.UserModel;
 using NPOI.SS.Formula;
-using DCrsHelper;
-using crs.reports.FactReports.Parameters;
-using crs.model.DrillingSections;
 using crs.Api;
 
 namespace crs.reports.FactReports
@@ -21,7 +16,7 @@ namespace crs.reports.FactReports
   sealed partial class RefactДбиВр : CrsExcelReportBuilderBase
   {
     // Данные для слайда Капитальные затраты бур. инструмента
-    private void DataFormLikeSlide9A(Tuple<TypeOfWellInfo, WellInfo>[] headers, Crs.Db.IvSapAmmountBySet[] costs, int slideNumber, string chartName, DateTime startDateInclusive, DateTime finalDateExclusive)
+    private void DataFormLikeSlide9A(Tuple<TypeOfWellInfo, WellInfo>[] headers, IvSapAmmountBySet[] costs, int slideNumber, string chartName, DateTime startDateInclusive, DateTime finalDateExclusive)
     {
       // слайд 9А
       if (slideNumber >= 1)

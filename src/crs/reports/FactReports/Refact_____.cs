@@ -21,6 +21,7 @@ using TextBody = DocumentFormat.OpenXml.Presentation.TextBody;
 using SpreadSheet = NPOI.SS.UserModel;
 
 using d = DocumentFormat.OpenXml.Drawing;
+using ss = DocumentFormat.OpenXml.Spreadsheet;
 
 namespace crs.reports.FactReports {
     [ReportGuid("{B0C5EC79-910B-4652-ABFF-013B8148F2E0}")]
@@ -221,6 +222,82 @@ namespace crs.reports.FactReports {
         public static void SetNumberSetInCell(Stream docStream, int colNum, int rowIndex, string newText) {
             SetNumberSetInCell(docStream, GetColumnByNumber(colNum), rowIndex, newText);
         }
+
+        /// <summary>
+        /// Writes a number into a cell of the first sheet of the chart's embedded workbook; an
+        /// empty text leaves the cell without a value.
+        /// </summary>
+        public static void SetNumberSetInCell(Stream docStream, string colName, int rowIndex, string newText) {
+            using (var doc = SpreadsheetDocument.Open(docStream, true)) {
+                var wbPart = doc.WorkbookPart;
+                var sheet = wbPart.Workbook.Sheets.Elements<ss.Sheet>().First();
+                var cell = GetCell(((WorksheetPart)wbPart.GetPartById(sheet.Id)).Worksheet, colName, (uint)rowIndex);
+                cell.InlineString = null;
+                cell.DataType = null;
+                cell.CellValue = string.IsNullOrEmpty(newText) ? null : new ss.CellValue(newText);
+            }
+        }
+
+        /// <summary>
+        /// Writes text into a cell of the embedded workbook's sheet with the given sheet id: the
+        /// whole text when textToReplace is null, else in place of textToReplace in the cell's text.
+        /// </summary>
+        private static void ChangeTextInCell(Stream docStream, int sheetId, string colName, uint rowIndex, string newText, string textToReplace = null) {
+            using (var doc = SpreadsheetDocument.Open(docStream, true)) {
+                var wbPart = doc.WorkbookPart;
+                var sheet = wbPart.Workbook.Sheets.Elements<ss.Sheet>().First(f => f.SheetId == (uint)sheetId);
+                var cell = GetCell(((WorksheetPart)wbPart.GetPartById(sheet.Id)).Worksheet, colName, rowIndex);
+                var text = cell.InlineString?.InnerText ?? cell.CellValue?.Text ?? "";
+                if (cell.DataType != null && cell.DataType.Value == ss.CellValues.SharedString && cell.CellValue != null)
+                    text = wbPart.SharedStringTablePart.SharedStringTable.Elements<ss.SharedStringItem>().ElementAt(int.Parse(cell.CellValue.Text)).InnerText;
+                text = textToReplace == null ? newText : text.Replace(textToReplace, newText);
+                cell.CellValue = null;
+                cell.DataType = ss.CellValues.InlineString;
+                cell.InlineString = new ss.InlineString(new ss.Text(text));
+            }
+        }
+
+        private static void ChangeTextInCell(Stream docStream, int sheetId, int colNum, uint rowIndex, string newText, string textToReplace = null) {
+            ChangeTextInCell(docStream, sheetId, GetColumnByNumber(colNum), rowIndex, newText, textToReplace);
+        }
+
+        /// <summary>
+        /// Merges the cells from (rowFrom, colFrom) to (rowTo, colTo) of the embedded workbook's
+        /// sheet with the given sheet id; a range of one cell is left as it is.
+        /// </summary>
+        private static void MergeCellsInRange(Stream docStream, int sheetId, int rowFrom, int colFrom, int rowTo, int colTo) {
+            if (rowFrom == rowTo && colFrom == colTo) return;
+            using (var doc = SpreadsheetDocument.Open(docStream, true)) {
+                var wbPart = doc.WorkbookPart;
+                var sheet = wbPart.Workbook.Sheets.Elements<ss.Sheet>().First(f => f.SheetId == (uint)sheetId);
+                var ws = ((WorksheetPart)wbPart.GetPartById(sheet.Id)).Worksheet;
+                var mergeCells = ws.Elements<ss.MergeCells>().FirstOrDefault() ?? ws.InsertAfter(new ss.MergeCells(), ws.Elements<ss.SheetData>().First());
+                mergeCells.AppendChild(new ss.MergeCell { Reference = $"{GetColumnByNumber(colFrom)}{rowFrom}:{GetColumnByNumber(colTo)}{rowTo}" });
+            }
+        }
+
+        /// <summary>The cell at the column and row, added in order where the sheet has none.</summary>
+        private static ss.Cell GetCell(ss.Worksheet ws, string colName, uint rowIndex) {
+            var sheetData = ws.GetFirstChild<ss.SheetData>();
+            var row = sheetData.Elements<ss.Row>().FirstOrDefault(f => f.RowIndex == rowIndex);
+            if (row == null) {
+                row = new ss.Row { RowIndex = rowIndex };
+                sheetData.InsertBefore(row, sheetData.Elements<ss.Row>().FirstOrDefault(f => f.RowIndex > rowIndex));
+            }
+            var reference = colName + rowIndex;
+            var cell = row.Elements<ss.Cell>().FirstOrDefault(f => f.CellReference == reference);
+            if (cell == null) {
+                cell = new ss.Cell { CellReference = reference };
+                row.InsertBefore(cell, row.Elements<ss.Cell>().FirstOrDefault(f => ColumnIndex(f.CellReference) > ColumnIndex(reference)));
+            }
+            return cell;
+        }
+
+        private static int ColumnIndex(string reference) =>
+            reference.TakeWhile(char.IsLetter).Aggregate(0, (n, c) => n * 26 + (char.ToUpperInvariant(c) - 'A' + 1));
+
+        /// <summary>The presentation helper's worksheets are slides.</summary>
+        private new SlidePart GetWorksheet(int index) => (SlidePart)base.GetWorksheet(index);
 
     }
 }

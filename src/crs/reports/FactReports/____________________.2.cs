@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using crs.model.Model;
 using Crs.Db.Integration.Smb;
 using crs.model.Reports;
 using DocumentFormat.OpenXml;
@@ -42,8 +41,8 @@ namespace crs.reports.FactReports
 
             if (zbs)
             {
-                ChangeTextInTexbox(slideNum, "GS_name", "Сут/1000м БГС");
-                ChangeTextInTexbox(slideNum, "NNS_name", "Сут/1000м БННС");
+                ChangeTextInTexbox(slideNum, "GS_name", new[] { "Сут/1000м БГС" });
+                ChangeTextInTexbox(slideNum, "NNS_name", new[] { "Сут/1000м БННС" });
             }
 
             var year = finalDate.Year;

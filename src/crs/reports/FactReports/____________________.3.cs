@@ -3,15 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 
-using Crs.Model.Reports;
 
 using DocumentFormat.OpenXml.Drawing.Charts;
 using DocumentFormat.OpenXml.Packaging;
 
 using crs.model;
 using CodeJam.Collections;
-using CrsApp.Common;
-using Crs.Model.WellsiteReports;
 
 namespace crs.reports.FactReports
 {

@@ -1,9 +1,5 @@
-using crs.Extensions;
 using crs.Helpers;
-using crs.Interfaces;
 using crs.model;
-using crs.model.Designer;
-using crs.model.FactDrill.Dto;
 using crs.model.Reports;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Drawing;

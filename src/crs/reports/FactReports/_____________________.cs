@@ -8,7 +8,6 @@ using DocumentFormat.OpenXml.Packaging;
 using crs.model.Reports;
 using crs.Api;
 using Crs.Db;
-using Crs.Db.Extensions;
 using LinqToDB;
 using LinqToDB.Data;
 using NLog;

@@ -2,10 +2,8 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.IO.Compression;
 using System.Linq;
-using qualara.model;
-using qualara.model.Db;
-using qualara.model.Electro;
-using qualara.model.Reports;
+using crs.model;
+using crs.model.Reports;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Drawing.Charts;
 using DocumentFormat.OpenXml.Packaging;
@@ -13,9 +11,9 @@ using DocumentFormat.OpenXml.Presentation;
 using Chart = DocumentFormat.OpenXml.Drawing.Charts.Chart;
 using Shape = DocumentFormat.OpenXml.Presentation.Shape;
 
-namespace qualara.reports.FactReports
+namespace crs.reports.FactReports
 {
-    internal sealed partial class RefactДбиВр : QualaraExcelReportBuilderBase
+    internal sealed partial class RefactДбиВр : CrsExcelReportBuilderBase
     {
 
         /// <summary>

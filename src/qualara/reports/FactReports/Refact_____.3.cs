@@ -2,12 +2,9 @@ using System;
 using System.Linq;
 using System.Collections.Concurrent;
 using System.Windows;
-using qualara.model;
-using qualara.model.Reports;
-using qualara.Model.Dto;
+using crs.model;
+using crs.model.Reports;
 
-using static qualara.model.Reports.FlowChart.STD;
-using qualara.queries;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Drawing;
 using DocumentFormat.OpenXml.Drawing.Charts;
@@ -23,13 +20,13 @@ using GraphicFrame = DocumentFormat.OpenXml.Presentation.GraphicFrame;
 using LineChart = DocumentFormat.OpenXml.Drawing.Charts.LineChart;
 using Shape = DocumentFormat.OpenXml.Presentation.Shape;
 using Table = DocumentFormat.OpenXml.Drawing.Table;
-namespace qualara.reports.FactReports
+namespace crs.reports.FactReports
 {
     using System.Data;
 
-    using qualara.model;
+    using crs.model;
 
-    internal sealed partial class RefactДбиВр : QualaraExcelReportBuilderBase
+    internal sealed partial class RefactДбиВр : CrsExcelReportBuilderBase
     {
 
 

@@ -3,7 +3,7 @@ using DocumentFormat.OpenXml.Packaging;
 using System;
 using System.IO;
 using System.Linq;
-using qualara.model.Reports;
+using crs.model.Reports;
 using DocumentFormat.OpenXml;
 using A = DocumentFormat.OpenXml.Drawing;
 using DocumentFormat.OpenXml.Presentation;
@@ -11,12 +11,12 @@ using System.IO.Compression;
 using Path = System.IO.Path;
 using chart = DocumentFormat.OpenXml.Drawing.Charts;
 using Xdr = DocumentFormat.OpenXml.Drawing.Spreadsheet;
-using qualara.model;
+using crs.model;
 using CodeJam;
 
-namespace qualara.reports.FactReports
+namespace crs.reports.FactReports
 {
-	sealed partial class RefactДбиВр : QualaraExcelReportBuilderBase
+	sealed partial class RefactДбиВр : CrsExcelReportBuilderBase
 	{
 		/// <summary>
 		/// Fills one named chart on the slide. data[i] is written to the series cache and to

@@ -1,20 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Qualara.Db.Integration.Smb;
-using DrillProject.Chart.Logic;
-using DrillProject.Chart.Logic.Models;
-using qualara.model;
-using qualara.model.Reports;
+using Crs.Db.Integration.Smb;
+using crs.model;
+using crs.model.Reports;
 using NPOI.SS.UserModel;
-using Smb.WellInfo.Enums;
-using Qualara.LicenseMgmt;
-using DrillProject.Chart.Logic.Models.Schedule;
-using qualara.Api;
+using crs.Api;
 
-namespace qualara.reports.FactReports
+namespace crs.reports.FactReports
 {
-	internal sealed partial class RefactДбиВр : QualaraExcelReportBuilderBase
+	internal sealed partial class RefactДбиВр : CrsExcelReportBuilderBase
 	{
 		#region 6.1. Корпоративный слайд (12-й слайд отчета) 18A. Диаграмма анализа ВР
 
@@ -85,7 +80,7 @@ namespace qualara.reports.FactReports
 				var npvPerMonth = wdgp.Select(f => f.Item2.GetNpvItems().Where(g => g.Year == startDateInclusive.Year && g.Month == startDateInclusive.Month).Sum(g => g.Duration)).Sum(); // Параметр считается для выбранного месяца
 				var npvPerSpan = wdgp.Select(f => f.Item2.GetNpvItems().Where(g => g.Year == startDateInclusive.Year && g.Month <= startDateInclusive.Month).Sum(g => g.Duration)).Sum(); // Параметр рассчитывается до прошедшего месяца
 
-				chartData[0][cIndex] = wdgp.Key.DzoShortName;
+				chartData[0][cIndex] = wdgp.Key.Field1;
 				// Both shares use the year-to-date total as the denominator, so the monthly share
 				// is smaller than a share of that month's own time.
 				chartData[1][cIndex] = tDuration > 0 ? Math.Round(npvPerSpan / tDuration, 3) : 0;

@@ -4,8 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using qualara.model.Reports;
-using qualara.Helpers;
+using crs.model.Reports;
+using crs.Helpers;
 using System.Drawing;
 
 using DocumentFormat.OpenXml;
@@ -15,14 +15,13 @@ using Sheet = DocumentFormat.OpenXml.Spreadsheet.Sheet;
 
 #endregion
 
-namespace qualara.reports.FactReports
+namespace crs.reports.FactReports
 {
     [ReportGuidAttribute("{53D31F93-B26D-48E1-AE52-7CA179D67E48}")]
-    sealed partial class КПЭ_По_Бурению_И_ЗБС : QualaraExcelReportBuilderBase
+    sealed partial class КПЭ_По_Бурению_И_ЗБС : CrsExcelReportBuilderBase
     {
         #region NPV
         Dictionary<Guid, NpvInfo> NpvDictionary = new Dictionary<Guid, NpvInfo>();
-        enum NpvEnum { Avar, Brak, Geol, Osloz, Meteo, Prostoi, Remont};
         Dictionary<NpvEnum, string> NpvRefs = new Dictionary<NpvEnum, string>
         {
             {NpvEnum.Avar, "аварийностью"},
@@ -33,7 +32,6 @@ namespace qualara.reports.FactReports
             {NpvEnum.Prostoi, "простоями"},
             {NpvEnum.Remont, "ремонтами"},
         };
-        enum CommentsEnum { DeviationDrill, DeviationNoMetrage, DeviationNPV}
         Dictionary<CommentsEnum, string> CommentsRefs = new Dictionary<CommentsEnum, string>
         {
             {CommentsEnum.DeviationDrill, "бурением"},
@@ -50,7 +48,7 @@ namespace qualara.reports.FactReports
         public КПЭ_По_Бурению_И_ЗБС()
             : base()
         {
-            BuilderCtor = () => new QualaraOpenXmlPptxHelper();
+            BuilderCtor = () => new CrsOpenXmlPptxHelper();
         }
 
         public override string GetReportTemplate()
@@ -132,7 +130,7 @@ namespace qualara.reports.FactReports
                 curSlidePart = (DocumentFormat.OpenXml.Packaging.SlidePart)pPart.GetPartById(curSlideId.RelationshipId);
             }
             else
-                QualaraHelper.WriteEntry(Log, "КПЭ_По_Бурению_И_ЗБС ОШИБКА: Необходимо задать номер слайда, нумерация от 1.");
+                CrsHelper.WriteEntry(Log, "КПЭ_По_Бурению_И_ЗБС ОШИБКА: Необходимо задать номер слайда, нумерация от 1.");
         }
         /// <summary>
         /// The copy is appended at the end of the presentation, not next to the source slide. The
@@ -203,7 +201,7 @@ namespace qualara.reports.FactReports
                 }
             }
             else
-                QualaraHelper.WriteEntry(Log, string.Format("КПЭ_По_Бурению_И_ЗБС ОШИБКА: Номер слайда {0}, число копий {1}.", slideNum, count));
+                CrsHelper.WriteEntry(Log, string.Format("КПЭ_По_Бурению_И_ЗБС ОШИБКА: Номер слайда {0}, число копий {1}.", slideNum, count));
         }
         /// <summary>
         /// This adds a slide with a title placeholder holding "New text" and an empty body
