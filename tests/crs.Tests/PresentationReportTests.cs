@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using crs.Api;
+using crs.Helpers;
+using crs.model.Reports;
+using crs.reports;
+using Crs.Db;
+using Crs.Db.Integration.Smb;
+using DocumentFormat.OpenXml.Packaging;
+using LinqToDB;
+using Xunit;
+using C = DocumentFormat.OpenXml.Drawing.Charts;
+using D = DocumentFormat.OpenXml.Drawing;
+using P = DocumentFormat.OpenXml.Presentation;
+
+namespace crs.Tests
+{
+	/// <summary>Reads back a saved presentation: shape texts, table cells, chart caches and chart workbooks.</summary>
+	public static class Pptx
+	{
+		static SlidePart Slide(PresentationDocument doc, int number) =>
+			(SlidePart)doc.PresentationPart.GetPartById(doc.PresentationPart.Presentation.SlideIdList.Elements<P.SlideId>().ElementAt(number - 1).RelationshipId);
+
+		/// <summary>Paragraph texts of the named shapes of a slide (1-based), joined by newlines.</summary>
+		public static string Text(byte[] body, int slide, string shape)
+		{
+			using (var doc = PresentationDocument.Open(new MemoryStream(body), false))
+				return string.Join("\n", Slide(doc, slide).Slide.Descendants<P.Shape>()
+					.Single(f => f.NonVisualShapeProperties.NonVisualDrawingProperties.Name == shape)
+					.TextBody.Elements<D.Paragraph>().Select(p => string.Concat(p.ChildElements.Select(e => e is D.Break ? "\n" : e is D.Run ? e.InnerText : ""))));
+		}
+
+		/// <summary>Cell texts of the named table, by row.</summary>
+		public static string[][] Table(byte[] body, int slide, string table)
+		{
+			using (var doc = PresentationDocument.Open(new MemoryStream(body), false))
+				return Frame(doc, slide, table).Descendants<D.TableRow>()
+					.Select(r => r.Elements<D.TableCell>().Select(c => c.InnerText).ToArray()).ToArray();
+		}
+
+		/// <summary>The cached values of the chart's series whose name is given, by point index.</summary>
+		public static string[] Series(byte[] body, int slide, string chart, string series)
+		{
+			using (var doc = PresentationDocument.Open(new MemoryStream(body), false))
+			{
+				return Chart(doc, slide, chart).ChartSpace.Descendants<C.SeriesText>().Single(f => f.InnerText == series).Parent
+					.Descendants<C.NumberingCache>().Single().Elements<C.NumericPoint>()
+					.OrderBy(f => f.Index.Value).Select(f => f.NumericValue.Text).ToArray();
+			}
+		}
+
+		/// <summary>Cell texts of the first sheet of the chart's embedded workbook.</summary>
+		public static Dictionary<string, string> Workbook(byte[] body, int slide, string chart)
+		{
+			using (var doc = PresentationDocument.Open(new MemoryStream(body), false))
+			using (var stream = Chart(doc, slide, chart).EmbeddedPackagePart.GetStream())
+			{
+				var copy = new MemoryStream();
+				stream.CopyTo(copy);
+				return Xlsx.Cells(copy.ToArray(), 1, out _);
+			}
+		}
+
+		static P.GraphicFrame Frame(PresentationDocument doc, int slide, string name) =>
+			Slide(doc, slide).Slide.Descendants<P.GraphicFrame>().Single(f => f.NonVisualGraphicFrameProperties.NonVisualDrawingProperties.Name == name);
+
+		static ChartPart Chart(PresentationDocument doc, int slide, string name) =>
+			(ChartPart)Slide(doc, slide).GetPartById(Frame(doc, slide, name).Descendants<C.ChartReference>().Single().Id);
+	}
+
+	[Collection("db")]
+	public class PresentationReportTests
+	{
+		static ReportInfo Build(string reportId, DateTime from, DateTime to) =>
+			CrsReportHelper.CreateCrsReport(new ReportData
+			{
+				ReportID = Guid.Parse(reportId), DateFrom = from, InclusiveDateTo = to,
+				ObjectsType = Guid.Parse("0a6e7c40-5b1f-4e3a-8c11-000000000001"), Objects = new Guid[0],
+			}, "tester");
+
+		[Fact]
+		public void RatingRanksTheCompaniesWithABalanceUnitByTheirSummaryData()
+		{
+			Guid first = Guid.NewGuid(), second = Guid.NewGuid(), noBe = Guid.NewGuid();
+			var param = Rating.Params;
+			using (var udp = CrsDataHelper.CreateUdpsysContext())
+			{
+				udp.Insert(new udp_Profiles { userName = "rating-1", uidCompany = first, Be = "1000" });
+				udp.Insert(new udp_Profiles { userName = "rating-2", uidCompany = second, Be = "2000" });
+				// A company without a balance unit is no subsidiary of the rating.
+				udp.Insert(new udp_Profiles { userName = "rating-3", uidCompany = noBe });
+			}
+			using (var ctx = CrsDataHelper.CreateWellsiteContext())
+			{
+				ctx.Insert(new REF_company { dbid = first, name = "ДО Первое" });
+				ctx.Insert(new REF_company { dbid = second, name = "ДО Второе" });
+				ctx.Insert(new REF_company { dbid = noBe, name = "ДО без БЕ" });
+				// LTIF of the first: (1 + 2) lost-time cases per 1 000 000 hours = 3 (January and February sum up).
+				ctx.Insert(new CRS_summary_data { uidCompany = first, uidParam = param.LostTime, year = 2024, month = 1, value = 1 });
+				ctx.Insert(new CRS_summary_data { uidCompany = first, uidParam = param.LostTime, year = 2024, month = 2, value = 2 });
+				ctx.Insert(new CRS_summary_data { uidCompany = first, uidParam = param.WorkedTime, year = 2024, month = 2, value = 1000000 });
+				// March is after the report's month: not counted.
+				ctx.Insert(new CRS_summary_data { uidCompany = first, uidParam = param.LostTime, year = 2024, month = 3, value = 50 });
+				ctx.Insert(new CRS_summary_data { uidCompany = second, uidParam = param.WorkedTime, year = 2024, month = 1, value = 500000 });
+				ctx.Insert(new CRS_summary_data { uidCompany = second, uidParam = param.ImplementedIdeas, year = 2024, month = 2, value = 250 });
+			}
+			try
+			{
+				var body = Build("91E44618-3301-42A3-96A1-43C45D578344", new DateTime(2024, 2, 1), new DateTime(2024, 2, 29)).Body;
+				Assert.Equal("Рейтинг ДО по бурению за\nЯнварь – Февраль 2024 год", Pptx.Text(body, 1, "ReportName"));
+				var table = Pptx.Table(body, 3, "table3");
+				// Two subsidiaries, the better (no lost time, more ideas) first.
+				Assert.Equal(new[] { "", "ДО Второе", "ДО Первое" }, table[0]);
+				Assert.Equal(new[] { "1", "2" }, table[1].Skip(1));
+				Assert.Equal(new[] { "0", "3" }, table[3].Skip(1));
+				Assert.Equal(new[] { "2.5", "0" }, table[11].Skip(1));
+			}
+			finally
+			{
+				using (var udp = CrsDataHelper.CreateUdpsysContext())
+					udp.udp_Profiles.Where(f => f.userName.StartsWith("rating-")).Delete();
+				using (var ctx = CrsDataHelper.CreateWellsiteContext())
+				{
+					var ids = new[] { first, second, noBe };
+					ctx.REF_company.Where(f => ids.Contains(f.dbid)).Delete();
+					ctx.CRS_summary_data.Where(f => ids.Contains(f.uidCompany)).Delete();
+				}
+			}
+		}
+
+		static class Rating
+		{
+			public static readonly (Guid LostTime, Guid WorkedTime, Guid ImplementedIdeas) Params =
+				(Guid.Parse("30D389F8-1445-4965-8ACA-FBA9D8FF9017"), Guid.Parse("147711E5-2969-4244-996A-157A67518214"), Guid.Parse("826DE463-D101-4AFA-B8B7-3C638BDFB1A8"));
+		}
+	}
+}
