@@ -45,7 +45,7 @@ namespace crs.Tests
 		{
 			using (var doc = PresentationDocument.Open(new MemoryStream(body), false))
 			{
-				return Chart(doc, slide, chart).ChartSpace.Descendants<C.SeriesText>().Single(f => f.InnerText == series).Parent
+				return Chart(doc, slide, chart).ChartSpace.Descendants<C.SeriesText>().Single(f => f.Descendants<C.NumericValue>().Single().Text == series).Parent
 					.Descendants<C.NumberingCache>().Single().Elements<C.NumericPoint>()
 					.OrderBy(f => f.Index.Value).Select(f => f.NumericValue.Text).ToArray();
 			}
@@ -73,6 +73,8 @@ namespace crs.Tests
 	[Collection("db")]
 	public class PresentationReportTests
 	{
+		static double N(string value) => Math.Round(double.Parse(value, System.Globalization.CultureInfo.InvariantCulture), 3);
+
 		static ReportInfo Build(string reportId, DateTime from, DateTime to) =>
 			CrsReportHelper.CreateCrsReport(new ReportData
 			{
@@ -126,6 +128,62 @@ namespace crs.Tests
 					var ids = new[] { first, second, noBe };
 					ctx.REF_company.Where(f => ids.Contains(f.dbid)).Delete();
 					ctx.CRS_summary_data.Where(f => ids.Contains(f.uidCompany)).Delete();
+				}
+			}
+		}
+
+		[Fact]
+		public void KpiShowsDaysPer1000mOfTheWellsDrilledAndTheirLostTimeAgainstThePlan()
+		{
+			Guid dzo = Guid.NewGuid(), gs = Guid.NewGuid(), nns = Guid.NewGuid(), reason = Guid.NewGuid(), complex = Guid.NewGuid(), stage = Guid.NewGuid(), plan = Guid.NewGuid();
+			using (var ctx = CrsDataHelper.CreateWellsiteContext())
+			{
+				// A horizontal well: 20 days of drilling in January, 1 day of it an accident, 2000 m.
+				ctx.Insert(new CRS_smb_well { uidSmbGtm = gs, uidSmbCompany = dzo, dzoShortName = "ДО-К", wellName = "1", drillType = (int) DrillTypeEnum.Eb, profileType = (int) Dn7WellTypeEnum.Horizontal,
+					drillBeginActual = new DateTime(2024, 1, 1), drillEndActual = new DateTime(2024, 1, 21) });
+				ctx.Insert(new CRS_smb_well_penetration { uidBaseWork = Guid.NewGuid(), uidSmbGtm = gs, year = 2024, month = 1, day = 10, penetration = 2000 });
+				// A directional well: 31 Jan - 10 Feb, 1000 m in February.
+				ctx.Insert(new CRS_smb_well { uidSmbGtm = nns, uidSmbCompany = dzo, dzoShortName = "ДО-К", wellName = "2", drillType = (int) DrillTypeEnum.Eb, profileType = (int) Dn7WellTypeEnum.NaklonnayaScvazhina,
+					drillBeginActual = new DateTime(2024, 1, 31), drillEndActual = new DateTime(2024, 2, 10) });
+				ctx.Insert(new CRS_smb_well_penetration { uidBaseWork = Guid.NewGuid(), uidSmbGtm = nns, year = 2024, month = 2, day = 5, penetration = 1000 });
+				ctx.Insert(new REF_losttime_reason { dbid = ref_losttime_reason.Аварии, value = "Аварии" });
+				ctx.Insert(new REF_losttime_reason { dbid = reason, value = "Прихват", uidParent = ref_losttime_reason.Аварии });
+				ctx.GetTable<wsr_complex>().Insert(() => new wsr_complex { dbid = complex, uidWellPhase = gs });
+				ctx.GetTable<wsr_stage>().Insert(() => new wsr_stage { dbid = stage, uidComplex = complex });
+				ctx.Insert(new wsr_losttime_incident { dbid = Guid.NewGuid(), uidStage = stage, uidReason = reason, timeBegin = new DateTime(2024, 1, 10), timeEnd = new DateTime(2024, 1, 11) });
+				// The plan: the horizontal well in 30 days, 2000 m.
+				ctx.Insert(new CRS_drill_plan { dbid = plan, planYear = 2024, uidDzo = dzo, planType = (int) crs.DrillPlan.DrillPlanType.Master, planStatus = (int) crs.DrillPlan.DrillPlanStatus.Approved });
+				ctx.Insert(new CRS_drill_plan_well { dbid = Guid.NewGuid(), uidPlan = plan, uidSmbGtm = Guid.NewGuid(), drillType = (int) DrillTypeEnum.Eb, profileType = (int) Dn7WellTypeEnum.Horizontal,
+					depth = 2000, drillBegin = new DateTime(2024, 1, 1), drillEnd = new DateTime(2024, 1, 31) });
+			}
+			try
+			{
+				var body = Build("53D31F93-B26D-48E1-AE52-7CA179D67E48", new DateTime(2024, 2, 1), new DateTime(2024, 2, 29)).Body;
+				// January, then the year to date (column 14) and the plan (column 15): 19 days of drilling, 1 day lost per 2000 m.
+				var drill = Pptx.Series(body, 1, "Chart_GS", "Бурение").Select(N).ToArray();
+				Assert.Equal(new[] { 9.5, 9.5, 15 }, new[] { drill[0], drill[14], drill[15] });
+				Assert.Equal(0.5, N(Pptx.Series(body, 1, "Chart_GS", "НПВ")[0]));
+				Assert.Equal(10, N(Pptx.Series(body, 1, "Chart_GS", "Всего")[14]));
+				Assert.Equal(9, N(Pptx.Series(body, 1, "Chart_NNS", "Бурение")[1]));
+				Assert.Equal("Ухудшение сут./1000м по ГС относительно БП связан с бурением.", Pptx.Text(body, 1, "comments"));
+				// 1 day of accidents in 30 days of the year's time; none a year ago.
+				Assert.Equal(new[] { "Аварии", "1", "3.3", "+3.3" }, Pptx.Table(body, 2, "NPV_table")[1]);
+				Assert.Equal("2000", Pptx.Workbook(body, 1, "Chart_GS")["G2"]);
+				// No sidetracks: their slides keep zeros and say the plan is met.
+				Assert.Equal("0", Pptx.Series(body, 3, "Chart_GS", "Бурение")[0]);
+			}
+			finally
+			{
+				using (var ctx = CrsDataHelper.CreateWellsiteContext())
+				{
+					ctx.CRS_smb_well.Where(f => f.uidSmbGtm == gs || f.uidSmbGtm == nns).Delete();
+					ctx.CRS_smb_well_penetration.Where(f => f.uidSmbGtm == gs || f.uidSmbGtm == nns).Delete();
+					ctx.REF_losttime_reason.Where(f => f.dbid == reason || f.dbid == ref_losttime_reason.Аварии).Delete();
+					ctx.wsr_losttime_incident.Where(f => f.uidStage == stage).Delete();
+					ctx.GetTable<wsr_stage>().Where(f => f.dbid == stage).Delete();
+					ctx.GetTable<wsr_complex>().Where(f => f.dbid == complex).Delete();
+					ctx.CRS_drill_plan_well.Where(f => f.uidPlan == plan).Delete();
+					ctx.CRS_drill_plan.Where(f => f.dbid == plan).Delete();
 				}
 			}
 		}
