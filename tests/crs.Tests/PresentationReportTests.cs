@@ -188,6 +188,46 @@ namespace crs.Tests
 			}
 		}
 
+		[Fact]
+		public void DbivrShowsTheWellsOfTheSubsidiariesByMonth()
+		{
+			Guid drilled = Guid.NewGuid(), sidetrack = Guid.NewGuid(), other = Guid.NewGuid();
+			using (var ctx = CrsDataHelper.CreateWellsiteContext())
+			{
+				// A new well of PELDEREN-МН drilled in January, in operation from February.
+				ctx.Insert(new CRS_smb_well { uidSmbGtm = drilled, uidSmbCompany = company.PeldaniaМуравленко, dzoShortName = "МН", wellName = "1", drillType = (int) DrillTypeEnum.Eb,
+					drillBeginActual = new DateTime(2024, 1, 1), drillEndActual = new DateTime(2024, 1, 21), exploitationBeginActual = new DateTime(2024, 2, 5) });
+				ctx.Insert(new CRS_smb_well_penetration { uidBaseWork = Guid.NewGuid(), uidSmbGtm = drilled, year = 2024, month = 1, day = 10, penetration = 2000 });
+				// A sidetrack of PELDEREN-ННГ finished in February.
+				ctx.Insert(new CRS_smb_well { uidSmbGtm = sidetrack, uidSmbCompany = company.PeldaniaRenvanex, dzoShortName = "ННГ", wellName = "2", drillType = (int) DrillTypeEnum.Zbs,
+					drillBeginActual = new DateTime(2024, 2, 1), drillEndActual = new DateTime(2024, 2, 11) });
+				// A well of a company that is no subsidiary of the report.
+				ctx.Insert(new CRS_smb_well { uidSmbGtm = other, uidSmbCompany = Guid.NewGuid(), wellName = "3", drillType = (int) DrillTypeEnum.Eb,
+					drillBeginActual = new DateTime(2024, 1, 1), drillEndActual = new DateTime(2024, 1, 21) });
+			}
+			try
+			{
+				var body = Build("B0C5EC79-910B-4652-ABFF-013B8148F2E0", new DateTime(2024, 2, 1), new DateTime(2024, 2, 29)).Body;
+				Assert.Equal("За 2 месяца 2024 года", Pptx.Text(body, 1, "Headline"));
+				Assert.Equal("2023", Pptx.Text(body, 3, "TreLast"));
+				var newWells = Pptx.Text(body, 5, "SquareInfo1");
+				Assert.Contains("PELDEREN-МН: +1  скв.;", newWells);
+				Assert.Equal(new[] { "0", "1", "1" }, Pptx.Series(body, 5, "Chart1", "Ввод скв. Факт/Прогноз").Take(3));
+				Assert.Equal(new[] { "1", "1", "1" }, Pptx.Series(body, 5, "Chart2", "Зак. бурением Факт/Прогноз").Take(3));
+				// The chart workbook: wells finished in January (row 11, from column B).
+				Assert.Equal("1", Pptx.Workbook(body, 5, "Chart2")["B11"]);
+				Assert.Contains("PELDEREN-ННГ: +1  скв.;", Pptx.Text(body, 6, "SquareInfo2"));
+			}
+			finally
+			{
+				using (var ctx = CrsDataHelper.CreateWellsiteContext())
+				{
+					ctx.CRS_smb_well.Where(f => f.uidSmbGtm == drilled || f.uidSmbGtm == sidetrack || f.uidSmbGtm == other).Delete();
+					ctx.CRS_smb_well_penetration.Where(f => f.uidSmbGtm == drilled).Delete();
+				}
+			}
+		}
+
 		static class Rating
 		{
 			public static readonly (Guid LostTime, Guid WorkedTime, Guid ImplementedIdeas) Params =

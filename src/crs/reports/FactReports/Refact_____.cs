@@ -228,14 +228,14 @@ namespace crs.reports.FactReports {
         /// empty text leaves the cell without a value.
         /// </summary>
         public static void SetNumberSetInCell(Stream docStream, string colName, int rowIndex, string newText) {
-            using (var doc = SpreadsheetDocument.Open(docStream, true)) {
+            EditWorkbook(docStream, doc => {
                 var wbPart = doc.WorkbookPart;
                 var sheet = wbPart.Workbook.Sheets.Elements<ss.Sheet>().First();
                 var cell = GetCell(((WorksheetPart)wbPart.GetPartById(sheet.Id)).Worksheet, colName, (uint)rowIndex);
                 cell.InlineString = null;
                 cell.DataType = null;
                 cell.CellValue = string.IsNullOrEmpty(newText) ? null : new ss.CellValue(newText);
-            }
+            });
         }
 
         /// <summary>
@@ -243,7 +243,7 @@ namespace crs.reports.FactReports {
         /// whole text when textToReplace is null, else in place of textToReplace in the cell's text.
         /// </summary>
         private static void ChangeTextInCell(Stream docStream, int sheetId, string colName, uint rowIndex, string newText, string textToReplace = null) {
-            using (var doc = SpreadsheetDocument.Open(docStream, true)) {
+            EditWorkbook(docStream, doc => {
                 var wbPart = doc.WorkbookPart;
                 var sheet = wbPart.Workbook.Sheets.Elements<ss.Sheet>().First(f => f.SheetId == (uint)sheetId);
                 var cell = GetCell(((WorksheetPart)wbPart.GetPartById(sheet.Id)).Worksheet, colName, rowIndex);
@@ -254,7 +254,7 @@ namespace crs.reports.FactReports {
                 cell.CellValue = null;
                 cell.DataType = ss.CellValues.InlineString;
                 cell.InlineString = new ss.InlineString(new ss.Text(text));
-            }
+            });
         }
 
         private static void ChangeTextInCell(Stream docStream, int sheetId, int colNum, uint rowIndex, string newText, string textToReplace = null) {
@@ -267,13 +267,29 @@ namespace crs.reports.FactReports {
         /// </summary>
         private static void MergeCellsInRange(Stream docStream, int sheetId, int rowFrom, int colFrom, int rowTo, int colTo) {
             if (rowFrom == rowTo && colFrom == colTo) return;
-            using (var doc = SpreadsheetDocument.Open(docStream, true)) {
+            EditWorkbook(docStream, doc => {
                 var wbPart = doc.WorkbookPart;
                 var sheet = wbPart.Workbook.Sheets.Elements<ss.Sheet>().First(f => f.SheetId == (uint)sheetId);
                 var ws = ((WorksheetPart)wbPart.GetPartById(sheet.Id)).Worksheet;
                 var mergeCells = ws.Elements<ss.MergeCells>().FirstOrDefault() ?? ws.InsertAfter(new ss.MergeCells(), ws.Elements<ss.SheetData>().First());
                 mergeCells.AppendChild(new ss.MergeCell { Reference = $"{GetColumnByNumber(colFrom)}{rowFrom}:{GetColumnByNumber(colTo)}{rowTo}" });
-            }
+            });
+        }
+
+        /// <summary>
+        /// Edits the chart's embedded workbook in memory and writes it back to its part stream
+        /// once: saving a package straight into a part stream of the open presentation saves the
+        /// whole presentation on every flush.
+        /// </summary>
+        private static void EditWorkbook(Stream docStream, Action<SpreadsheetDocument> edit) {
+            var copy = new MemoryStream();
+            docStream.Position = 0;
+            docStream.CopyTo(copy);
+            using (var doc = SpreadsheetDocument.Open(copy, true))
+                edit(doc);
+            docStream.Position = 0;
+            docStream.SetLength(0);
+            copy.WriteTo(docStream);
         }
 
         /// <summary>The cell at the column and row, added in order where the sheet has none.</summary>
