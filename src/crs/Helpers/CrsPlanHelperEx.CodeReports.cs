@@ -32,6 +32,8 @@ namespace crs.Helpers
 					PlanTypeId = (DrillPlanType) f.p.planType,
 					PlanStatus = (DrillPlanStatus) f.p.planStatus,
 					PlanName = f.p.planTypeName + " " + f.p.planYear + " " + f.dzoShortName,
+					Kind = (DrillPlanKind) f.p.planKind,
+					HeadApprovalDate = f.p.headApprovalDate,
 				})
 				.ToArray();
 		}
