@@ -7,7 +7,7 @@ log=$(mktemp)
 bash scripts/setup.sh >"$log" 2>&1 || { cat "$log" >&2; rm -f "$log"; exit 1; }
 rm -f "$log"
 exe=src/bin/Debug/net48/crs.exe
-if [ ! -f "$exe" ] || [ -n "$(find src stubs -name bin -prune -o -name obj -prune -o -newer "$exe" -type f -print -quit)" ]; then
+if [ ! -f "$exe" ] || [ -n "$(find src stubs templates -name bin -prune -o -name obj -prune -o -newer "$exe" -type f -print -quit)" ]; then
   dotnet build src/crs.csproj -nologo -v q >&2
 fi
 exec xvfb-run -a mono "$exe" "$@"
