@@ -29,17 +29,7 @@ namespace crs.Helpers
 		{
 			Messages.Enqueue(string.IsNullOrEmpty(msgDetails) ? msgText : msgText + Environment.NewLine + msgDetails);
 			CrsHelper.WriteEntry(EventLogger, msgText);
-			using (var ctx = CreateUdpsysContext())
-				ctx.Insert(new udp_Log
-				{
-					dbid = Guid.NewGuid(),
-					timeEvent = DateTime.Now,
-					userName = identity.Name,
-					uidModule = moduleId,
-					moduleName = moduleName,
-					msgText = msgText,
-					msgDetails = msgDetails,
-				});
+			InsertLogEvent(identity, moduleId, moduleName, msgText, msgDetails);
 		}
 
 		/// <summary>Сообщения LogEvent с подробностями с окончания предыдущего запуска интеграции.</summary>

@@ -46,6 +46,11 @@ namespace crs.Helpers
 		/// <summary>Запись в журнал событий (udp_Log).</summary>
 		public static void LogEvent(IIdentity identity, Guid moduleId, string moduleName, string operation)
 		{
+			InsertLogEvent(identity, moduleId, moduleName, operation, null);
+		}
+
+		private static void InsertLogEvent(IIdentity identity, Guid moduleId, string moduleName, string msgText, string msgDetails)
+		{
 			using (var ctx = CreateUdpsysContext())
 				ctx.Insert(new udp_Log
 				{
@@ -54,7 +59,8 @@ namespace crs.Helpers
 					userName = identity.Name,
 					uidModule = moduleId,
 					moduleName = moduleName,
-					msgText = operation,
+					msgText = msgText,
+					msgDetails = msgDetails,
 				});
 		}
 
