@@ -7,6 +7,8 @@ bash scripts/setup.sh
 dotnet build crs.sln
 log=$(mktemp)
 trap 'rm -f "$log"' EXIT
-xvfb-run -a dotnet test crs.sln --no-build 2>&1 | tee "$log"
+status=0
+xvfb-run -a dotnet test crs.sln --no-build 2>&1 | tee "$log" || status=$?
 echo "== test counts"
 grep -E '(Passed|Failed)!|Total tests' "$log" || true
+exit $status

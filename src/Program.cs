@@ -59,9 +59,16 @@ namespace crs
 			{
 				return command.Item2(args);
 			}
-			catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is MemberAccessException)
+			catch (IndexOutOfRangeException)
 			{
-				Console.Error.WriteLine(e is IndexOutOfRangeException ? "Не хватает аргументов: crs " + args[0] + " " + command.Item1 : e.Message);
+				Console.Error.WriteLine("Не хватает аргументов: crs " + args[0] + " " + command.Item1);
+				return 1;
+			}
+			catch (Exception e)
+			{
+				// Input errors and what a job refuses (an unknown well, plan or report, a missing
+				// file) come out as one line; the job's own failures are in its log.
+				Console.Error.WriteLine(e.GetBaseException().Message);
 				return 1;
 			}
 		}
@@ -123,7 +130,21 @@ namespace crs
 			var report = Request(args);
 			var outFile = args[6];
 			report.Args = args.Length > 8 ? args[8] : null;
-			var info = CrsReportHelper.CreateCrsReport(report, User(args, 7).Name);
+			crs.model.Reports.ReportInfo info;
+			try
+			{
+				info = CrsReportHelper.CreateCrsReport(report, User(args, 7).Name);
+			}
+			catch (ArgumentOutOfRangeException)
+			{
+				Console.Error.WriteLine($"Нет построителя отчета {report.ReportID}");
+				return 1;
+			}
+			catch (MissingMethodException)
+			{
+				Console.Error.WriteLine($"Построитель отчета {report.ReportID} не создается: в его файлах нет того, что он пишет");
+				return 1;
+			}
 			if (info.Body == null)
 			{
 				Console.Error.WriteLine("Отчет не построен (подробности в журнале)");

@@ -71,12 +71,12 @@ namespace smb2crs
 					st => st.WorkBreakdownStructure,
 					(spp, st) => new {spp, st})
 				.Where(f => f.spp.uidSmbGtm != null &&
-				            SapSubCategories.Contains(f.st.calculatedSubCategory) &&
+				            SapSubCategories.Contains(f.st.calculatedSubCategory.Value) &&
 				            f.st.ContractorName != null)
 				.Select(f => new
 				{
 					gtmId = f.spp.uidSmbGtm.Value,
-					subCatId = f.st.calculatedSubCategory,
+					subCatId = f.st.calculatedSubCategory.Value,
 					f.st.ContractorName
 				})
 				.Distinct()

@@ -61,6 +61,9 @@ namespace smb2crs
 					month = (w.drill_activity.activity.timeEnd ?? DateTime.MinValue).Month,
 					day = (w.drill_activity.activity.timeEnd ?? DateTime.MinValue).Day,
 					penetration = p.total ?? 0,
+					// Footage the load does not count as effective (a wellbore liquidated for other
+					// reasons) carries the liquidation reason, as re-drilled footage carries its reason.
+					drillReason = p.effective == p.total ? Guid.Empty : w.wellbore.uidLiquidationReason.Value,
 				})
 				.ToArray()
 				.CheckRecVersions()

@@ -402,7 +402,7 @@ namespace smb2crs
 
                     allItems = GetAllItemsCount(crsCtx);
 
-                    changeItems = LoadWells(crsCtx, null);
+                    changeItems = LoadWells(crsCtx, config);
                     var smbWellsCount = crsCtx.LoadEraWells();
                 }, TraceEventType.Verbose, sb);
 

@@ -127,7 +127,7 @@ namespace crs.Tests
 					ctx.GetTable<wsr_stage>().Where(f => f.dbid == r.Stage).Delete();
 					ctx.GetTable<wsr_complex>().Where(f => f.dbid == r.Complex).Delete();
 					ctx.CRS_sap_spp.Where(f => f.uidSmbGtm == r.Gtm1).Delete();
-					ctx.TblSapTransaction.Where(f => f.DzoCode == r.Be).Delete();
+					ctx.CRS_SapTransaction.Where(f => f.DzoCode == r.Be).Delete();
 					ctx.CRS_drill_plan_well.Where(f => f.uidPlan == r.Plan).Delete();
 					ctx.CRS_drill_plan.Where(f => f.dbid == r.Plan).Delete();
 				}

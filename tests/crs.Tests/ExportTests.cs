@@ -93,7 +93,7 @@ namespace crs.Tests
 					ctx.CRS_sap_spp.Where(f => f.uidSmbGtm == Gtm).Delete();
 					ctx.TblSapCalculationSet.Where(f => f.dbid == Drilling || f.dbid == Bits).Delete();
 					ctx.CRS_SapVendor.Where(f => f.code == code).Delete();
-					ctx.TblSapTransaction.Where(f => f.Contractor == code).Delete();
+					ctx.CRS_SapTransaction.Where(f => f.Contractor == code).Delete();
 					ctx.GetTable<wsr_complex>().Where(f => f.dbid == complex).Delete();
 					ctx.GetTable<wsr_stage>().Where(f => f.dbid == stage).Delete();
 					ctx.wsr_losttime_incident.Where(f => f.uidStage == stage).Delete();

@@ -41,7 +41,7 @@ namespace crs.Tests
 		{
 			using (var ctx = CrsDataHelper.CreateWellsiteContext())
 			{
-				ctx.TblSapTransaction.Where(f => _transactions.Contains(f.dbid)).Delete();
+				ctx.CRS_SapTransaction.Where(f => _transactions.Contains(f.dbid)).Delete();
 				ctx.CRS_sap_spp.Where(f => _spps.Contains(f.dbid)).Delete();
 				ctx.CRS_smb_well_penetration.Where(f => _gtms.Contains(f.uidSmbGtm)).Delete();
 				ctx.CRS_smb_well.Where(f => _gtms.Contains(f.uidSmbGtm)).Delete();

@@ -96,7 +96,7 @@ namespace crs.Tests
 					ctx.GetTable<wsr_stage>().Where(f => f.dbid == stage).Delete();
 					ctx.GetTable<wsr_complex>().Where(f => f.dbid == complex).Delete();
 					ctx.CRS_sap_spp.Where(f => f.uidSmbGtm == gtm).Delete();
-					ctx.TblSapTransaction.Where(f => f.WorkBreakdownStructure == "SPP-WI-1").Delete();
+					ctx.CRS_SapTransaction.Where(f => f.WorkBreakdownStructure == "SPP-WI-1").Delete();
 				}
 			}
 		}

@@ -5,7 +5,7 @@ namespace Crs.Db
 	public partial class CrsContext
 	{
 		public ITable<TblSapCalculationSet> TblSapCalculationSet => this.GetTable<TblSapCalculationSet>();
-		public ITable<TblSapTransaction> TblSapTransaction => this.GetTable<TblSapTransaction>();
+		public ITable<TblSapTransaction> CRS_SapTransaction => this.GetTable<TblSapTransaction>();
 		public ITable<CRS_SapVendor> CRS_SapVendor => this.GetTable<CRS_SapVendor>();
 		public ITable<CRS_SapBe> CRS_SapBe => this.GetTable<CRS_SapBe>();
 		public ITable<CRS_sap_spp> CRS_sap_spp => this.GetTable<CRS_sap_spp>();

@@ -7,7 +7,6 @@ namespace Crs.Db
 		public ITable<CRS_ois_well> CRS_ois_well => this.GetTable<CRS_ois_well>();
 		public ITable<CRS_ois_wellbore> CRS_ois_wellbore => this.GetTable<CRS_ois_wellbore>();
 		public ITable<CRS_smb_well_penetration> CRS_smb_well_penetration => this.GetTable<CRS_smb_well_penetration>();
-		public ITable<CRS_SapTransaction> CRS_SapTransaction => this.GetTable<CRS_SapTransaction>();
 		public ITable<wsr_drill_base_work> wsr_drill_base_work => this.GetTable<wsr_drill_base_work>();
 		public ITable<wsr_wellbore> wsr_wellbore => this.GetTable<wsr_wellbore>();
 		public ITable<wsr_drill_time_balance> wsr_drill_time_balance => this.GetTable<wsr_drill_time_balance>();

@@ -55,11 +55,11 @@ namespace crs.Helpers
 		{
 			var acl = DomainQueryHelper.GetUserAcl(ctx, identity, true);
 			if (acl == null)
-				return ctx.TblSapTransaction.Where(f => false);
+				return ctx.CRS_SapTransaction.Where(f => false);
 			if (acl.CompanyId == null)
-				return ctx.TblSapTransaction;
+				return ctx.CRS_SapTransaction;
 			var codes = ctx.CRS_SapBe.Where(f => f.uidSmbCompany == acl.CompanyId.Value).Select(f => f.code);
-			return ctx.TblSapTransaction.Where(f => codes.Contains(f.DzoCode));
+			return ctx.CRS_SapTransaction.Where(f => codes.Contains(f.DzoCode));
 		}
 
 		/// <summary>Связи элементов СПП со скважинами, доступными пользователю.</summary>
