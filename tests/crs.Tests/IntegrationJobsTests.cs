@@ -226,6 +226,7 @@ delete from usoi_int_n01.gosplan where om_1 = 'TOM1';");
 					// the pilot bore is liquidated for another reason: its penetration is not effective
 					Assert.Equal(new float?[] { 100.25f, 500.5f }, penetration.Select(f => f.total));
 					Assert.Equal(new float?[] { 0f, 500.5f }, penetration.Select(f => f.effective));
+					Assert.Equal(new[] { true, false }, penetration.Select(f => f.drillReason != Guid.Empty));
 				}
 				finally
 				{
