@@ -18,16 +18,12 @@ namespace crs.Helpers
 		{
 			using (var ctx = CrsDataHelper.CreateWellsiteContext())
 			{
-				var plan = ctx.CRS_drill_plan.FirstOrDefault(f => f.dbid == planId);
-				if (plan == null)
+				if (!ctx.CRS_drill_plan.Any(f => f.dbid == planId))
 					throw new KeyNotFoundException("План бурения " + planId + " не найден.");
-				var acl = DomainQueryHelper.GetUserAcl(ctx, identity, true);
-				if (acl == null || acl.CompanyId != null && acl.CompanyId.Value != plan.uidDzo)
+				var item = GetDrillPlans(ctx, identity).FirstOrDefault(f => f.PlanId == planId);
+				if (item == null)
 					throw new UnauthorizedAccessException("План бурения " + planId + " недоступен пользователю.");
 
-				var dzoShortName = ctx.REF_company.Where(f => f.dbid == plan.uidDzo)
-					.Select(f => f.abbrName ?? f.name)
-					.FirstOrDefault();
 				var parameters = ctx.CRS_drill_plan_parameter.ToDictionary(f => f.id);
 				var values = ctx.CRS_drill_plan_value.Where(f => f.uidPlan == planId).ToArray();
 
@@ -67,20 +63,9 @@ namespace crs.Helpers
 						}), p.Id))
 					.ToArray();
 
-				return new DrillPlanItem
-				{
-					PlanId = plan.dbid,
-					PlanYear = plan.planYear,
-					DzoShortName = dzoShortName,
-					PlanDrillType = (DrillTypeEnum) plan.drillType,
-					PlanTypeName = plan.planTypeName,
-					ParsByMonth = byMonth,
-					ParsByQuarter = byQuarter,
-					PlanDzoId = plan.uidDzo.ToString(),
-					PlanTypeId = (crs.DrillPlan.DrillPlanType) plan.planType,
-					Kind = (crs.DrillPlan.DrillPlanKind) plan.planKind,
-					HeadApprovalDate = plan.headApprovalDate,
-				};
+				item.ParsByMonth = byMonth;
+				item.ParsByQuarter = byQuarter;
+				return item;
 			}
 		}
 	}
