@@ -250,10 +250,12 @@ namespace crs.Tests
 			var sheets = Sheets(Build(CrsReportHelper.ШтрафыПретензии));
 			var s = sheets["Претензии -март- -2024"];
 			Assert.Equal("Март", s["K1"]);
-			// One block per field: Южное has three incidents on two wells, in time order.
+			// One block per field: Южное has three incidents on two wells (in no set order), each well's in time order.
 			var r = int.Parse(s.Single(f => f.Value == "Южное").Key.Substring(1));
-			Assert.Equal(new[] { "К-1", "101", "Прихват", "Поглощение", "102", "Прихват" },
-				new[] { "C" + r, "D" + r, "E" + r, "E" + (r + 1), "D" + (r + 2), "E" + (r + 2) }.Select(f => s[f]));
+			Assert.Equal("К-1", s["C" + r]);
+			int WellRow(string well) => new[] { r, r + 1, r + 2 }.Single(i => s.TryGetValue("D" + i, out var d) && d == well);
+			Assert.Equal(new[] { "Прихват", "Поглощение" }, new[] { s["E" + WellRow("101")], s["E" + (WellRow("101") + 1)] });
+			Assert.Equal("Прихват", s["E" + WellRow("102")]);
 			var n = int.Parse(s.Single(f => f.Value == "Северное").Key.Substring(1));
 			Assert.Equal(new[] { "201", "Поглощение" }, new[] { "D" + n, "E" + n }.Select(f => s[f]));
 			Assert.Equal(4, s.Count(f => f.Key.StartsWith("E") && f.Key != "E7"));
