@@ -115,7 +115,10 @@ namespace crs.Tests
 				Assert.Equal(new[] { "Затраты, тыс. руб.", "500" }, new[] { summary["A18"], summary["B18"] });
 				// The transaction on an element linked to no well is left out.
 				var transactions = book["Проводки"];
-				Assert.Equal(new[] { "Долота", "150000", "350000" }, new[] { transactions["B2"], transactions["C2"], transactions["C3"] });
+				// The transactions come in no set order.
+				var rowOf = new[] { 2, 3 }.ToDictionary(r => transactions["C" + r]);
+				Assert.Equal(new[] { "150000", "350000" }, rowOf.Keys.OrderBy(f => f));
+				Assert.Equal("Долота", transactions["B" + rowOf["150000"]]);
 				Assert.False(transactions.ContainsKey("C4"));
 				Assert.Equal("12", book["НПВ"]["D2"]);
 			});
