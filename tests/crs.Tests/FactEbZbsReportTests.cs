@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using crs.Api;
@@ -9,6 +10,7 @@ using crs.model.Reports;
 using crs.reports;
 using Crs.Db;
 using LinqToDB;
+using OfficeOpenXml;
 using Xunit;
 
 namespace crs.Tests
@@ -132,6 +134,28 @@ namespace crs.Tests
 			Assert.Equal(new[] { "февраль 2024", null }, new[] { february["B2"], february.CrsGetValueOrDefault("AA11", null) });
 			Assert.Equal("200000", Xlsx.Cells(body, 6, out _)["AA11"]);
 			Assert.Equal("февраль 2024", Xlsx.Cells(body, 1, out _)["A42"]);
+		}
+
+		[Fact]
+		public void UniversalMonthSheetTakesItsCalendarMonthAndLinksToItsColumnsOfTheYearSheet()
+		{
+			using (var ctx = CrsDataHelper.CreateWellsiteContext())
+			{
+				Well(ctx, "101", "2024-03-01", "2024-03-25", 0);
+				Cost(ctx, "SPP-101", TblSapCalculationSet.Бурение, TblSapCalculationSet.БурениеПодрядчикПоБурению, "БурСервис", 3000000, "2024-03-20");
+			}
+
+			var body = Build(Universal, "2024-03-01", "2024-03-31").Body;
+
+			// A March run: "март 2024" has March's postings and links to March's footage (T) and time (BS).
+			Assert.Equal("3000000", Xlsx.Cells(body, 9, out var name)["AA11"]);
+			Assert.Equal("март 2024", name);
+			using (var p = new ExcelPackage(new MemoryStream(body)))
+			{
+				var march = p.Workbook.Worksheets["март 2024"];
+				Assert.Equal("INDIRECT(\"'Текущий год'!T\"&ROW())", march.Cells["K11"].Formula);
+				Assert.Equal("INDIRECT(\"'Текущий год'!BS\"&ROW())", march.Cells["L11"].Formula);
+			}
 		}
 
 		[Fact]

@@ -731,9 +731,8 @@ namespace crs.reports.FactReports
                 PageCurrentYear[iterator, 702] = string.Format("=SUM(ZM{0}:ZZ{0})", (iterator + 11));
 
 
-                // Every monthly sheet links back to this row. The month's position in
-                // _monthesCurYear (0 to 11) selects its footage column (17 + index) and its three
-                // time columns.
+                // Every monthly sheet links back to this row. The sheet's calendar month selects
+                // its footage column (R for January) and its three time columns (BM for January).
                 foreach (var month in _monthesCurYear)
                 {
                     //4 - количество столбцов расположенных до справочников по 12 месяцам  
@@ -754,19 +753,16 @@ namespace crs.reports.FactReports
                     month.Data[iterator, 8] = string.Format(LinkFormulaForCurYClmn, "N");
                     month.Data[iterator, 9] = string.Format(LinkFormulaForCurYClmn, "O");
 
-                    month.Data[iterator, 10] = string.Format(LinkFormulaForCurYClmn, Help.GetColumnByNumber(17 + _monthesCurYear.IndexOf(month)));
-                    //64 - начальный столбец + индекс месяца (0-11) * 3 (зафиксированный месяц, доля времени зафиксированного месяца, нпв зафиксированного месяца)
-                    month.Data[iterator, 11] = string.Format(LinkFormulaForCurYClmn, Help.GetColumnByNumber(64 + _monthesCurYear.IndexOf(month) * 3));
-                    //64 - начальный столбец + индекс месяца (0-11) * 3 (зафиксированный месяц, доля времени зафиксированного месяца, нпв зафиксированного месяца) + 1 (доля времени зафиксированного месяца)
-                    month.Data[iterator, 12] = string.Format(LinkFormulaForCurYClmn, Help.GetColumnByNumber(65 + _monthesCurYear.IndexOf(month) * 3));
-                    //64 - начальный столбец + индекс месяца (0-11) * 3 (зафиксированный месяц, доля времени зафиксированного месяца, нпв зафиксированного месяца) + 2 (нпв зафиксированного месяца)
-                    month.Data[iterator, 13] = string.Format(LinkFormulaForCurYClmn, Help.GetColumnByNumber(66 + _monthesCurYear.IndexOf(month) * 3));
+                    month.Data[iterator, 10] = string.Format(LinkFormulaForCurYClmn, Help.GetColumnByNumber(18 + (month.Time.Month - 1)));
+                    //65 - начальный столбец (BM, считая с 1) + индекс месяца (0-11) * 3 (зафиксированный месяц, доля времени зафиксированного месяца, нпв зафиксированного месяца)
+                    month.Data[iterator, 11] = string.Format(LinkFormulaForCurYClmn, Help.GetColumnByNumber(65 + (month.Time.Month - 1) * 3));
+                    //65 - начальный столбец (BM, считая с 1) + индекс месяца (0-11) * 3 (зафиксированный месяц, доля времени зафиксированного месяца, нпв зафиксированного месяца) + 1 (доля времени зафиксированного месяца)
+                    month.Data[iterator, 12] = string.Format(LinkFormulaForCurYClmn, Help.GetColumnByNumber(66 + (month.Time.Month - 1) * 3));
+                    //65 - начальный столбец (BM, считая с 1) + индекс месяца (0-11) * 3 (зафиксированный месяц, доля времени зафиксированного месяца, нпв зафиксированного месяца) + 2 (нпв зафиксированного месяца)
+                    month.Data[iterator, 13] = string.Format(LinkFormulaForCurYClmn, Help.GetColumnByNumber(67 + (month.Time.Month - 1) * 3));
                     month.Data[iterator, LastYearCellsInRow] = sppDesignText;
 
-                    // The month number is the list index plus 1, so _monthesCurYear must be
-                    // ordered from January to December. IndexOf also requires the entries to be
-                    // distinct.
-                    var wellSapCurM = wellSapsYear.Where(f => f.Month == _monthesCurYear.IndexOf(month) + 1).ToArray();
+                    var wellSapCurM = wellSapsYear.Where(f => f.Month == month.Time.Month).ToArray();
                     SetCosts(ctx, month.Data, wellSapCurM, costContractors, iterator, 0, false);
                 }
             }
