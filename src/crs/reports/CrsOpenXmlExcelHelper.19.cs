@@ -109,8 +109,8 @@ namespace crs.reports
                 }
                 else
                 {
-                    // The first merge creates the merge list and adds its range to it.
-                    _mergedCells = new MergeCells();
+                    // The first merge creates the merge list on the worksheet and adds its range to it.
+                    _sheet.Worksheet.AddChild(_mergedCells = new MergeCells());
                     _mergedCells.AppendChild(new MergeCell { Reference = new StringValue(GetColumnByNumber(colFrom) + rowFrom + ":" + GetColumnByNumber(colTo) + rowTo) });
                 }
             }
