@@ -148,14 +148,6 @@ namespace crs.Tests
 					i => Xlsx.Cells(body, i, out _).Where(f => f.Value != null).ToDictionary(f => f.Key, f => f.Value));
 		}
 
-		/// <summary>The merged ranges of the workbook's first sheet.</summary>
-		static string[] Merges(byte[] body)
-		{
-			using (var doc = SpreadsheetDocument.Open(new MemoryStream(body), false))
-				return ((WorksheetPart) doc.WorkbookPart.GetPartById(doc.WorkbookPart.Workbook.Sheets.Elements<Sheet>().First().Id)).Worksheet
-					.Descendants<MergeCell>().Select(f => f.Reference.Value).ToArray();
-		}
-
 		/// <summary>The column whose cell in the row holds the header.</summary>
 		static string Col(Dictionary<string, string> cells, int row, string header) =>
 			cells.Single(f => f.Value == header && Regex.IsMatch(f.Key, "^[A-Z]+" + row + "$")).Key.TrimEnd("0123456789".ToCharArray());
@@ -187,7 +179,7 @@ namespace crs.Tests
 			var sheets = Sheets(body);
 			var s = sheets["БЭР-2"];
 			// The four header rows of each contractor and total column are merged.
-			Assert.Equal(new[] { "C4:C7", "D4:D7", "C18:C21", "D18:D21", "E18:E21" }, Merges(body));
+			Assert.Equal(new[] { "C4:C7", "D4:D7", "C18:C21", "D18:D21", "E18:E21" }, Xlsx.Merges(body, "БЭР-2"));
 			// Blocks of 14 rows sorted by company: ННГ (one contractor) from row 4, Хантос from row 18; 103 finished in April.
 			Assert.Equal(new[] { "БурСервис", "ННГ", "1", "1600", "1", "300" }, new[] { "C4", "D4", "C9", "C11", "C14", "C15" }.Select(f => s[f]));
 			Assert.Equal("Хантос", s["E18"]);

@@ -80,6 +80,8 @@ namespace crs.Tests
 
 			static Guid LocalityId(string name) => new Guid(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(name)));
 
+			public byte[] Body;
+
 			public Dictionary<string, Dictionary<string, string>> Build(Guid report, DateTime from, DateTime to)
 			{
 				var info = CrsReportHelper.CreateCrsReport(new ReportData
@@ -87,6 +89,7 @@ namespace crs.Tests
 					ReportID = report, DateFrom = from, InclusiveDateTo = to, ObjectsType = v_company_structure.company, Objects = new[] { A, B, Empty },
 				}, "tester");
 				Assert.Equal(".xlsx", info.Format);
+				Body = info.Body;
 				int count;
 				using (var doc = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(new System.IO.MemoryStream(info.Body), false))
 					count = doc.WorkbookPart.Workbook.Sheets.ChildElements.Count;
@@ -148,6 +151,10 @@ namespace crs.Tests
 				Assert.Equal(new[] { "БК-2", "0", "100", "100", "1" }, new[] { a["A30"], a["B30"], a["C30"], a["G30"], a["K30"] });
 				// ЗБС by ГС/ННС from row 43.
 				Assert.Equal(new[] { "БК-1", "1000", "300", "500" }, new[] { a["A44"], a["B44"], a["E44"], a["M44"] });
+				// Its Итого (45), Всего (47) and contractor (48) rows take the body's blocks of 8 columns: I is G/D*100, AN:AW the last block.
+				var x = Xlsx.Formulas(rows.Body, "ДО Север");
+				Assert.Equal(new[] { x["I44"], x["AN44"], "SUM(AP44:AP44)", x["AW44"], "AU45", x["AW44"], "AU44" },
+					new[] { x["I45"], x["AN45"], x["AP45"], x["AW47"], x["AU47"], x["AW48"], x["AU48"] });
 
 				var b = sheets["ДО Юг"];
 				Assert.Equal(new[] { "Северное", "150", "150" }, new[] { b["A16"], b["H17"], b["F44"] });

@@ -34,6 +34,20 @@ namespace crs.Tests
 						: c.CellValue?.Text);
 			}
 		}
+
+		/// <summary>Formulas of a saved workbook's sheet, by reference.</summary>
+		public static Dictionary<string, string> Formulas(byte[] body, string sheetName) => Read(body, sheetName, w =>
+			w.Descendants<Cell>().Where(c => c.CellFormula != null).ToDictionary(c => c.CellReference.Value, c => c.CellFormula.Text));
+
+		/// <summary>Merged ranges of a saved workbook's sheet.</summary>
+		public static string[] Merges(byte[] body, string sheetName) => Read(body, sheetName, w =>
+			w.Descendants<MergeCell>().Select(f => f.Reference.Value).ToArray());
+
+		static T Read<T>(byte[] body, string sheetName, Func<Worksheet, T> read)
+		{
+			using (var doc = SpreadsheetDocument.Open(new MemoryStream(body), false))
+				return read(((WorksheetPart)doc.WorkbookPart.GetPartById(doc.WorkbookPart.Workbook.Sheets.Elements<Sheet>().Single(f => f.Name == sheetName).Id)).Worksheet);
+		}
 	}
 
 	public static class Xls

@@ -182,11 +182,11 @@ namespace crs.reports.FactReports
                         {
                             // The field subtotal sums the contractor rows from the row after the
                             // field header to the row just before this "Итого" row.
-                            bufferLines[targetRow, 6 * cols + col + 1] = $"=SUM({Help.GetColumnByNumber(6 * cols + col + 2)}{firstRow + firstLocRow}:{Help.GetColumnByNumber(6 * cols + col + 2)}{firstRow + targetRow - 1})";
+                            bufferLines[targetRow, 8 * cols + col + 1] = $"=SUM({Help.GetColumnByNumber(8 * cols + col + 2)}{firstRow + firstLocRow}:{Help.GetColumnByNumber(8 * cols + col + 2)}{firstRow + targetRow - 1})";
                         }
 
-                        bufferLines[targetRow, 6 * cols + 7] = $"=INDIRECT(\"{Help.GetColumnByNumber(6 * cols + 7)}\"&ROW())-INDIRECT(\"{Help.GetColumnByNumber(6 * cols + 4)}\"&ROW())";
-                        bufferLines[targetRow, 6 * cols + 8] = $"=IF(INDIRECT(\"{Help.GetColumnByNumber(6 * cols + 4)}\"&ROW()) <> 0, INDIRECT(\"{Help.GetColumnByNumber(6 * cols + 7)}\"&ROW())/INDIRECT(\"{Help.GetColumnByNumber(6 * cols + 4)}\"&ROW())*100, 0)";
+                        bufferLines[targetRow, 8 * cols + 7] = $"=INDIRECT(\"{Help.GetColumnByNumber(8 * cols + 7)}\"&ROW())-INDIRECT(\"{Help.GetColumnByNumber(8 * cols + 4)}\"&ROW())";
+                        bufferLines[targetRow, 8 * cols + 8] = $"=IF(INDIRECT(\"{Help.GetColumnByNumber(8 * cols + 4)}\"&ROW()) <> 0, INDIRECT(\"{Help.GetColumnByNumber(8 * cols + 7)}\"&ROW())/INDIRECT(\"{Help.GetColumnByNumber(8 * cols + 4)}\"&ROW())*100, 0)";
                     }
                     // Moves past the "Итого" row so the next field's header starts on a fresh row.
                     targetRow++;
@@ -201,14 +201,14 @@ namespace crs.reports.FactReports
                 {
                     for (int col = 0; col < 6; col++)
                     {
-                        int colNum = 6 * cols + col + 2;
+                        int colNum = 8 * cols + col + 2;
                         // Builds a sum such as "=D8+D14" from every field subtotal row. With a
                         // single field it is just "=D8".
-                        bufferLines[targetRow, 6 * cols + col + 1] = "=" + string.Join("+", companyRows.Select(f => string.Format(f, Help.GetColumnByNumber(colNum))));
+                        bufferLines[targetRow, 8 * cols + col + 1] = "=" + string.Join("+", companyRows.Select(f => string.Format(f, Help.GetColumnByNumber(colNum))));
                     }
 
-                    bufferLines[targetRow, 6 * cols + 7] = $"=INDIRECT(\"{Help.GetColumnByNumber(6 * cols + 7)}\"&ROW())-INDIRECT(\"{Help.GetColumnByNumber(6 * cols + 4)}\"&ROW())";
-                    bufferLines[targetRow, 6 * cols + 8] = $"=IF(INDIRECT(\"{Help.GetColumnByNumber(6 * cols + 4)}\"&ROW()) <> 0, INDIRECT(\"{Help.GetColumnByNumber(6 * cols + 7)}\"&ROW())/INDIRECT(\"{Help.GetColumnByNumber(6 * cols + 4)}\"&ROW())*100, 0)";
+                    bufferLines[targetRow, 8 * cols + 7] = $"=INDIRECT(\"{Help.GetColumnByNumber(8 * cols + 7)}\"&ROW())-INDIRECT(\"{Help.GetColumnByNumber(8 * cols + 4)}\"&ROW())";
+                    bufferLines[targetRow, 8 * cols + 8] = $"=IF(INDIRECT(\"{Help.GetColumnByNumber(8 * cols + 4)}\"&ROW()) <> 0, INDIRECT(\"{Help.GetColumnByNumber(8 * cols + 7)}\"&ROW())/INDIRECT(\"{Help.GetColumnByNumber(8 * cols + 4)}\"&ROW())*100, 0)";
                 }
 
                 targetRow++;
@@ -226,11 +226,11 @@ namespace crs.reports.FactReports
                     {
                         for (int col = 0; col < 6; col++)
                         {
-                            int colNum = 6 * cols + col + 2;
-                            bufferLines[targetRow, 6 * cols + col + 1] = "=" + string.Join("+", c.Value.rows.Select(f => string.Format(f, Help.GetColumnByNumber(colNum))));
+                            int colNum = 8 * cols + col + 2;
+                            bufferLines[targetRow, 8 * cols + col + 1] = "=" + string.Join("+", c.Value.rows.Select(f => string.Format(f, Help.GetColumnByNumber(colNum))));
                         }
-                        bufferLines[targetRow, 6 * cols + 7] = $"=INDIRECT(\"{Help.GetColumnByNumber(6 * cols + 7)}\"&ROW())-INDIRECT(\"{Help.GetColumnByNumber(6 * cols + 4)}\"&ROW())";
-                        bufferLines[targetRow, 6 * cols + 8] = $"=IF(INDIRECT(\"{Help.GetColumnByNumber(6 * cols + 4)}\"&ROW()) <> 0, INDIRECT(\"{Help.GetColumnByNumber(6 * cols + 7)}\"&ROW())/INDIRECT(\"{Help.GetColumnByNumber(6 * cols + 4)}\"&ROW())*100, 0)";
+                        bufferLines[targetRow, 8 * cols + 7] = $"=INDIRECT(\"{Help.GetColumnByNumber(8 * cols + 7)}\"&ROW())-INDIRECT(\"{Help.GetColumnByNumber(8 * cols + 4)}\"&ROW())";
+                        bufferLines[targetRow, 8 * cols + 8] = $"=IF(INDIRECT(\"{Help.GetColumnByNumber(8 * cols + 4)}\"&ROW()) <> 0, INDIRECT(\"{Help.GetColumnByNumber(8 * cols + 7)}\"&ROW())/INDIRECT(\"{Help.GetColumnByNumber(8 * cols + 4)}\"&ROW())*100, 0)";
                     }
                     targetRow++;
                 }
