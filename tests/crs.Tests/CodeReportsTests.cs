@@ -19,10 +19,10 @@ namespace crs.Tests
 		class Rows
 		{
 			public Guid Company = Guid.NewGuid(), Other = Guid.NewGuid(), Plan = Guid.NewGuid();
-			public Guid Gtm1 = Guid.NewGuid(), Gtm2 = Guid.NewGuid(), Gtm3 = Guid.NewGuid(), Gtm4 = Guid.NewGuid();
+			public Guid Gtm1 = Guid.NewGuid(), Gtm2 = Guid.NewGuid(), Gtm3 = Guid.NewGuid(), Gtm4 = Guid.NewGuid(), Gtm5 = Guid.NewGuid();
 			public Guid Complex = Guid.NewGuid(), Stage = Guid.NewGuid();
 			public string Be = "BE-" + Guid.NewGuid().ToString("N").Substring(0, 8), Spp = "SPP-" + Guid.NewGuid().ToString("N");
-			public Guid[] Gtms => new[] { Gtm1, Gtm2, Gtm3, Gtm4 };
+			public Guid[] Gtms => new[] { Gtm1, Gtm2, Gtm3, Gtm4, Gtm5 };
 		}
 
 		/// <summary>
@@ -250,6 +250,13 @@ namespace crs.Tests
 		{
 			WithRows(r =>
 			{
+				// ПРБ 301 drilled in February only: its year header is one cell.
+				using (var ctx = CrsDataHelper.CreateWellsiteContext())
+				{
+					ctx.Insert(new CRS_smb_well { uidSmbGtm = r.Gtm5, uidSmbCompany = r.Company, wellName = "301", drillType = (int) DrillTypeEnum.Prb,
+						drillBeginActual = new DateTime(2024, 2, 3), drillEndActual = new DateTime(2024, 2, 20) });
+					ctx.Insert(new CRS_smb_well_penetration { uidBaseWork = Guid.NewGuid(), uidSmbGtm = r.Gtm5, year = 2024, month = 2, day = 10, penetration = 600 });
+				}
 				var sheets = Xls.Sheets(Build(CrsReportHelper.ЕрофеевЦерера, r));
 				Assert.Equal(new[] { "ЭБ", "ЗБС", "ПРБ" }, sheets.Keys.ToArray());
 				var eb = sheets["ЭБ"];
@@ -267,6 +274,7 @@ namespace crs.Tests
 				Assert.Equal("1200000", eb["AE3"]);
 				// 102 (ЗБС) is still drilling.
 				Assert.True(string.IsNullOrEmpty(At(sheets["ЗБС"], "A3")));
+				Assert.Equal(new[] { "301", "2024 Проходка, м", "февраль", "600" }, new[] { "E3", "AC1", "AC2", "AC3" }.Select(f => sheets["ПРБ"][f]));
 			});
 		}
 	}

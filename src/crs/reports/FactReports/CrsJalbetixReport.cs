@@ -191,8 +191,9 @@ namespace crs.reports.FactReports
             CultureInfo culture = CultureInfo.GetCultureInfo("ru-RU");
             {
                 // Years come in ascending order because months were sorted by year first. Each
-                // year header is merged across as many columns as it has months, for example two
-                // months give a span of index to index + 1.
+                // year header of two or more months is merged across as many columns as it has
+                // months, for example two months give a span of index to index + 1; a one-month
+                // year keeps its single header cell.
                 int index = colOffset;
                 foreach (var group in monthGroups)
                 {
@@ -200,7 +201,8 @@ namespace crs.reports.FactReports
                     yearCell.SetCellValue(group.Key + " Проходка, м");
                     int count = group.Count();
                     int to = index + count - 1;
-                    sheet.AddMergedRegion(new CellRangeAddress(columnHeaderRow.RowNum, columnHeaderRow.RowNum, index, to));
+                    if (count > 1)
+                        sheet.AddMergedRegion(new CellRangeAddress(columnHeaderRow.RowNum, columnHeaderRow.RowNum, index, to));
 
                     var j = index;
                     foreach (var pair in group)
