@@ -175,8 +175,11 @@ namespace crs.Tests
 		public void Ber2CountsWellsFinishedInTheMonthByLicenceAndContractor()
 		{
 			AddWells();
-			var sheets = Sheets(Build(CrsReportHelper.RefactБэр2));
+			var body = Build(CrsReportHelper.RefactБэр2);
+			var sheets = Sheets(body);
 			var s = sheets["БЭР-2"];
+			// The four header rows of each contractor and total column are merged.
+			Assert.Equal(new[] { "C4:C7", "D4:D7", "C18:C21", "D18:D21", "E18:E21" }, Xlsx.Merges(body, "БЭР-2"));
 			// Blocks of 14 rows sorted by company: ННГ (one contractor) from row 4, Хантос from row 18; 103 finished in April.
 			Assert.Equal(new[] { "БурСервис", "ННГ", "1", "1600", "1", "300" }, new[] { "C4", "D4", "C9", "C11", "C14", "C15" }.Select(f => s[f]));
 			Assert.Equal("Хантос", s["E18"]);
