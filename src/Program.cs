@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Principal;
+using System.Threading;
 using crs.Api;
 using crs.Helpers;
 using crs.reports;
@@ -24,7 +25,7 @@ namespace crs
 			new Dictionary<string, Tuple<string, Func<string[], int>>>(StringComparer.OrdinalIgnoreCase)
 			{
 				["reports"] = Tuple.Create("[USER]", (Func<string[], int>)Reports),
-				["queue"] = Tuple.Create("REPORT_ID FROM TO OBJECTS_TYPE OBJECT_IDS [USER]", (Func<string[], int>)Queue),
+				["queue"] = Tuple.Create("REPORT_ID FROM TO OBJECTS_TYPE OBJECT_IDS [USER] [ARGS]", (Func<string[], int>)Queue),
 				["status"] = Tuple.Create("REQUEST_ID", (Func<string[], int>)Status),
 				["build"] = Tuple.Create("REPORT_ID FROM TO OBJECTS_TYPE OBJECT_IDS OUT_FILE [USER] [ARGS]", (Func<string[], int>)Build),
 				["build-queued"] = Tuple.Create("", (Func<string[], int>)BuildQueued),
@@ -55,6 +56,9 @@ namespace crs
 				PrintUsage();
 				return 2;
 			}
+			// The code parses and writes numbers as in the ru-RU culture of its server (a decimal comma).
+			Thread.CurrentThread.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("ru-RU");
+			NLog.LogManager.Configuration = ConsoleLog(NLog.LogLevel.Warn);
 			try
 			{
 				return command.Item2(args);
@@ -104,7 +108,9 @@ namespace crs
 
 		static int Queue(string[] args)
 		{
-			var report = CrsReportHelper.BeginCreateReport(User(args, 6), Request(args));
+			var request = Request(args);
+			request.Args = args.Length > 7 ? args[7] : null;
+			var report = CrsReportHelper.BeginCreateReport(User(args, 6), request);
 			Console.WriteLine(report.Dbid);
 			return 0;
 		}
@@ -135,7 +141,7 @@ namespace crs
 			{
 				info = CrsReportHelper.CreateCrsReport(report, User(args, 7).Name);
 			}
-			catch (ArgumentOutOfRangeException)
+			catch (ArgumentOutOfRangeException) when (!CrsReportHelper.ReportBuilderTypeMap.ContainsKey(report.ReportID))
 			{
 				Console.Error.WriteLine($"Нет построителя отчета {report.ReportID}");
 				return 1;
@@ -254,6 +260,15 @@ namespace crs
 			return true;
 		});
 
+		/// <summary>Журнал на консоль: сообщения уровня minLevel и выше.</summary>
+		static NLog.Config.LoggingConfiguration ConsoleLog(NLog.LogLevel minLevel)
+		{
+			var config = new NLog.Config.LoggingConfiguration();
+			config.AddRule(minLevel, NLog.LogLevel.Fatal, new NLog.Targets.ConsoleTarget("console")
+				{ Layout = "${level:uppercase=true}: ${message}${onexception:${newline}${exception:format=tostring}}" });
+			return config;
+		}
+
 		/// <summary>
 		/// Выполняет задание интеграции, выводя его журнал на консоль, затем записи журнала интеграции,
 		/// сделанные за это время. 1 - задание сообщило о сбое: вернуло false, записало ошибку в журнал
@@ -262,9 +277,7 @@ namespace crs
 		static int RunJob(Func<bool> job)
 		{
 			var errors = 0;
-			var config = new NLog.Config.LoggingConfiguration();
-			config.AddRule(NLog.LogLevel.Info, NLog.LogLevel.Fatal, new NLog.Targets.ConsoleTarget("console")
-				{ Layout = "${level:uppercase=true}: ${message}${onexception:${newline}${exception:format=tostring}}" });
+			var config = ConsoleLog(NLog.LogLevel.Info);
 			config.AddRule(NLog.LogLevel.Error, NLog.LogLevel.Fatal, new NLog.Targets.MethodCallTarget("errors", (e, p) => errors++));
 			NLog.LogManager.Configuration = config;
 			var start = DateTime.Now.AddSeconds(-1);

@@ -42,7 +42,7 @@ namespace crs.reports
         private static readonly Lazy<IDictionary<Guid, Type>> LazyReportBuilders =
             new Lazy<IDictionary<Guid, Type>>(FindReportBuilders);
 
-        private static IDictionary<Guid, Type> ReportBuilderTypeMap
+        internal static IDictionary<Guid, Type> ReportBuilderTypeMap
         {
             get { return LazyReportBuilders.Value; }
         }
