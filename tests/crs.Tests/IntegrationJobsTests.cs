@@ -239,7 +239,7 @@ delete from usoi_int_n01.gosplan where om_1 = 'TOM1';");
   ""planDevelopBegin"": ""2024-02-05T00:00:00"", ""factDevelopBegin"": ""2024-02-06T00:00:00"", ""factDevelopEnd"": ""2024-02-21T00:00:00"",
   ""planVnrBegin"": ""2024-02-22T00:00:00"", ""planVnrDuration"": 10, ""factVnrBegin"": ""2024-02-23T00:00:00"", ""factVnrEnd"": ""2024-03-04T00:00:00"",
   ""planDateWellStart"": ""2024-03-05T00:00:00"", ""factDateWellStart"": ""2024-03-06T00:00:00"",
-  ""grpCountFact"": 3, ""grpTPlan"": ""40/60"", ""grpTFact"": ""30/30/45;"",
+  ""grpCountFact"": 3, ""grpTPlan"": ""40/60"", ""grpTFact"": ""30.5/30/45;"",
   ""factPerforations"": [ { ""fromValue"": 2500, ""toValue"": 2510 }, { ""fromValue"": 2530, ""toValue"": 2520 }, { ""fromValue"": 2600 } ] }";
 
 		static CRS_smb_well EraWell(Guid id) => new CRS_smb_well { uidSmbGtm = id, drillEndActual = DateTime.Today.AddDays(-30), grpCount = 1 };
@@ -253,14 +253,15 @@ delete from usoi_int_n01.gosplan where om_1 = 'TOM1';");
 			{
 				rows.Add(EraWell(known));
 				rows.Add(EraWell(unknown));
-				Smb2CrsHelper.ForceLoadEraInfo(Smb2CrsHelper.LoadEraIntegrationConfig(null));
+				// through crs.exe: the code turns "30.5" into "30,5" and parses it in the culture crs.exe sets, ru-RU
+				Program.Main(new[] { "era-load", "--force" });
 				var well = rows.Db.CRS_smb_well.Single(f => f.uidSmbGtm == known);
 				Assert.Equal((new DateTime(2024, 2, 5), new DateTime(2024, 2, 6), new DateTime(2024, 2, 21)),
 					(well.explorationBeginPlanned.Value, well.explorationBeginActual.Value, well.explorationEndActual.Value));
 				Assert.Equal((new DateTime(2024, 2, 22), new DateTime(2024, 3, 3), new DateTime(2024, 2, 23), new DateTime(2024, 3, 4)),
 					(well.vnrBeginPlanned.Value, well.vnrEndPlanned.Value, well.vnrBeginActual.Value, well.vnrEndActual.Value));
 				Assert.Equal((new DateTime(2024, 3, 5), new DateTime(2024, 3, 6)), (well.exploitationBeginPlanned.Value, well.exploitationBeginActual.Value));
-				Assert.Equal((3, 100.0, 105.0, 20.0), (well.grpCount.Value, well.proppantVolumePlanned.Value, well.proppantVolumeActual.Value, well.perforationIntervalActual.Value));
+				Assert.Equal((3, 100.0, 105.5, 20.0), (well.grpCount.Value, well.proppantVolumePlanned.Value, well.proppantVolumeActual.Value, well.perforationIntervalActual.Value));
 				// ERA does not know this well: it stays as it was
 				Assert.Equal(1, rows.Db.CRS_smb_well.Single(f => f.uidSmbGtm == unknown).grpCount);
 			}

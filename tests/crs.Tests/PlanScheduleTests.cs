@@ -107,6 +107,19 @@ namespace crs.Tests
 			ObjectsType = ReportData.DrillPlan, Objects = plans, Args = args,
 		}, "tester");
 
+		/// <summary>The report queued by crs.exe with its ARGS and built by build-queued.</summary>
+		static ReportInfo Queued(string reportId, Guid plan, int year, string args)
+		{
+			var id = Guid.Parse(ReportServiceTests.Run("queue", reportId, year + "-01-01", year + "-12-31", ReportData.DrillPlan.ToString(), plan.ToString(), "tester", args).Item2);
+			ReportServiceTests.Run("build-queued");
+			using (var ctx = CrsDataHelper.CreateWellsiteContext())
+			{
+				var body = ctx.CRS_report.Single(f => f.dbid == id).reportBytes;
+				ctx.CRS_report.Delete(f => f.dbid == id);
+				return new ReportInfo { Body = body };
+			}
+		}
+
 		static Dictionary<string, string> Sheet(ReportInfo info, int index, out string name) => Xlsx.Cells(info.Body, index, out name);
 
 		static int Sheets(ReportInfo info)
@@ -160,7 +173,7 @@ namespace crs.Tests
 			using (var rows = new PlanRows())
 			{
 				var plan = TwoWells(rows);
-				var cells = Sheet(Build("CE7019E2-BC91-431A-8B1A-A2EAFA32C849", new[] { plan }, 2024, "{\"Years\":[2024],\"ActualizationDate\":\"2024-03-01\"}"), 1, out _);
+				var cells = Sheet(Queued("CE7019E2-BC91-431A-8B1A-A2EAFA32C849", plan, 2024, "{\"Years\":[2024],\"ActualizationDate\":\"2024-03-01\"}"), 1, out _);
 				// By 01.03: 101 started by plan (102 starts in April) and in fact, none finished by plan
 				// or in fact; the March fact penetration comes after the date.
 				Assert.Equal(new[] { "1200", "2", "1", "1", "2", "0", "0" },

@@ -16,6 +16,16 @@ namespace crs.Tests
 	{
 		static readonly Guid Mismatched = CrsReportHelper.MismatchedContractors;
 
+		/// <summary>crs.exe with these arguments: its exit code and what it printed.</summary>
+		internal static (int, string) Run(params string[] args)
+		{
+			TextWriter @out = Console.Out, error = Console.Error, printed = new StringWriter();
+			Console.SetOut(printed);
+			Console.SetError(printed);
+			try { return (Program.Main(args), printed.ToString().Trim()); }
+			finally { Console.SetOut(@out); Console.SetError(error); }
+		}
+
 		[Fact]
 		public void AllowedReportsLeaveOutHiddenAndUnbuiltReports()
 		{
@@ -117,12 +127,31 @@ namespace crs.Tests
 		}
 
 		[Fact]
+		public void BuildPrintsWhatTheBuilderLogs()
+		{
+			using (var rows = new InsertedRows())
+			{
+				// Динамика начислений catches and logs the missing operator of a work.
+				var op = Guid.NewGuid();
+				rows.Add(new wsr_well_work { dbid = Guid.NewGuid(), uidWell = Guid.NewGuid(), uidOperator = op });
+				var (_, printed) = Run("build", CrsReportHelper.ДинамикаНачислений.ToString(), "2024-03-01", "2024-03-31",
+					v_company_structure.company.ToString(), op.ToString(), Path.GetTempFileName(), "tester");
+				Assert.Contains("ERROR:", printed);
+				Assert.Contains("KeyNotFoundException", printed);
+			}
+		}
+
+		[Fact]
 		public void StartRejectsUnknownCommandsReportsAndMalformedArguments()
 		{
 			Assert.Equal(0, Program.Main(new string[0]));
 			Assert.NotEqual(0, Program.Main(new[] { "no-such-command" }));
 			var outFile = Path.GetTempFileName();
-			Assert.NotEqual(0, Program.Main(new[] { "build", Guid.NewGuid().ToString(), "2024-01-01", "2024-01-31", Guid.Empty.ToString(), "", outFile }));
+			var unknown = Guid.NewGuid().ToString();
+			Assert.Equal((1, $"Нет построителя отчета {unknown}"), Run("build", unknown, "2024-01-01", "2024-01-31", Guid.Empty.ToString(), "", outFile));
+			// A builder that refuses its input says why: Выгрузка SAP takes companies only.
+			var (code, printed) = Run("build", CrsReportHelper.SapRawData.ToString(), "2024-01-01", "2024-03-31", v_company_structure.Field.ToString(), unknown, outFile);
+			Assert.Equal((1, new ArgumentOutOfRangeException("args").Message), (code, printed));
 			Assert.NotEqual(0, Program.Main(new[] { "status", "not-a-guid" }));
 			Assert.NotEqual(0, Program.Main(new[] { "queue", Mismatched.ToString(), "01.01.2024", "2024-01-31", Guid.Empty.ToString(), "" }));
 		}
