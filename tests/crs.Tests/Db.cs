@@ -8,8 +8,24 @@ using DocumentFormat.OpenXml.Spreadsheet;
 using System.Linq;
 using Xunit;
 
+namespace System.Runtime.CompilerServices
+{
+	/// <summary>The attribute of C# module initializers, which net48 does not declare.</summary>
+	sealed class ModuleInitializerAttribute : Attribute
+	{
+	}
+}
+
 namespace crs.Tests
 {
+	/// <summary>The tests run in the culture crs.exe sets, whatever the test host's.</summary>
+	static class Culture
+	{
+		[System.Runtime.CompilerServices.ModuleInitializer]
+		internal static void RuRu() =>
+			System.Threading.Thread.CurrentThread.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("ru-RU");
+	}
+
 	/// <summary>Tests that touch the PostgreSQL databases run one at a time.</summary>
 	[CollectionDefinition("db", DisableParallelization = true)]
 	public class DbCollection

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -253,7 +254,9 @@ delete from usoi_int_n01.gosplan where om_1 = 'TOM1';");
 			{
 				rows.Add(EraWell(known));
 				rows.Add(EraWell(unknown));
-				// through crs.exe: the code turns "30.5" into "30,5" and parses it in the culture crs.exe sets, ru-RU
+				// through crs.exe on a machine of another culture: the code turns "30.5" into "30,5" and parses it
+				// in the culture crs.exe sets, ru-RU
+				CultureInfo.DefaultThreadCurrentCulture = Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 				Program.Main(new[] { "era-load", "--force" });
 				var well = rows.Db.CRS_smb_well.Single(f => f.uidSmbGtm == known);
 				Assert.Equal((new DateTime(2024, 2, 5), new DateTime(2024, 2, 6), new DateTime(2024, 2, 21)),

@@ -117,7 +117,7 @@ namespace crs.Tests
 				Assert.Equal(new[] { "", "ДО Второе", "ДО Первое" }, table[0]);
 				Assert.Equal(new[] { "1", "2" }, table[1].Skip(1));
 				Assert.Equal(new[] { "0", "3" }, table[3].Skip(1));
-				Assert.Equal(new[] { "2.5", "0" }, table[11].Skip(1));
+				Assert.Equal(new[] { "2,5", "0" }, table[11].Skip(1));
 			}
 			finally
 			{
@@ -167,7 +167,7 @@ namespace crs.Tests
 				Assert.Equal(9, N(Pptx.Series(body, 1, "Chart_NNS", "Бурение")[1]));
 				Assert.Equal("Ухудшение сут./1000м по ГС относительно БП связан с бурением.", Pptx.Text(body, 1, "comments"));
 				// 1 day of accidents in 30 days of the year's time; none a year ago.
-				Assert.Equal(new[] { "Аварии", "1", "3.3", "+3.3" }, Pptx.Table(body, 2, "NPV_table")[1]);
+				Assert.Equal(new[] { "Аварии", "1", "3,3", "+3,3" }, Pptx.Table(body, 2, "NPV_table")[1]);
 				Assert.Equal("2000", Pptx.Workbook(body, 1, "Chart_GS")["G2"]);
 				// No sidetracks: their slides keep zeros and say the plan is met.
 				Assert.Equal("0", Pptx.Series(body, 3, "Chart_GS", "Бурение")[0]);
