@@ -12,7 +12,7 @@ namespace crs.reports.FactReports
     {
         /// <summary>
         /// Builds the two slide charts for one slide number: NAG wells feed the "_NNS" chart and
-        /// Explosion wells the "_GS" chart, each with planned costs in millions for wells finished
+        /// Explosion wells the "_GS" chart, each with the fact costs in millions of the wells finished
         /// one year before the period.
         /// </summary>
         private void DataFormLikeSlide15(Tuple<TypeOfWellInfo, WellInfo>[] headers, IvSapAmmountBySet[] costs, int slideNumber, DateTime startDateInclusive, DateTime finalDateExclusive)

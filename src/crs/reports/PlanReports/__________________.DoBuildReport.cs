@@ -17,9 +17,9 @@ namespace crs.reports.PlanReports
 		private const int LegendRow = 12;
 
 		/// <summary>
-		/// The schedule of the wells of the plans (objects of type ReportData.DrillPlan) or of the
-		/// companies' ЭБ plans of the year (objects of type company): signatures first (they sit at
-		/// fixed rows), then a row per well with its works of the year drawn by month, then the legend.
+		/// The schedule of the wells of the plans (objects of type ReportData.DrillPlan): signatures
+		/// first (they sit at fixed rows), then a row per well with its works of the year drawn by
+		/// month, then the legend.
 		/// The year is the first of Args' Years, else the period's first.
 		/// </summary>
 		protected override void DoBuildReport(CrsContext ctx, object workbook, DateTime startDateInclusive, DateTime finalDateExclusive,
@@ -27,10 +27,7 @@ namespace crs.reports.PlanReports
 		{
 			var args = stages.Args != null ? JsonConvert.DeserializeObject<ReportData.DrillPlanReportArgs>(stages.Args) : null;
 			var year = args?.Years != null && args.Years.Any() ? args.Years.Min() : startDateInclusive.Year;
-			var ids = objects.ToArray();
-			var wells = (objectsType == ReportData.DrillPlan
-					? ids.SelectMany(id => ctx.GetPlannedWellInfos(Identity, planId: id))
-					: ids.SelectMany(id => ctx.GetPlannedWellInfos(Identity, year, year, id)).Where(f => f.DrillType == DrillTypeEnum.Eb))
+			var wells = objects.ToArray().SelectMany(id => ctx.GetPlannedWellInfos(Identity, planId: id))
 				.Where(f => f.Works.Any(w => w.BeginDate.Year <= year && w.EndDate.Year >= year))
 				.OrderBy(f => f.LocalityName).ThenBy(f => f.ClusterName).ThenBy(f => f.DrillBegin).ThenBy(f => f.WellName)
 				.ToArray();
@@ -42,8 +39,7 @@ namespace crs.reports.PlanReports
 			_refWellKindDictionary = ctx.CRS_ref_well_kind.ToDictionary(f => f.dbid);
 			_refFormationDictionary = ctx.CRS_ref_formation.ToDictionary(f => f.dbid);
 
-			var companies = objectsType == ReportData.DrillPlan ? wells.Select(f => f.SmbDzoId).Distinct().ToArray() : ids;
-			var shift = AddSignatures(PlanScheduleSettings.Signatures(ctx, companies));
+			var shift = AddSignatures(PlanScheduleSettings.Signatures(ctx, wells.Select(f => f.SmbDzoId).Distinct().ToArray()));
 			SetExcelValue(GetWorksheet(1), "B8", "График строительства скважин на " + year + " г.");
 
 			var row = WellRow + shift;
