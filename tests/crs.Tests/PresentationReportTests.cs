@@ -40,12 +40,12 @@ namespace crs.Tests
 					.Select(r => r.Elements<D.TableCell>().Select(c => c.InnerText).ToArray()).ToArray();
 		}
 
-		/// <summary>The cached values of the chart's series whose name is given, by point index.</summary>
+		/// <summary>The cached values of the chart's first series whose name is given, by point index.</summary>
 		public static string[] Series(byte[] body, int slide, string chart, string series)
 		{
 			using (var doc = PresentationDocument.Open(new MemoryStream(body), false))
 			{
-				return Chart(doc, slide, chart).ChartSpace.Descendants<C.SeriesText>().Single(f => f.Descendants<C.NumericValue>().Single().Text == series).Parent
+				return Chart(doc, slide, chart).ChartSpace.Descendants<C.SeriesText>().First(f => f.Descendants<C.NumericValue>().Single().Text == series).Parent
 					.Descendants<C.NumberingCache>().Single().Elements<C.NumericPoint>()
 					.OrderBy(f => f.Index.Value).Select(f => f.NumericValue.Text).ToArray();
 			}
@@ -169,6 +169,9 @@ namespace crs.Tests
 				// 1 day of accidents in 30 days of the year's time; none a year ago.
 				Assert.Equal(new[] { "Аварии", "1", "3.3", "+3.3" }, Pptx.Table(body, 2, "NPV_table")[1]);
 				Assert.Equal("2000", Pptx.Workbook(body, 1, "Chart_GS")["G2"]);
+				// The NPV chart's workbook: the causes under their own headers, the time in all under the line series (B).
+				var npv = Pptx.Workbook(body, 2, "Chart_NPV");
+				Assert.Equal(new[] { "НПВ", "Аварии", "1", "30" }, new[] { npv["B1"], npv["C1"], npv["C16"], npv["B16"] });
 				// No sidetracks: their slides keep zeros and say the plan is met.
 				Assert.Equal("0", Pptx.Series(body, 3, "Chart_GS", "Бурение")[0]);
 			}
@@ -198,9 +201,10 @@ namespace crs.Tests
 				ctx.Insert(new CRS_smb_well { uidSmbGtm = drilled, uidSmbCompany = company.PeldaniaМуравленко, dzoShortName = "МН", wellName = "1", drillType = (int) DrillTypeEnum.Eb,
 					drillBeginActual = new DateTime(2024, 1, 1), drillEndActual = new DateTime(2024, 1, 21), exploitationBeginActual = new DateTime(2024, 2, 5) });
 				ctx.Insert(new CRS_smb_well_penetration { uidBaseWork = Guid.NewGuid(), uidSmbGtm = drilled, year = 2024, month = 1, day = 10, penetration = 2000 });
-				// A sidetrack of PELDEREN-ННГ finished in February.
+				// A sidetrack of PELDEREN-ННГ finished in February, 1000 m.
 				ctx.Insert(new CRS_smb_well { uidSmbGtm = sidetrack, uidSmbCompany = company.PeldaniaRenvanex, dzoShortName = "ННГ", wellName = "2", drillType = (int) DrillTypeEnum.Zbs,
 					drillBeginActual = new DateTime(2024, 2, 1), drillEndActual = new DateTime(2024, 2, 11) });
+				ctx.Insert(new CRS_smb_well_penetration { uidBaseWork = Guid.NewGuid(), uidSmbGtm = sidetrack, year = 2024, month = 2, day = 5, penetration = 1000 });
 				// A well of a company that is no subsidiary of the report.
 				ctx.Insert(new CRS_smb_well { uidSmbGtm = other, uidSmbCompany = Guid.NewGuid(), wellName = "3", drillType = (int) DrillTypeEnum.Eb,
 					drillBeginActual = new DateTime(2024, 1, 1), drillEndActual = new DateTime(2024, 1, 21) });
@@ -217,13 +221,22 @@ namespace crs.Tests
 				// The chart workbook: wells finished in January (row 11, from column B).
 				Assert.Equal("1", Pptx.Workbook(body, 5, "Chart2")["B11"]);
 				Assert.Contains("PELDEREN-ННГ: +1  скв.;", Pptx.Text(body, 6, "SquareInfo2"));
+				// Days per 1000 m of the (vertical) wells drilled in the year up to the report month: 20 days for 2000 m in
+				// January (slide 7), 10 days for 1000 m of the sidetrack in February (slide 8); the workbook has the month's
+				// fact metres and days (row 11 and 12, January in C, February in F).
+				Assert.Equal("10", Pptx.Series(body, 7, "ChartGS", "ННС Факт")[13]);
+				var days = Pptx.Workbook(body, 7, "ChartGS");
+				Assert.Equal(new[] { "2000", "20" }, new[] { days["C11"], days["C12"] });
+				Assert.Equal("10", Pptx.Series(body, 8, "ChartGS", "ННС Факт")[13]);
+				days = Pptx.Workbook(body, 8, "ChartGS");
+				Assert.Equal(new[] { "1000", "10" }, new[] { days["F11"], days["F12"] });
 			}
 			finally
 			{
 				using (var ctx = CrsDataHelper.CreateWellsiteContext())
 				{
 					ctx.CRS_smb_well.Where(f => f.uidSmbGtm == drilled || f.uidSmbGtm == sidetrack || f.uidSmbGtm == other).Delete();
-					ctx.CRS_smb_well_penetration.Where(f => f.uidSmbGtm == drilled).Delete();
+					ctx.CRS_smb_well_penetration.Where(f => f.uidSmbGtm == drilled || f.uidSmbGtm == sidetrack).Delete();
 				}
 			}
 		}
