@@ -83,7 +83,7 @@ namespace crs.Helpers
 			Func<Tuple<DateTime, DateTime>[], DateTime, long> seconds = (pieces, month) => pieces.Where(f => monthOf(f.Item1) == month)
 				.Sum(f => (long) (f.Item2 - f.Item1).TotalSeconds);
 			Func<Tuple<DateTime, DateTime>[], DateTime, long> npvSeconds = (pieces, month) => pieces.Where(f => monthOf(f.Item1) == month)
-				.Sum(f => npv.Sum(n => Overlap(f.Item1, f.Item2, n.Item1, n.Item2)));
+				.Sum(f => npv.Sum(n => (long) Overlap(f.Item1, f.Item2, n.Item1, n.Item2).TotalSeconds));
 
 			var result = new List<WellInfo.MonthStatItem>();
 			foreach (var month in drill.Concat(expl).Select(f => monthOf(f.Item1)).Union(pens.Select(f => f.Item1)).Distinct().OrderBy(f => f))
@@ -117,11 +117,12 @@ namespace crs.Helpers
 			return result.ToArray();
 		}
 
-		private static long Overlap(DateTime begin1, DateTime end1, DateTime begin2, DateTime end2)
+		/// <summary>Общая часть интервалов [begin1, end1) и [begin2, end2).</summary>
+		internal static TimeSpan Overlap(DateTime begin1, DateTime end1, DateTime begin2, DateTime end2)
 		{
 			var begin = begin1 > begin2 ? begin1 : begin2;
 			var end = end1 < end2 ? end1 : end2;
-			return end > begin ? (long) (end - begin).TotalSeconds : 0;
+			return end > begin ? end - begin : TimeSpan.Zero;
 		}
 	}
 }

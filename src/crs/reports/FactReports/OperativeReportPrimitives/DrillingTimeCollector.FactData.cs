@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Crs.Db;
+using crs.Helpers;
 
 namespace crs.reports.FactReports.OperativeReportPrimitives
 {
@@ -27,7 +28,7 @@ namespace crs.reports.FactReports.OperativeReportPrimitives
                 .Select(f => new { f.uidSmbGtm, data = new DrillingTimeData(f.ref_profile_type, f.drillBeginActual, f.drillBeginPlanned, f.drillEndActual, f.drillEndPlanned) })
                 .Select(f => new DbTimeUnit(f.data.ProfileType, f.data.FactTimeBegin, f.data.FactTimeEnd,
                     (float)((f.data.FactTimeEnd.Value - f.data.FactTimeBegin.Value).TotalDays
-                            - npvByWell[f.uidSmbGtm].Sum(npv => NpvDataCollector.OverlapHours(f.data.FactTimeBegin.Value, f.data.FactTimeEnd.Value, npv.FactTimeBegin.Value, npv.FactTimeEnd.Value)) / 24)))
+                            - npvByWell[f.uidSmbGtm].Sum(npv => WellInfoCalculator.Overlap(f.data.FactTimeBegin.Value, f.data.FactTimeEnd.Value, npv.FactTimeBegin.Value, npv.FactTimeEnd.Value).TotalHours) / 24)))
                 .ToArray();
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Crs.Db;
+using crs.Helpers;
 using LinqToDB;
 
 namespace crs.reports.FactReports.OperativeReportPrimitives
@@ -46,7 +47,7 @@ namespace crs.reports.FactReports.OperativeReportPrimitives
                  select new { well.uidSmbGtm, well.ref_profile_type.value, well.drillBeginActual, well.drillEndActual })
                 .AsEnumerable()
                 .SelectMany(f => SplitByMonths(f.value, f.drillBeginActual.Value, f.drillEndActual.Value, startDateInclusive, finalDateExclusive,
-                    (b, e) => npvByWell[f.uidSmbGtm].Sum(npv => OverlapHours(b, e, npv.FactTimeBegin.Value, npv.FactTimeEnd.Value))));
+                    (b, e) => npvByWell[f.uidSmbGtm].Sum(npv => WellInfoCalculator.Overlap(b, e, npv.FactTimeBegin.Value, npv.FactTimeEnd.Value).TotalHours)));
         }
 
         /// <summary>Инциденты НПВ на фазах скважин (фаза = ГТМ скважины), пересекающие период.</summary>
@@ -63,13 +64,6 @@ namespace crs.reports.FactReports.OperativeReportPrimitives
                 .ToList();
         }
 
-        internal static double OverlapHours(DateTime begin1, DateTime end1, DateTime begin2, DateTime end2)
-        {
-            var begin = begin1 > begin2 ? begin1 : begin2;
-            var end = end1 < end2 ? end1 : end2;
-            return end > begin ? (end - begin).TotalHours : 0;
-        }
-
         /// <summary>
         /// Части интервала [begin, end) внутри периода, по одной на календарный месяц; значение части -
         /// ее часы без часов, что дает excludedHours.
@@ -79,12 +73,8 @@ namespace crs.reports.FactReports.OperativeReportPrimitives
         {
             var from = begin > startDateInclusive ? begin : startDateInclusive;
             var to = end < finalDateExclusive ? end : finalDateExclusive;
-            for (var partBegin = from; partBegin < to; partBegin = partBegin.EndOfMonth())
-            {
-                var partEnd = partBegin.EndOfMonth() < to ? partBegin.EndOfMonth() : to;
-                yield return new DbTimeUnit(profileType, partBegin, partEnd,
-                    (float)((partEnd - partBegin).TotalHours - excludedHours(partBegin, partEnd)));
-            }
+            return WellInfoCalculator.SplitByMonth(from, to).Select(f => new DbTimeUnit(profileType, f.Item1, f.Item2,
+                (float)((f.Item2 - f.Item1).TotalHours - excludedHours(f.Item1, f.Item2))));
         }
     }
 }
