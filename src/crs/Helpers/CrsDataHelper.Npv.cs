@@ -38,14 +38,15 @@ namespace crs.Helpers
 		public static IDictionary<Guid, Guid> CreateLostTimeReason2RootReasonMap(REF_losttime_reason[] reasons)
 		{
 			var byId = reasons.ToDictionary(f => f.dbid);
-			return reasons.ToDictionary(f => f.dbid, f =>
-			{
-				var root = f;
-				var seen = new HashSet<Guid> { root.dbid };
-				while (root.uidParent != null && byId.ContainsKey(root.uidParent.Value) && seen.Add(root.uidParent.Value))
-					root = byId[root.uidParent.Value];
-				return root.dbid;
-			});
+			return reasons.ToDictionary(f => f.dbid, f => RootOf(byId, f).dbid);
+		}
+
+		private static REF_losttime_reason RootOf(IDictionary<Guid, REF_losttime_reason> byId, REF_losttime_reason reason)
+		{
+			var seen = new HashSet<Guid> { reason.dbid };
+			while (reason.uidParent != null && byId.ContainsKey(reason.uidParent.Value) && seen.Add(reason.uidParent.Value))
+				reason = byId[reason.uidParent.Value];
+			return reason;
 		}
 
 		/// <summary>Название причины НПВ и название ее корневой причины; неизвестная причина дает null.</summary>
@@ -54,8 +55,7 @@ namespace crs.Helpers
 			REF_losttime_reason reason;
 			if (!rltrTable.TryGetValue(reasonId, out reason))
 				return Tuple.Create<string, string>(null, null);
-			var rootId = CreateLostTimeReason2RootReasonMap(rltrTable.Values.ToArray())[reasonId];
-			return Tuple.Create(reason.value, rltrTable[rootId].value);
+			return Tuple.Create(reason.value, RootOf(rltrTable, reason).value);
 		}
 
 		/// <summary>Инциденты НПВ всех работ (начало известно), прочитанные этим соединением один раз.</summary>
