@@ -8,8 +8,10 @@ using DrillProject.Data.Setting;
 namespace crs.reports.PlanReports
 {
 	/// <summary>
-	/// The settings that the plan schedules read: work colours, the user's captions of works, the
-	/// DZO's signatures and the signers' positions.
+	/// The settings that the plan schedules built here (График строительства скважин ЭБ, Сравнение
+	/// графиков строительства скважин) read: work colours, the user's captions of works, the DZO's
+	/// signatures and the signers' positions, in the forms that ГрафикПрб and the оперативный график
+	/// read them.
 	/// </summary>
 	internal static class PlanScheduleSettings
 	{

@@ -141,9 +141,40 @@ namespace crs.reports.PlanReports
                 }
                 using (var context = CrsDataHelper.CreateWellsiteContext(null))
                 {
-                    _settingsWorkColors = PlanScheduleSettings.WorkColors(context);
+                    _settingsWorkColors = _settingsWorkColors = context.GetTable<CRS_ui_work_settings>().Select(f =>
+        new SettingWorkColor
+        {
+            WorkId = f.uidWork,
+            WellKindId = f.uidWellKind,
+            WellCategoryId = f.uidWellCategory,
+            TextColorArgb = f.textColorARGB ?? 0,
+            Movement = f.movement,
+            IsBase = f.isBase ?? false,
+            HatchStyle = f.hatchStyle ?? 0,
+            HasPilot = f.hasPilot,
+            HasGas = f.hasGas,
+            HasHydrofracturing = f.hasHydrofracturing,
+            FormationId = f.uidFormation,
+            IdGeoTarget = f.uidGeoTarget ?? 0,
+            ForegroundColorArgb = f.foregroundColorARGB ?? 0,
+            BorderColorArgb = f.borderColorARGB ?? 0,
+            BackgroundColorArgb = f.backgroundColorARGB ?? 0,
+            OffsetFrom = f.offsetFrom,
+            OffsetTo = f.offsetTo
+        }).ToList();
 
-                    _settingGraphicParam = PlanScheduleSettings.GraphicParams(context, Identity.Name, 1);
+                    _settingGraphicParam = context.GetTable<CRS_ui_graphic_params_settings>().Select(f =>
+         new SettingGraphicParam
+         {
+             PlanId = f.uidDrillPlan,
+             UserId = f.uidUser,
+             TypeReport = f.uidTypeReport,
+             NumberWell = f.numberWell,
+             Penetration = f.penetration,
+             Duration = f.duration,
+             Datetime = f.datetime,
+             WorkId = f.uidWork
+         }).Where(f => Identity.Name == f.UserId && f.TypeReport == 1).Distinct(f => f.WorkId).ToDictionary(f => f.WorkId);
                     TraceInformation("settingGraphicParam");
                 }
 

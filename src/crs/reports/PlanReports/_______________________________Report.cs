@@ -233,10 +233,40 @@ namespace crs.reports.PlanReports
                     using (var ctx1 = CrsDataHelper.CreateWellsiteContext(null))
                     {
                         TraceInformation("Справочники. Экземпляр создан.");
-                        _refPositionDictionary = PlanScheduleSettings.Positions(ctx1);
+                        _refPositionDictionary =
+                            (from p in ctx1.CRS_ref_position
+                                select new RefPosition()
+                                {
+                                    // A null hid becomes Guid.Empty, and Distinct keeps one entry
+                                    // per id, so ToDictionary cannot fail on duplicate keys.
+                                    Id = p.hid ?? System.Guid.Empty,
+                                    Name = p.value,
+                                }).Distinct(f => f.Id)
+                            .ToDictionary(f => f.Id, f => f);
                         TraceInformation("Справочники. RefPosition.");
 
-                        _settingsWorkColors = PlanScheduleSettings.WorkColors(ctx1);
+                        _settingsWorkColors = (from f in ctx1.CRS_ui_work_settings
+                                select new SettingWorkColor()
+                                {
+                                    WorkId = f.uidWork,
+                                    Movement = f.movement,
+                                    WellKindId = f.uidWellKind,
+                                    WellCategoryId = f.uidWellCategory,
+                                    OffsetFrom = f.offsetFrom,
+                                    OffsetTo = f.offsetTo,
+                                    HasGas = f.hasGas,
+                                    HasPilot = f.hasPilot,
+                                    HasHydrofracturing = f.hasHydrofracturing,
+                                    FormationId = f.uidFormation,
+                                    IdGeoTarget = f.uidGeoTarget ?? 0,
+                                    TextColorArgb = f.textColorARGB ?? 0,
+                                    IsBase = f.isBase ?? false,
+                                    HatchStyle = f.hatchStyle ?? 0,
+                                    ForegroundColorArgb = f.foregroundColorARGB ?? 0,
+                                    BorderColorArgb = f.borderColorARGB ?? 0,
+                                    BackgroundColorArgb = f.backgroundColorARGB ?? 0,
+                                })
+                            .ToList();
                         TraceInformation("Справочники. SettingWorkColor.");
 
                         // A null horizontal code means centre, 1 means left, 2 means right, and
