@@ -310,7 +310,7 @@ namespace crs.reports.FactReports {
         }
 
         private static int ColumnIndex(string reference) =>
-            reference.TakeWhile(char.IsLetter).Aggregate(0, (n, c) => n * 26 + (char.ToUpperInvariant(c) - 'A' + 1));
+            CrsExcelHelperBase.GetNumberByColumn(new string(reference.TakeWhile(char.IsLetter).ToArray()));
 
         /// <summary>The presentation helper's worksheets are slides.</summary>
         private new SlidePart GetWorksheet(int index) => (SlidePart)base.GetWorksheet(index);
