@@ -20,8 +20,16 @@ if [ ${#missing[@]} -gt 0 ]; then
   apt-get install -y -qq "${missing[@]}"
 fi
 
-pg_ctlcluster 15 main status >/dev/null 2>&1 || pg_ctlcluster 15 main start
+if ! pg_isready -q -h 127.0.0.1 -p 5432; then
+  # A machine stopped without shutting PostgreSQL down keeps its lock files, and their pid may now be
+  # another program's: then pg_ctl takes the server for running and postgres refuses to start.
+  for lock in /var/lib/postgresql/15/main/postmaster.pid /var/run/postgresql/.s.PGSQL.5432.lock; do
+    if [ -f "$lock" ] && ! grep -qa postgres "/proc/$(head -1 "$lock")/cmdline" 2>/dev/null; then rm -f "$lock"; fi
+  done
+  pg_ctlcluster --skip-systemctl-redirect 15 main start
+fi
 for _ in $(seq 30); do pg_isready -q -h 127.0.0.1 -p 5432 && break; sleep 1; done
+pg_isready -q -h 127.0.0.1 -p 5432 || { tail -n 20 /var/log/postgresql/postgresql-15-main.log; exit 1; }
 
 admin() { (cd / && runuser -u postgres -- psql -qAtX -v ON_ERROR_STOP=1 "$@"); }
 admin -c "DO \$\$ BEGIN IF NOT EXISTS (SELECT FROM pg_roles WHERE rolname = 'crs') THEN CREATE ROLE crs; END IF; END \$\$;"
