@@ -22,10 +22,9 @@ fi
 
 if ! pg_isready -q -h 127.0.0.1 -p 5432; then
   # A machine stopped without shutting PostgreSQL down keeps its lock files, and their pid may now be
-  # another program's: then pg_ctl takes the server for running and postgres refuses to start.
-  for lock in /var/lib/postgresql/15/main/postmaster.pid /var/run/postgresql/.s.PGSQL.5432.lock; do
-    if [ -f "$lock" ] && ! grep -qa postgres "/proc/$(head -1 "$lock")/cmdline" 2>/dev/null; then rm -f "$lock"; fi
-  done
+  # another program's. pg_ctlcluster start drops such a postmaster.pid itself, not the socket's lock.
+  lock=/var/run/postgresql/.s.PGSQL.5432.lock
+  if [ -f "$lock" ] && ! grep -qa postgres "/proc/$(head -1 "$lock")/cmdline" 2>/dev/null; then rm -f "$lock"; fi
   pg_ctlcluster --skip-systemctl-redirect 15 main start
 fi
 for _ in $(seq 30); do pg_isready -q -h 127.0.0.1 -p 5432 && break; sleep 1; done
