@@ -139,13 +139,14 @@ namespace crs.reports {
 			// Days per unit. A grpCount of 0 makes this infinite and every share 0.
 			var koef = ((work.EndDate - work.BeginDate).TotalDays + 1) / grpCount;
 			if (work.BeginDate.Year == curYear && work.BeginDate.Month == curMonth) {
+				// EndOfMonth is the first day of the next month, an exclusive bound, so no day is added.
 				var curEOM = CrsWellsiteReportHelper.EndOfMonth(work.BeginDate);
-				return ((curEOM - work.BeginDate).TotalDays + 1) / koef;
+				return (curEOM - work.BeginDate).TotalDays / koef;
 			}
 			if (work.EndDate.Year == curYear && work.EndDate.Month == curMonth) {
 				var curSOM = CrsWellsiteReportHelper.StartOfMonth(work.EndDate);
-				// No +1 here, so the end day is not counted, unlike the start-month branch.
-				return (work.EndDate - curSOM).TotalDays / koef;
+				// StartOfMonth is inclusive, so one day is added to count the end day.
+				return ((work.EndDate - curSOM).TotalDays + 1) / koef;
 			}
 			// A month lying wholly inside the work gets its full day count.
 			return DateTime.DaysInMonth(curYear, curMonth) / koef;
@@ -165,12 +166,12 @@ namespace crs.reports {
 			}
 			if (work.EndDate.Year == curYear) {
 				var soy = CrsWellsiteReportHelper.StartOfYear(work.EndDate);
-				return ((work.EndDate - soy).TotalDays / koef);
+				return (((work.EndDate - soy).TotalDays + 1) / koef);
 			}
-			// 31 Dec minus 1 Jan gives 364 days, or 365 in a leap year, one short of the whole
-			// year.
+			// 31 Dec minus 1 Jan gives 364 days, or 365 in a leap year, so one day is added for
+			// the whole year.
 			var y = new DateTime(curYear, 12, 31) - new DateTime(curYear, 1, 1);
-			return (y.TotalDays / koef);
+			return ((y.TotalDays + 1) / koef);
 		}
 
 		/// <summary>
