@@ -17,7 +17,7 @@ namespace crs.reports
             try
             {
                 worksheet.Cells[range].Style.Fill.PatternType = ExcelFillStyle.Solid;
-                worksheet.Cells[range].Style.WrapText = true;
+                worksheet.Cells[range].Style.WrapText = set;
             }
             catch (Exception)
             {
@@ -32,7 +32,7 @@ namespace crs.reports
             try
             {
                 worksheet.Cells[row, col].Style.Fill.PatternType = ExcelFillStyle.Solid;
-                worksheet.Cells[row, col].Style.WrapText = true;
+                worksheet.Cells[row, col].Style.WrapText = set;
             }
             catch (Exception)
             {
