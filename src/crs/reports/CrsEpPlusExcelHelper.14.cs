@@ -93,7 +93,7 @@ namespace crs.reports
                 case AligmentX.Distributed: return ExcelHorizontalAlignment.Distributed;
                 case AligmentX.Fill: return ExcelHorizontalAlignment.Fill;
                 case AligmentX.General: return ExcelHorizontalAlignment.General;
-                case AligmentX.Justify: return ExcelHorizontalAlignment.General;
+                case AligmentX.Justify: return ExcelHorizontalAlignment.Justify;
                 case AligmentX.Left: return ExcelHorizontalAlignment.Left;
                 case AligmentX.Right: return ExcelHorizontalAlignment.Right;
 
