@@ -17,14 +17,14 @@ namespace crs.reports
         }
 
         /// <summary>
-        /// Uses the worksheet's Range member, not Cells, for the named range. Color.FromArgb takes
+        /// Uses the worksheet's Cells member for the range address. Color.FromArgb takes
         /// the int as packed ARGB, so the alpha byte must be set or the colour is transparent.
         /// </summary>
         public override void SetFontColor(object worksheet, string range, Int32 index)
         {
             try
             {
-                ((dynamic)worksheet).Range[range].Style.Font.Color.SetColor(System.Drawing.Color.FromArgb(index));
+                ((dynamic)worksheet).Cells[range].Style.Font.Color.SetColor(System.Drawing.Color.FromArgb(index));
             }
             catch (Exception)
             { }
