@@ -317,11 +317,15 @@ namespace crs.reports
 				if (chart != null)
 				{
 					chart.Series.Add(series, xSeries);
+					return;
 				}
-				// Every chart type checked here also matches this base-class test, so a bar chart
-				// can reach Series.Add more than once.
+				// The base-class test is used only for chart types that are not checked separately
+				// below.
 				var oChartL = oChart as OfficeOpenXml.Drawing.Chart.ExcelChart;
-				if (oChartL != null)
+				if (oChartL != null &&
+				    !(oChart is OfficeOpenXml.Drawing.Chart.ExcelBubbleChart || oChart is OfficeOpenXml.Drawing.Chart.ExcelPieChart ||
+				      oChart is OfficeOpenXml.Drawing.Chart.ExcelLineChart || oChart is OfficeOpenXml.Drawing.Chart.ExcelRadarChart ||
+				      oChart is OfficeOpenXml.Drawing.Chart.ExcelScatterChart || oChart is OfficeOpenXml.Drawing.Chart.ExcelSurfaceChart))
 				{
 					oChartL.Series.Add(series, xSeries);
 				}
@@ -334,6 +338,7 @@ namespace crs.reports
 				if (oChartD != null)
 				{
 					oChartD.Series.Add(series, xSeries);
+					return;
 				}
 				var oChartL1 = oChart as OfficeOpenXml.Drawing.Chart.ExcelLineChart;
 				if (oChartL1 != null)
@@ -344,6 +349,7 @@ namespace crs.reports
 				if (oChartO != null)
 				{
 					oChartO.Series.Add(series, xSeries);
+					return;
 				}
 				var oChartP = oChart as OfficeOpenXml.Drawing.Chart.ExcelPieChart;
 				if (oChartP != null)
