@@ -169,12 +169,12 @@ namespace crs.reports
               TraceError(e);
               CrsHelper.WriteEntry(Logger, $"Builder.SaveWorkbook {tmpDir.Path}");
               CrsHelper.WriteException(Log, e, e.ToDiagnosticString());
+              throw;
 
             }
             finally
             {
-              // Runs even when saving fails, so the temporary file is released before it is read
-              // below.
+              // Runs even when saving fails, so the temporary file is always released.
               Builder.DisposeBuilder();
             }
             return new ReportInfo
