@@ -52,8 +52,8 @@ namespace crs.reports
 		}
 
 		/// <summary>
-		/// Rows missing from the sheet are appended at the end of the sheet data. Their position is
-		/// not checked against the RowIndex order of the existing rows.
+		/// Rows missing from the sheet are inserted into the sheet data in RowIndex order among the
+		/// existing rows.
 		/// </summary>
 		public override void HideExcelRows(object worksheet, int[] rows, bool hide)
 		{
@@ -67,7 +67,15 @@ namespace crs.reports
 					if (!rowsExist.Any())
 					{
 						Row row = new Row {RowIndex = new UInt32Value(number), Hidden = hide};
-						_sheetData.Append(row);
+						Row nextRow = _sheetData.Elements<Row>().FirstOrDefault(r => r.RowIndex.Value > (uint) value);
+						if (nextRow != null)
+						{
+							_sheetData.InsertBefore(row, nextRow);
+						}
+						else
+						{
+							_sheetData.Append(row);
+						}
 					}
 					else
 					{
@@ -186,7 +194,7 @@ namespace crs.reports
 						double defaultHeight = 0;
 
 						SheetFormatProperties sheetFormatProperties =
-							_sheet.Worksheet.SheetViews.Descendants<SheetFormatProperties>().FirstOrDefault();
+							_sheet.Worksheet.Descendants<SheetFormatProperties>().FirstOrDefault();
 
 						if (sheetFormatProperties?.DefaultRowHeight != null)
 						{
@@ -275,8 +283,8 @@ namespace crs.reports
 
 						SLFont font = new SLFont();
 
-						// A cell without a style index keeps an empty value and a blank font,
-						// which then reaches the measuring step below.
+						// A cell without a style index stops the method early, before the
+						// measuring step below.
 						if (GetOrCreateCell(worksheet, colFrom, rowFrom, out SLCell cell, false))
 						{
 							if (cell.StyleIndex != null)
@@ -355,6 +363,10 @@ namespace crs.reports
 								{
 									return 0;
 								}
+							}
+							else
+							{
+								return 0;
 							}
 						}
 						else
