@@ -420,7 +420,7 @@ namespace crs.reports
 		{
 			if (ParseCell(cell, out string column, out int row))
 			{
-				SetCharactersColor(worksheet, GetNumberByColumn(column), row, charFrom, count, color);
+				SetCharactersColor(worksheet, row, GetNumberByColumn(column), charFrom, count, color);
 			}
 		}
 

@@ -9,7 +9,7 @@ namespace crs.reports
 		{
 			// Out-of-range positions or an empty run return silently without touching the cell.
 			if (colCell > 0 && rowCell > 0 && charFrom >= 0 && count > 0)
-				SetSharedStringRichTextParameters((dynamic)worksheet, rowCell, colCell, charFrom, count, color.ToArgb());
+				SetSharedStringRichTextParameters((dynamic)worksheet, colCell, rowCell, charFrom, count, color.ToArgb());
 		}
 		public override void SetCharactersBold(object worksheet, string cell, int charFrom, int count, bool bold = true)
 		{
