@@ -23,15 +23,15 @@ namespace crs.reports
 		{
 			var cellReference = "";
 			var rowIndex = 0;
-			// Gives the formula's Reference when the cell has a formula, and the CellValue
-			// otherwise. Gives null when the cell is not found. The cell is looked up but never
+			// Gives the CellValue, which holds the computed result when the cell has a formula.
+			// Gives null when the cell is not found. The cell is looked up but never
 			// created.
 			if (ParseCell(range,out cellReference,out rowIndex))
 			{
 				Cell cell;
 				if (GetOrCreateCell(worksheet, cellReference, rowIndex, out cell, false))
 				{
-					if (cell.CellFormula != null) return cell.CellFormula.Reference;
+					if (cell.CellFormula != null) return cell.CellValue;
 					return cell.CellValue;
 				}
 			}
@@ -74,7 +74,7 @@ namespace crs.reports
 						Hidden = hide
 					});
 				}
-				_sheet.Worksheet.AppendChild(columns);
+				_sheet.Worksheet.InsertBefore(columns, _sheet.Worksheet.GetFirstChild<SheetData>());
 				return;
 			}
 			foreach (var s in cols.Where(f => !string.IsNullOrEmpty(f)))
