@@ -33,7 +33,7 @@ namespace crs.reports
                     {
                         // A chart without a title gets a new, empty one. The next steps fill in
                         // ChartText, RichText, a paragraph and a run as needed.
-                        title = chart.AppendChild(new DocumentFormat.OpenXml.Drawing.Charts.Title());
+                        title = chart.PrependChild(new DocumentFormat.OpenXml.Drawing.Charts.Title());
                     }
 
                     if (title.ChartText == null)
@@ -256,7 +256,7 @@ namespace crs.reports
                                 {
                                     foreach (var cfrule in cfrules)
                                     {
-                                        var frm = cfrule.Descendants<DocumentFormat.OpenXml.Office.Excel.Formula>().FirstOrDefault();
+                                        var frm = cfrule.Descendants<DocumentFormat.OpenXml.Spreadsheet.Formula>().FirstOrDefault();
                                         if (frm != null)
                                         {
                                             // Quotes are escaped here for the same reason, so the
@@ -301,7 +301,7 @@ namespace crs.reports
                                                     currentArray.Add("patternType: " + format.PatternFill.PatternType.Value);
                                                 }
 
-                                                if (format.PatternFill.BackgroundColor != null)
+                                                if (format.PatternFill.BackgroundColor?.Rgb != null)
                                                 {
                                                     // The stored Rgb is hex with no "#", so one is
                                                     // prepended for FromHtml. Only R, G and B go into
@@ -310,7 +310,7 @@ namespace crs.reports
                                                     currentArray.Add($"backGroundColor:Color.FromArgb({clr.R}, {clr.G}, {clr.B}).ToArgb()");
                                                 }
 
-                                                if (format.PatternFill.ForegroundColor != null)
+                                                if (format.PatternFill.ForegroundColor?.Rgb != null)
                                                 {
                                                     var clr = System.Drawing.ColorTranslator.FromHtml("#" + format.PatternFill.ForegroundColor.Rgb.Value);
                                                     // The pattern's foreground colour is emitted under
