@@ -334,7 +334,7 @@ namespace crs.reports
                 if (value is bool)
                 {
                     cell.DataType = CellValues.Boolean;
-                    value = (bool)value ? "TRUE" : "FALSE";
+                    value = (bool)value ? "1" : "0";
                 }
                 if (value is double && double.IsNaN((double)value))
                 {
@@ -403,7 +403,7 @@ namespace crs.reports
             if (value is bool)
             {
                 cell.DataType = CellValues.Boolean;
-                cell.CellValue = new CellValue((bool)value ? "TRUE" : "FALSE");
+                cell.CellValue = new CellValue((bool)value ? "1" : "0");
                 return;
             }
             if (value is DateTime)
