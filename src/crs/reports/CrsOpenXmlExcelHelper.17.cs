@@ -483,6 +483,16 @@ namespace crs.reports
                 }
             }
 
+            if (wrapText != null)
+            {
+                if (newCellFormat.Alignment == null)
+                {
+                    newCellFormat.Alignment = new Alignment();
+                }
+                newCellFormat.Alignment.WrapText = wrapText.Value;
+                newCellFormat.ApplyAlignment = true;
+            }
+
             // The finished format is looked up again among the existing cell formats, so reusing
             // it keeps the CellFormats list from growing with duplicates.
             UInt32? cellStyleIndex = UniqueCellFormat(newCellFormat);

@@ -26,8 +26,8 @@ namespace crs.reports
 		private uint? UniqueCellFormat(CellFormat newCellformat)
 		{
 			// Returns the index of the first existing format whose number format, font, border and
-			// fill ids match, and whose alignment matches on each axis the existing format sets;
-			// null when none matches.
+			// fill ids match, and whose alignment matches on each axis the existing format sets and
+			// on wrap text; null when none matches.
 			var cellFormats = _stylesheet.CellFormats.Descendants<CellFormat>();
 			var possibleIndex = cellFormats.FirstOrDefault(cellformat =>
 			{
@@ -72,6 +72,10 @@ namespace crs.reports
 
 					if(cellformat.Alignment.Vertical != null &&
 						cellformat.Alignment.Vertical != newCellformat.Alignment.Vertical)
+						return false;
+
+					if((cellformat.Alignment.WrapText?.Value ?? false) !=
+						(newCellformat.Alignment.WrapText?.Value ?? false))
 						return false;
 				}
 				else if(newCellformat.Alignment != null)
