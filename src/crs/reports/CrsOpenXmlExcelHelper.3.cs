@@ -23,15 +23,15 @@ namespace crs.reports
 			if (sheets.Where(f => f != sheet && f.Name == sheetName).Any())
 			{
 				var i = 1;
+				var baseName = sheetName;
 				// Unlike the check above, this loop also compares against the sheet being renamed,
 				// so a name equal to its own current name is suffixed too.
 				while (sheets.Where(f => f.Name == sheetName).Any())
 				{
 					var s = $"_{i++}";
-					// Each pass cuts the suffix length plus one character from the current name,
-					// so suffixes accumulate: a 31-character name becomes 28 characters plus "_1",
-					// 30 in all.
-					sheetName = sheetName.Remove(sheetName.Length - s.Length - 1) + s;
+					// Each pass appends the suffix to the original name, cutting that name only
+					// as far as needed to stay within 31 characters.
+					sheetName = baseName.Substring(0, Math.Min(baseName.Length, 31 - s.Length)) + s;
 				}
 			}
 			
@@ -61,11 +61,11 @@ namespace crs.reports
 								.Trim('\'') == oldSheetName).ToArray();
 						foreach (var stringRef in stringRefs)
 						{
-							stringRef.Formula.Text = stringRef.Formula.Text.Replace(oldSheetName, sheetName);
+							stringRef.Formula.Text = $"'{sheetName}'" + stringRef.Formula.Text.Substring(stringRef.Formula.Text.IndexOf("!"));
 						}
 						foreach (var num in numref)
 						{
-							num.Formula.Text = num.Formula.Text.Replace(oldSheetName, sheetName);
+							num.Formula.Text = $"'{sheetName}'" + num.Formula.Text.Substring(num.Formula.Text.IndexOf("!"));
 						}
 					}
 				}
@@ -78,11 +78,11 @@ namespace crs.reports
 					if (definedName is DefinedName)
 					{
 						var name = (DefinedName) definedName;
-						if (name.Text.Contains(oldSheetName))
+						if (name.Text.IndexOf("!") > 0 && name.Text.Substring(0, name.Text.IndexOf("!")).Trim('\'') == oldSheetName)
 						{
-							// Quotes are stripped before replacing, then the new name is wrapped
+							// The sheet part before "!" is replaced by the new name wrapped
 							// in quotes so names with spaces or dashes stay valid.
-							name.Text = name.Text.Trim('\'').Replace(oldSheetName, $"'{sheetName}'");
+							name.Text = $"'{sheetName}'" + name.Text.Substring(name.Text.IndexOf("!"));
 						}
 					}
 				}
