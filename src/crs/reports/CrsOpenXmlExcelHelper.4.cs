@@ -235,10 +235,9 @@ namespace crs.reports
                     {
                         if (definedName.Text.Contains(sheetName))
                         {
-                            // Trim strips any of the prefix's characters from both ends as a set
-                            // of characters, not as a fixed prefix. What remains is the cell part,
-                            // for example "$B$10".
-                            var name = definedName.Text.Trim(sheetName.ToCharArray());
+                            // The text after the prefix is taken as the cell part, for example
+                            // "$B$10".
+                            var name = definedName.Text.Substring(definedName.Text.IndexOf(sheetName) + sheetName.Length);
                             var startColLetter = "";
                             var endColLetter = "";
                             var firstRowNumber = 0;
@@ -247,7 +246,7 @@ namespace crs.reports
                             if (!ParseNamedRange(name, out startColLetter, out firstRowNumber, out endColLetter, out secondRowNumber) && ParseNamedCell(name, out startColLetter, out firstRowNumber))
                             {
                                 //Удаление именнованных ячеек, которые попали в область удаляемых строк
-                                if (firstRowNumber >= firstRow && firstRowNumber <= secondRow)
+                                if (firstRowNumber > firstRow && firstRowNumber <= secondRow)
                                 {
                                     needDeleteNames.Add(definedName);
                                 }
@@ -288,7 +287,7 @@ namespace crs.reports
                         //Удаление комментариев, которые попали в область удаляемых строк
                         if (ParseCell(comment.Reference, out colLetter, out rowNumber))
                         {
-                            if (rowNumber >= firstRow && rowNumber <= secondRow)
+                            if (rowNumber > firstRow && rowNumber <= secondRow)
                             {
                                 needDeleteNames.Add(comment);
                             }
@@ -328,6 +327,8 @@ namespace crs.reports
                                             }
                                         }
                                         stream.Position = 0;
+                                        doc.Save(stream);
+                                        stream.SetLength(stream.Position);
                                     }
                                 }
                                 // The comment moves up with its cell. For example, B10 becomes B7
