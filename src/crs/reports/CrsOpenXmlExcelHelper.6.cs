@@ -88,7 +88,7 @@ namespace crs.reports
         {
             // Bold is applied through the shared style path, the same way as colours and pattern
             // fills.
-            SetNewCellStyles(worksheet, rowFrom, colFrom, rowTo, colTo, fontStyle: new[] { FontStyle.Bold });
+            SetNewCellStyles(worksheet, rowFrom, colFrom, rowTo, colTo, fontStyle: new[] { set ? FontStyle.Bold : FontStyle.Regular });
         }
 
     }
