@@ -47,7 +47,7 @@ namespace crs.reports
                 if (_excel.WorkbookPart.CalculationChainPart != null)
                     _excel.WorkbookPart.DeletePart(_excel.WorkbookPart.CalculationChainPart);
                 foreach (Sheet item in _excel.WorkbookPart.Workbook.Sheets)
-                    foreach (var formulaCell in ((WorksheetPart)_excel.WorkbookPart.GetPartById(item.Id)).Worksheet.Descendants<Cell>().Where(f => f.CellFormula != null))
+                    foreach (var formulaCell in ((_excel.WorkbookPart.GetPartById(item.Id) as WorksheetPart)?.Worksheet.Descendants<Cell>() ?? Enumerable.Empty<Cell>()).Where(f => f.CellFormula != null))
                         if (formulaCell.CellFormula != null)
                             formulaCell.CellValue = null;
 
@@ -197,6 +197,8 @@ namespace crs.reports
                         {
                             var newDrawWorkpartPart = newWorksheetPart.AddNewPart<DrawingsPart>();
                             newDrawWorkpartPart.WorksheetDrawing = (WorksheetDrawing)drawWorkpartPart.WorksheetDrawing.CloneNode(true);
+                            foreach (var imgPart in drawWorkpartPart.ImageParts)
+                                newDrawWorkpartPart.AddPart(imgPart, drawWorkpartPart.GetIdOfPart(imgPart));
 
                             var dr = newWorksheetPart.Worksheet.Descendants<Drawing>().FirstOrDefault();
 
@@ -262,8 +264,11 @@ namespace crs.reports
 
                                 sheet.Worksheet.Descendants<Dimensions>().ForEach(f => f.Remove());
 
-                                _mergedCells = null;
-                                _sheetData = null;
+                                if (_sheetPart == null)
+                                {
+                                    _mergedCells = null;
+                                    _sheetData = null;
+                                }
 
                                 // The worksheet part is deleted first and then its Sheet entry,
                                 // because the entry's Id is needed to find the part.
