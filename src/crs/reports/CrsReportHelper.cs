@@ -1146,16 +1146,19 @@ namespace crs.reports
         /// <returns></returns>
         public static ISheet CreateSheet(IWorkbook workbook, string sheetName)
         {
-            // Names longer than 32 characters are cut to 32. When a name is taken, a counter is
-            // added to the full original name, for example "Лист" becomes "Лист1" and then
-            // "Лист2", so a long name can pass the limit again. NPOI may then refuse it.
+            // Names longer than 31 characters are cut to 31. When a name is taken, a counter is
+            // added to the original name, for example "Лист" becomes "Лист1" and then
+            // "Лист2", and the name is shortened so that it stays within 31 characters.
             var newName = sheetName;
-            if (newName.Length > 32) newName = sheetName.Substring(0, 32);
+            if (newName.Length > 31) newName = sheetName.Substring(0, 31);
 
             int i = 1;
             while (workbook.GetSheet(newName) != null)
             {
-                newName = sheetName + (i++).ToString();
+                var suffix = (i++).ToString();
+                newName = sheetName.Length + suffix.Length > 31
+                    ? sheetName.Substring(0, 31 - suffix.Length) + suffix
+                    : sheetName + suffix;
             }
             return workbook.CreateSheet(newName);
         }
