@@ -299,9 +299,9 @@ namespace crs.reports{
               ? kf + kf2
               : kf;
 
-        // Slot 0 did not match. If neither slot 1 nor slot 2 matches either, kf is returned.
+        // Slot 0 did not match. If neither slot 1 nor slot 2 matches either, 0 is returned.
         return UidLostTimeCauser1 != uidLostTimeCauser
-          ? UidLostTimeCauser2 == uidLostTimeCauser ? kf2 : kf
+          ? UidLostTimeCauser2 == uidLostTimeCauser ? kf2 : 0
           : UidLostTimeCauser2 == uidLostTimeCauser
             ? kf1 + kf2
             : kf1;
