@@ -22,7 +22,7 @@ namespace crs.reports.FactReports
             var plans = CrsPlanHelperEx.GetDrillPlans(ctx, Identity)
                 .Where(f => f.PlanTypeId == DrillPlanType.AnnualDistribution)
                 .Where(f => f.PlanStatus == DrillPlanStatus.Approved)
-                .Where(f => MathHelper.InRange(f.PlanYear, tMinInclusive.Year, tMaxExclusive.Year))
+                .Where(f => MathHelper.InRange(f.PlanYear, tMinInclusive.Year, tMaxExclusive.AddTicks(-1).Year))
                 .Distinct(f => new { f.DzoShortName, f.PlanDrillType })
                 .ToArray();
 
