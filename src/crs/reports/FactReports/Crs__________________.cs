@@ -220,7 +220,7 @@ namespace crs.reports.FactReports
                             // one that has well data in this month's set is used. If none has
                             // data, smbWell is null.
                             var uidSmbGtms = sppToGtms[pair.Key.WorkBreakdownStructure].ToArray();
-                            var smbWell = smbwells.CrsGetValueOrDefault(uidSmbGtms.FirstOrDefault(), (CRS_smb_well) null);
+                            var smbWell = smbwells.CrsGetValueOrDefault(uidSmbGtms.FirstOrDefault(g => smbwells.ContainsKey(g)), (CRS_smb_well) null);
                             // Drill type comes from the well record when there is one. Otherwise
                             // it is derived from the WBS code itself.
                             var drillType = smbWell != null
