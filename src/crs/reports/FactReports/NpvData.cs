@@ -15,8 +15,8 @@ namespace crs.reports.FactReports
         public DateTime? PlanTimeBegin { get; }
         public DateTime? PlanTimeEnd { get; }
         public string ProfileType => ProfileTypeObject?.value;
-        public DateTime? Begin { get; }
-        public DateTime? End { get; }
+        public DateTime? Begin => FactTimeBegin;
+        public DateTime? End => FactTimeEnd;
         public float Value { get; }
 
         /// <summary>
