@@ -21,6 +21,6 @@ namespace crs.reports.FactReports
 
         private static float? CalcDifference(float? plan, float? fact) => fact - plan;
 
-        private static float? CalcPercent(float? plan, float? fact) => plan > 0 ? null : CalcDifference(fact, plan) / plan;
+        private static float? CalcPercent(float? plan, float? fact) => plan > 0 ? CalcDifference(plan, fact) / plan : null;
     }
 }
