@@ -38,12 +38,20 @@ namespace crs.reports.FactReports
 				return false;
 			}
 
-			// Headers are loaded once. Later calls only narrow them by the GTM ids of the current
-			// call.
+			// Headers are loaded on the first call. Later calls load only GTMs not loaded yet and
+			// narrow them by the GTM ids of the current call.
 			if (_headers == null)
 			{
 				//Загружаем скважины и гтм-ки по найденным ГТМ вне зависимости от способа бурения
 				_headers = CrsDataHelper.GetWellInfos(ctx, Identity, false, true, new Expression<Func<CRS_smb_well, bool>>[] { well => gtmIds.Contains(well.uidSmbGtm) }, null, true, null).AsEnumerable();
+			}
+			else
+			{
+				var missingGtmIds = gtmIds.Except(_headers.Select(f => f.SmbGtmId)).ToArray();
+				if (missingGtmIds.Any())
+				{
+					_headers = _headers.Concat(CrsDataHelper.GetWellInfos(ctx, Identity, false, true, new Expression<Func<CRS_smb_well, bool>>[] { well => missingGtmIds.Contains(well.uidSmbGtm) }, null, true, null).AsEnumerable()).ToArray();
+				}
 			}
 
 			//получаем данные по скважинам с выполненными ГТМ ФАКТ без условия на дату начала
