@@ -120,9 +120,9 @@ namespace crs.reports.FactReports {
 						opsInfoList[i0][5] = Math.Round((double)opsNpvDo.Where(f => opsNpvZak_______.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
 						opsInfoList[i0][6] = Math.Round((double)opsNpvZak.Where(f => opsNpvDo.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
 
-		                // Working time is all non-ПР duration minus all NPV, in days. It uses the
-		                // totals for every subsidiary, not the group's own items.
-		                opsInfoList[i0][7] = Math.Round((double)(operations.Where(f => f.WellOperationCategoryId != (int)WellOperationCategoryEnum.ПР).Sum(f => f.Duration) - opsNpv.Sum(f => f.Duration)) / TimeSpan.FromDays(1).TotalSeconds, 1);
+		                // Working time is the group's non-ПР duration minus the group's NPV, in days.
+		                // It uses the group's own items.
+		                opsInfoList[i0][7] = Math.Round((double)(opsDo.Where(f => f.WellOperationCategoryId != (int)WellOperationCategoryEnum.ПР).Sum(f => f.Duration) - opsNpvDo.Sum(f => f.Duration)) / TimeSpan.FromDays(1).TotalSeconds, 1);
 
 						i0++;
                     }
