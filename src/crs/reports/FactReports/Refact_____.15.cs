@@ -57,6 +57,7 @@ namespace crs.reports.FactReports
                                 var stream = idPartPair.OpenXmlPart.GetStream();
                                 if (null != stream)
                                 {
+                                    data = data.GroupBy(f => f.Item1).SelectMany(g => g).ToList();
                                     var i = 1;
                                     var j = 1;
                                     // Each group writes its key once in the row-2 cell at its
@@ -218,6 +219,11 @@ namespace crs.reports.FactReports
                                                                 n++;
                                                             }
                                                         }
+                                                        var mlPc = l1.Parent.Elements<PointCount>().FirstOrDefault();
+                                                        if (null != mlPc)
+                                                            mlPc.Val = n;
+                                                        else
+                                                            l1.Parent.PrependChild(new PointCount {Val = n});
                                                     
 
                                                     }
