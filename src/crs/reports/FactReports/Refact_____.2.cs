@@ -252,7 +252,7 @@ namespace crs.reports.FactReports
             {
                 var actual = headers.Count(f => f.Item1 == TypeOfWellInfo.BP && f.Item2.ExploitationBegin.HasValue
                 && f.Item2.ExploitationBegin.Value.Year == startDateInclusive.Year && f.Item2.ExploitationBegin.Value.Month == mi + 1);
-                var plan = mi <= startDateInclusive.Month
+                var plan = mi < startDateInclusive.Month
                     ?
                     headers.Count(f => f.Item1 == TypeOfWellInfo.FACT && f.Item2.ExploitationBegin.HasValue
                     && f.Item2.ExploitationBegin.Value.Year == startDateInclusive.Year && f.Item2.ExploitationBegin.Value.Month == mi + 1)
@@ -308,7 +308,7 @@ namespace crs.reports.FactReports
             {
                 var actual = headers.Where(f => f.Item1 == TypeOfWellInfo.BP && f.Item2.DrillEnd.HasValue
                 && f.Item2.DrillEnd.Value.Year == startDateInclusive.Year && f.Item2.DrillEnd.Value.Month == mi + 1).Select(f => f.Item2).ToArray();
-                var plan = mi <= startDateInclusive.Month
+                var plan = mi < startDateInclusive.Month
                     ?
                     headers.Where(f => f.Item1 == TypeOfWellInfo.FACT && f.Item2.DrillEnd.HasValue
                     && f.Item2.DrillEnd.Value.Year == startDateInclusive.Year && f.Item2.DrillEnd.Value.Month == mi + 1).Select(f => f.Item2).ToArray()
