@@ -64,9 +64,8 @@ namespace crs.reports.FactReports
                     valueDrtn = wis.Sum(f => f.MonthData().Sum(g => g.Duration)) / 86400.0;
                     inputValues[0][mi] = valuePntn > 0.0 ? valueDrtn / valuePntn * 1000.0 : 0.0;
 
-                    // The BP series does not depend on mi, so every month gets the same whole-year
-                    // BP totals.
-                    wis = localHeaders.Where(f => f.Item1 == TypeOfWellInfo.BP).Select(f => f.Item2).ToArray();
+                    // The BP series takes the BP wells finishing in month mi of the start year.
+                    wis = smbData.Where(f => f.Item1 == TypeOfWellInfo.BP).Select(f => f.Item2).ToArray();
                     chartValues[0][mi - 1] = wis.Sum(f => f.MonthData().Sum(g => g.Penetration));
                     chartValues[1][mi - 1] = wis.Sum(f => f.MonthData().Sum(g => g.Duration)) / 86400.0;
                     chartValues[2][mi - 1] = valuePntn;
