@@ -137,7 +137,7 @@ namespace crs.reports.FactReports
         // Percent change of the year-to-date average per well against last year's fact average,
         // e.g. 120 over 10 wells against 10 gives (12 / 10 - 1) * 100 = 20. A baseline of zero or
         // below reports -100.
-        var value = value1 > 0 ? (monthsTotal / monthsCount / value1 - 1) * 100 : -100.0d;
+        var value = value1 > 0 ? ((monthsCount != 0 ? monthsTotal / monthsCount : 0.0d) / value1 - 1) * 100 : -100.0d;
         ChartType_9(GetWorksheet(slideNumber - 1), data, startDateInclusive, chartName, value);
       }
     }
