@@ -70,10 +70,10 @@ namespace crs.reports.FactReports {
             opsData[6] = new object[13];
             opsData[7] = new object[13];
             var operations = new List<WellInfo.MonthStatItem>();
-            // Month statistics are read from the start of the report year, so the previous-year
-            // column fed from them can come out empty and then shows 0.
+            // Month statistics are read from the start of the previous year, so the previous-year
+            // column has working time to compare against.
             headers.ForEach(f => operations.AddRange(f.Item2.MonthData(
-                CrsWellsiteReportHelper.StartOfYear(startDateInclusive), finalDateExclusive)));
+                CrsWellsiteReportHelper.StartOfYear(startDateInclusive).AddYears(-1), finalDateExclusive)));
             for(int i = 0; i <= 12; i++) {
                 if(i == 0) {
                     // Column 0 only carries the previous year's share, rounded to 1 place, while
@@ -198,13 +198,13 @@ namespace crs.reports.FactReports {
                     txt = $"{dz.Value}:";
                     AddParagraphInTextBox(GetWorksheet(slideNumber - 1) as SlidePart,
                         "Text" + prefix, txt, "545353", 600, true);
-                    // Percentages are taken against working time in the report month, but the item
-                    // sums cover the whole year, so they are not a share of the lost time.
+                    // Percentages are taken against working time in the report month, and the item
+                    // sums cover the report month, so they are not a share of the lost time.
                     txt = $"{Math.Round(opsNpv3 / 86400.0, 1)} сут. НПВ, из них -\n"
-                        + $"простои {(d > 0 ? Math.Round(npvOps.Sum(f => f.Duration) / (double)d * 100, 1) : 0)}"
-                        + $"%, ликв.брака {(d > 0 ? Math.Round(npvOps2.Sum(f => f.Duration) / (double)d * 100, 1) : 0)}"
-                        + $"%,\n ремонты {(d > 0 ? Math.Round(npvOps3.Sum(f => f.Duration) / (double)d * 100, 1) : 0)}"
-                        + $"%, осложнения {(d > 0 ? Math.Round(npvOps4.Sum(f => f.Duration) / (double)d * 100, 1) : 0)}%\n";
+                        + $"простои {(d > 0 ? Math.Round(npvOps.Where(f => f.Month == startDateInclusive.Month).Sum(f => f.Duration) / (double)d * 100, 1) : 0)}"
+                        + $"%, ликв.брака {(d > 0 ? Math.Round(npvOps2.Where(f => f.Month == startDateInclusive.Month).Sum(f => f.Duration) / (double)d * 100, 1) : 0)}"
+                        + $"%,\n ремонты {(d > 0 ? Math.Round(npvOps3.Where(f => f.Month == startDateInclusive.Month).Sum(f => f.Duration) / (double)d * 100, 1) : 0)}"
+                        + $"%, осложнения {(d > 0 ? Math.Round(npvOps4.Where(f => f.Month == startDateInclusive.Month).Sum(f => f.Duration) / (double)d * 100, 1) : 0)}%\n";
                     AddParagraphInTextBox(GetWorksheet(slideNumber - 1) as SlidePart,
                         "Text" + prefix, txt, "545353", 600, false);
 
