@@ -91,6 +91,7 @@ namespace crs.reports.FactReports
                     costs.Where(f => gtmsGuids.Contains(f.SmbGtmId))
                         .Sum(f => f.Ammount) / 1000000
                     , 1);
+                data[1][i] = data[0][i];
 
                 i++;
             }
