@@ -171,13 +171,13 @@ namespace crs.reports.FactReports
                         {
                             CmpName = f.Key.DrillCompanyName,
                             DzoId = f.Key.SmbDzoId,
-                            DzoShortName = dzosNamesDict[f.Key.SmbDzoId].name,
+                            DzoShortName = dzosNamesDict.ContainsKey(f.Key.SmbDzoId) ? dzosNamesDict[f.Key.SmbDzoId].name : "",
 
                             DayFactEb = dayData.Where(a => f.Where(g => g.Item1 == TypeOfWellInfo.FACT && g.Item2.DrillType == DrillTypeEnum.Нафта).Select(g => g.Item2.SmbGtmId).ToArray().Contains(a.Key)).Sum(a => a.Sum(g => g.effPenetrationActual)),
                             DayPlanEb =
                                 f.Where(g => g.Item1 == TypeOfWellInfo.BP && g.Item2.DrillType == DrillTypeEnum.Нафта)
                                     .SelectMany(g => g.Item2.MonthData(startOfMonth, finalDateExclusive))
-                                    .Sum(g => WellInfoCalculator.GetEffectivePenetration(g)) / DateTime.DaysInMonth(finalDateExclusive.Year, finalDateExclusive.Month),
+                                    .Sum(g => WellInfoCalculator.GetEffectivePenetration(g)) / DateTime.DaysInMonth(startOfMonth.Year, startOfMonth.Month),
                             MonthPlanEb =
                                 f.Where(g => g.Item1 == TypeOfWellInfo.BP && g.Item2.DrillType == DrillTypeEnum.Нафта)
                                     .SelectMany(g => g.Item2.MonthData(startOfMonth, finalDateExclusive))
@@ -199,7 +199,7 @@ namespace crs.reports.FactReports
                             DayPlanZbs =
                                 f.Where(g => g.Item1 == TypeOfWellInfo.BP && g.Item2.DrillType == DrillTypeEnum.ЗБС)
                                     .SelectMany(g => g.Item2.MonthData(startOfMonth, finalDateExclusive))
-                                    .Sum(g => WellInfoCalculator.GetEffectivePenetration(g)) / DateTime.DaysInMonth(finalDateExclusive.Year, finalDateExclusive.Month),
+                                    .Sum(g => WellInfoCalculator.GetEffectivePenetration(g)) / DateTime.DaysInMonth(startOfMonth.Year, startOfMonth.Month),
                             MonthPlanZbs =
                                 f.Where(g => g.Item1 == TypeOfWellInfo.BP && g.Item2.DrillType == DrillTypeEnum.ЗБС)
                                     .SelectMany(g => g.Item2.MonthData(startOfMonth, finalDateExclusive))
@@ -221,7 +221,7 @@ namespace crs.reports.FactReports
                             DayPlanPrb =
                                 f.Where(g => g.Item1 == TypeOfWellInfo.BP && g.Item2.DrillType == DrillTypeEnum.ПРБ)
                                     .SelectMany(g => g.Item2.MonthData(startOfMonth, finalDateExclusive))
-                                    .Sum(g => WellInfoCalculator.GetEffectivePenetration(g)) / DateTime.DaysInMonth(finalDateExclusive.Year, finalDateExclusive.Month),
+                                    .Sum(g => WellInfoCalculator.GetEffectivePenetration(g)) / DateTime.DaysInMonth(startOfMonth.Year, startOfMonth.Month),
                             MonthPlanPrb =
                                 f.Where(g => g.Item1 == TypeOfWellInfo.BP && g.Item2.DrillType == DrillTypeEnum.ПРБ)
                                     .SelectMany(g => g.Item2.MonthData(startOfMonth, finalDateExclusive))
