@@ -28,7 +28,7 @@ namespace crs.reports.FactReports
 				};
 				var workbookPart = ((SpreadsheetDocument)((dynamic)builder).Workbook).WorkbookPart;
 				var worksheetPart = (WorksheetPart)workbookPart.GetPartById(((dynamic)builder).GetWorksheet(sheetNumToSet).Id);
-				// Margins and page setup are taken out and appended again after the validations,
+				// Margins and page setup are taken out and inserted again after the validations,
 				// so they stay behind the DataValidations element, as the worksheet schema orders
 				// them.
 				var pageMargins = ((OpenXmlElement)worksheetPart.Worksheet).GetFirstChild<PageMargins>();
@@ -39,13 +39,13 @@ namespace crs.reports.FactReports
 				// first one is reused.
 				if (!((OpenXmlElement)worksheetPart.Worksheet).Descendants<DataValidations>().Any())
 				{
-					((OpenXmlElement)worksheetPart.Worksheet).Append(new DataValidations { Count = 1 });
+					worksheetPart.Worksheet.AddChild(new DataValidations { Count = 1 });
 				}
 				((OpenXmlElement)((OpenXmlElement)worksheetPart.Worksheet).Descendants<DataValidations>().First()).Append(dataValidation);
 				if (pageMargins != null)
-					((OpenXmlElement)worksheetPart.Worksheet).Append(pageMargins);
+					worksheetPart.Worksheet.AddChild(pageMargins);
 				if (pageSetup != null)
-					((OpenXmlElement)worksheetPart.Worksheet).Append(pageSetup);
+					worksheetPart.Worksheet.AddChild(pageSetup);
 			}
 		}
 	}
