@@ -66,11 +66,11 @@ namespace crs.reports.FactReports
                 PageCurrentYear[iterator, 14] = well.grpCount;
                 PageCurrentYear[iterator, 15] = null;
                 var daily = dailyByWell[well.uidSmbWell].ToArray();
-                // Only months up to and including the month of startDateInclusive, within its
-                // year, are kept. Months after it stay zero in the monthly columns.
-                var effPegWell = effPenAndNpvWell.Item2.Where(f => f.Year == startDateInclusive.Year && f.Month <= startDateInclusive.Month)
+                // Only months within the year of startDateInclusive that begin before
+                // finalDateExclusive are kept. Later months stay zero in the monthly columns.
+                var effPegWell = effPenAndNpvWell.Item2.Where(f => f.Year == startDateInclusive.Year && new DateTime(f.Year, f.Month, 1) < finalDateExclusive)
                     .ToArray();
-                var npvWell = effPenAndNpvWell.Item3.Where(f => f.Year == startDateInclusive.Year && f.Month <= startDateInclusive.Month)
+                var npvWell = effPenAndNpvWell.Item3.Where(f => f.Year == startDateInclusive.Year && new DateTime(f.Year, f.Month, 1) < finalDateExclusive)
                     .ToArray();
                 // Sheet rows are offset by 11 from iterator: row index 0 lands on sheet row 11, so
                 // this sums columns R to AC, which are the twelve monthly footage cells filled
