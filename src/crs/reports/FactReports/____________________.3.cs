@@ -325,10 +325,10 @@ namespace crs.reports.FactReports
                     new Tuple<NpvEnum, double, string[]>(NpvEnum.Remont, rm, GetNpvLvl2Descr(factRepAll))
                 }.Where(f => f.Item2 > 0);
 
-                // The sort is ascending, so the three groups with the smallest positive totals are
+                // The sort is descending, so the three groups with the largest positive totals are
                 // the ones returned.
                 slideData = npvDzo
-                    .OrderBy(f => f.Item2)
+                    .OrderByDescending(f => f.Item2)
                     .Take(3)
                     .Select(f => new Tuple<NpvEnum, string[]>(f.Item1, f.Item3))
                     .ToList();
@@ -349,13 +349,14 @@ namespace crs.reports.FactReports
 
                 // The order in which groups are picked here is the order of entries in the
                 // returned array.
-                var dzoNpv = npvRig.OrderBy(f => f.Item2).Take(3).Select(f => f.Item1).ToList();
+                var dzoNpv = npvRig.OrderByDescending(f => f.Item2).Take(3).Select(f => f.Item1).ToList();
 
-                // This window runs from 1 January of last year to 1 January of next year, so it
-                // covers both years in full and is not cut at finalDate. Each row carries its
+                // This uses the same window as the cause figures and keeps only current-year rows,
+                // so it covers the current year up to finalDate. Each row carries its
                 // organisation id and short name.
                 var rowsForWork = facts.SelectMany(f => f.Item2.GetNpvItems(
-                    finalDate.AddYears(-1).StartOfYear(), finalDate.StartOfYear().AddYears(1))
+                    finalDate.AddYears(-1).StartOfYear(), finalDate)
+                    .Where(g => g.timeBegin.Year == curYear)
                     .Select(g => new {DzoId = f.Item2.SmbDzoId, DzoName = f.Item2.DzoShortName, NpvDictionary[g.uidLostTimeReason].UidLtr1, g.Duration}))
                     .ToArray();
 
@@ -366,12 +367,12 @@ namespace crs.reports.FactReports
                         case NpvEnum.Avar:
 
                             // Rows are grouped by organisation id, and the name comes from the
-                            // first row of each group. Groups are sorted ascending by total hours
+                            // first row of each group. Groups are sorted descending by total hours
                             // and at most three names are kept.
                             var FactString = rowsForWork.Where(x => x.UidLtr1 == Crs.Db.Integration.Smb.ref_losttime_reason.Аварии)
                                     .GroupBy(f => f.DzoId,
                                         (k, i) => new {i.First().DzoName, allD = i.Sum(j => j.Duration)})
-                                    .OrderBy(x => x.allD).Take(3).Select(x => x.DzoName)
+                                    .OrderByDescending(x => x.allD).Take(3).Select(x => x.DzoName)
                                     .ToArray();
 
                             slideData.Add(new Tuple<NpvEnum, string[]>(NpvEnum.Avar, FactString));
@@ -382,7 +383,7 @@ namespace crs.reports.FactReports
                             var BrakString = rowsForWork.Where(x => x.UidLtr1 == Crs.Db.Integration.Smb.ref_losttime_reason.ЛиквидацияБрака)
                                     .GroupBy(f => f.DzoId,
                                         (k, i) => new {i.First().DzoName, allD = i.Sum(j => j.Duration)})
-                                    .OrderBy(x => x.allD).Take(3).Select(x => x.DzoName)
+                                    .OrderByDescending(x => x.allD).Take(3).Select(x => x.DzoName)
                                     .ToArray();
 
                             slideData.Add(new Tuple<NpvEnum, string[]>(NpvEnum.Brak, BrakString));
@@ -393,7 +394,7 @@ namespace crs.reports.FactReports
                             var GeolString = rowsForWork.Where(x => x.UidLtr1 == Crs.Db.Integration.Smb.ref_losttime_reason.ГеологическиеОсложнения)
                                     .GroupBy(f => f.DzoId,
                                         (k, i) => new {i.First().DzoName, allD = i.Sum(j => j.Duration)})
-                                    .OrderBy(x => x.allD).Take(3).Select(x => x.DzoName)
+                                    .OrderByDescending(x => x.allD).Take(3).Select(x => x.DzoName)
                                     .ToArray();
 
                             slideData.Add(new Tuple<NpvEnum, string[]>(NpvEnum.Geol, GeolString));
@@ -404,7 +405,7 @@ namespace crs.reports.FactReports
                             var OslozString = rowsForWork.Where(x => x.UidLtr1 == Crs.Db.Integration.Smb.ref_losttime_reason.Осложнения)
                                 .GroupBy(f => f.DzoId,
                                     (k, i) => new {i.First().DzoName, allD = i.Sum(j => j.Duration)})
-                                .OrderBy(x => x.allD).Take(3).Select(x => x.DzoName)
+                                .OrderByDescending(x => x.allD).Take(3).Select(x => x.DzoName)
                                 .ToArray();
 
                             slideData.Add(new Tuple<NpvEnum, string[]>(NpvEnum.Osloz, OslozString));
@@ -417,7 +418,7 @@ namespace crs.reports.FactReports
                             var MeteoString = rowsForWork.Where(x => Crs.Db.Integration.Smb.ref_losttime_reason.ПростоиМетео.Contains(x.UidLtr1))
                                 .GroupBy(f => f.DzoId,
                                     (k, i) => new {i.First().DzoName, allD = i.Sum(j => j.Duration)})
-                                .OrderBy(x => x.allD).Take(3).Select(x => x.DzoName)
+                                .OrderByDescending(x => x.allD).Take(3).Select(x => x.DzoName)
                                 .ToArray();
 
                             slideData.Add(new Tuple<NpvEnum, string[]>(NpvEnum.Meteo, MeteoString));
@@ -428,7 +429,7 @@ namespace crs.reports.FactReports
                             var ProstoiString = rowsForWork.Where(x => x.UidLtr1 == Crs.Db.Integration.Smb.ref_losttime_reason.Простои)
                                 .GroupBy(f => f.DzoId,
                                     (k, i) => new {i.First().DzoName, allD = i.Sum(j => j.Duration)})
-                                .OrderBy(x => x.allD).Take(3).Select(x => x.DzoName)
+                                .OrderByDescending(x => x.allD).Take(3).Select(x => x.DzoName)
                                 .ToArray();
                             slideData.Add(new Tuple<NpvEnum, string[]>(NpvEnum.Prostoi, ProstoiString));
 
@@ -438,7 +439,7 @@ namespace crs.reports.FactReports
                             var RemontString = rowsForWork.Where(x => x.UidLtr1 == Crs.Db.Integration.Smb.ref_losttime_reason.Ремонты)
                                 .GroupBy(f => f.DzoId,
                                     (k, i) => new {i.First().DzoName, allD = i.Sum(j => j.Duration)})
-                                .OrderBy(x => x.allD).Take(3).Select(x => x.DzoName)
+                                .OrderByDescending(x => x.allD).Take(3).Select(x => x.DzoName)
                                 .ToArray();
 
                             slideData.Add(new Tuple<NpvEnum, string[]>(NpvEnum.Remont, RemontString));
