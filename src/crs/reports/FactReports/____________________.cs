@@ -219,7 +219,7 @@ namespace crs.reports.FactReports
                         // is dropped, so the chart shows the result only after recalculation.
                         if (value.ToString().Length > 0 && value.ToString()[0] == '=')
                         {
-                            cell.CellFormula = new CellFormula(value.ToString());
+                            cell.CellFormula = new CellFormula(value.ToString().Substring(1));
                             cell.CellValue = null;
                             return;
                         }
@@ -265,12 +265,13 @@ namespace crs.reports.FactReports
                     if (value is DateTime)
                         value = ((DateTime)value - new DateTime(1900, 1, 1)).TotalDays + 2;
 
-                    // A bool value returns before CellValue is assigned, so the cell keeps its old
-                    // value and only its type becomes Boolean.
+                    // A bool value is written as 1 or 0 with the Boolean type.
                     if (value is bool)
                     {
                         cell.DataType = CellValues.Boolean;
-                        value = (bool)value ? "TRUE" : "FALSE";
+                        value = (bool)value ? "1" : "0";
+                        cell.CellValue = new CellValue(value.ToString());
+                        cell.CellFormula = null;
                         return;
                     }
                     
@@ -382,7 +383,7 @@ namespace crs.reports.FactReports
                 return c.CellReference == (col + row);
             }
 
-            Func<Cell, string> cellOrder = c => c.CellReference;
+            Func<Cell, int> cellOrder = c => ParseCell(c.CellReference?.Value ?? "", out string cc, out uint _) ? GetNumberByColumn(cc) : 0;
             #endregion
             cell = null;
             var column = sheetPart.Worksheet.Descendants<Column>().FirstOrDefault(isSearchedColumn);
@@ -436,9 +437,7 @@ namespace crs.reports.FactReports
                 rw.Append(cell);
 
                 Cell[] cellArr = rw.Elements<Cell>().ToArray();
-                // Orders cells by the reference string, so "AA5" sorts before "B5"; the order
-                // follows column number only while every column in the row has the same number of
-                // letters.
+                // Orders cells by column number, so "B5" sorts before "AA5".
                 var descendedCells = cellArr.OrderBy(cellOrder);
                 rw.RemoveAllChildren<Cell>();
                 rw.Append(descendedCells);
