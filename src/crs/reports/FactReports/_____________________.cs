@@ -241,7 +241,7 @@ namespace crs.reports.FactReports
                 for (int z = 1; z < DzoRate.count; z++)
                 {
                     var color = firstColor;
-                    if (z > 2 && z <= DzoRate.count - 3) color = yellowColor;
+                    if (z > 1 && z <= DzoRate.count - 3) color = yellowColor;
                     if (z > DzoRate.count - 3) color = redColor;
                     // Only rows 1 and 2 (name and place) are coloured. The colour replaces every
                     // existing solid fill in the cell; cells without a fill are left unchanged.
@@ -355,9 +355,10 @@ namespace crs.reports.FactReports
                         var curPar = textBody.Elements<Paragraph>().FirstOrDefault();
                         if (curPar != null)
                         {
-                            // Non-run, non-break children, such as the end-of-paragraph
-                            // properties, are kept and re-appended after the new text. Keeping
-                            // them last preserves the paragraph's end formatting.
+                            // Non-run, non-break children are kept. The paragraph properties go
+                            // first; the others, such as the end-of-paragraph properties, are
+                            // re-appended after the new text. Keeping them last preserves the
+                            // paragraph's end formatting.
                             var clonedElements = curPar.ChildElements.Select(f => f.CloneNode(true)).Where(f => !(f is Run) && !(f is Break)).ToList();
                             var clonedRuns = curPar.Elements<Run>().Select(f => f.CloneNode(true)).ToList();
                             var clonedBreaks = curPar.Descendants<Break>().Select(f => f.CloneNode(true)).ToList();
@@ -381,6 +382,7 @@ namespace crs.reports.FactReports
 
                             if (run == null)
                                 run = new Run();
+                            curPar.Append(clonedElements.Where(f => f is ParagraphProperties));
                             int pCount = newText.Length;
                             foreach (var txt in newText)
                             {
@@ -393,7 +395,7 @@ namespace crs.reports.FactReports
                                     curPar.AppendChild(new Break());
                             }
 
-                            curPar.Append(clonedElements);
+                            curPar.Append(clonedElements.Where(f => !(f is ParagraphProperties)));
                         }
                     }
                 }
