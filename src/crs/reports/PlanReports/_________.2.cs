@@ -312,7 +312,7 @@ namespace crs.reports.PlanReports
                 {
                     uidWellPhase = f.WelSpPhaseId,
                     coringDepth = (double)f.Delays.Where(g => g.ReasonRefId == RefDelayReason.ОтборКерна).Sum(g => g.CountCoring),
-                    year = f.RigUpActual.Value.Year
+                    year = f.RigUpActual?.Year
                 }).ToArray();
 
                 _ws40WellDictionary = ctx.wsr_well_work.Where(wl => factWellIds.Contains(wl.dbid) && wl.well_phase.drill_schema.uidWellKind != null)
