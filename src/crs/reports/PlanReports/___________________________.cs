@@ -36,16 +36,16 @@ namespace crs.reports.PlanReports
                     // Month columns start at 5 for January (month + 4), so a work that began
                     // before the period is clamped to the first column.
                     var monthBegin = (w.BeginDate >= startPeriod) ? w.BeginDate.Month + 4 : 5;                 
-                    // A work running past the period ends at column 16 (December) when the period
-                    // crosses into a later year, otherwise at the period's end month.
-                    var monthEnd = (w.EndDate < endPeriod) ? w.EndDate.Month + 4 : (endPeriod.Year > startPeriod.Year) ? 16 : endPeriod.Month + 4;
+                    // A work running past the period or into a later year ends at column 16 (December)
+                    // when the period crosses into a later year, otherwise at the period's end month.
+                    var monthEnd = (w.EndDate < endPeriod && w.EndDate.Year <= startPeriod.Year) ? w.EndDate.Month + 4 : (endPeriod.Year > startPeriod.Year) ? 16 : endPeriod.Month + 4;
                     // Offset into the start column, scaled to 114 units per month: day 15 of a
                     // 30-day month gives truncate(15 * 114 / 30) = 57. It is zero when the work
                     // starts on the first of a month or before the period.
                     int daysBeginDate = (w.BeginDate > startPeriod && w.BeginDate != CrsWellsiteReportHelper.StartOfMonth(w.BeginDate)) ? Convert.ToInt32(Math.Truncate(w.BeginDate.Day * 114d / DateTime.DaysInMonth(year, w.BeginDate.Month))) : 0;
                     // The end offset is zero when the period crosses a year, so the bar fills its
                     // last column.
-                    int daysEndDate = (w.EndDate < endPeriod) ? Convert.ToInt32(Math.Truncate(w.EndDate.Day * 114d / DateTime.DaysInMonth(year, w.EndDate.Month))) : (endPeriod.Year > startPeriod.Year) ? 0 :
+                    int daysEndDate = (w.EndDate < endPeriod && w.EndDate.Year <= startPeriod.Year) ? Convert.ToInt32(Math.Truncate(w.EndDate.Day * 114d / DateTime.DaysInMonth(year, w.EndDate.Month))) : (endPeriod.Year > startPeriod.Year) ? 0 :
                         Convert.ToInt32(Math.Truncate(endPeriod.Day * 114d / DateTime.DaysInMonth(year, endPeriod.Month)));
 
                     if (w.RefWorkId.HasValue && w.RefWorkId.Value == RefWork.Освоение)
