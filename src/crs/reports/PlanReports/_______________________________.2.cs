@@ -56,7 +56,7 @@ namespace crs.reports.PlanReports
 			// Numbers start at 0 and follow the order in which each distinct kind first appears in
 			// wells; for kinds A, B, A, C this gives A=0, B=1, C=2.
 			return infos
-				.Select((f, i) => new Tuple<Guid, Tuple<string, int>>(f,new Tuple<string, int>(_refWellKindDictionary[f].value,i))) 
+				.Select((f, i) => new Tuple<Guid, Tuple<string, int>>(f,new Tuple<string, int>(GetWellCodeTypeDescription(f),i))) 
 				.ToDictionary(f => f.Item1, v => v.Item2);
 		}
 	}
