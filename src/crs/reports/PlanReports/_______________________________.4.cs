@@ -73,7 +73,7 @@ namespace crs.reports.PlanReports
                         var rowFrom = 30;
                         foreach (var signatureValue in signature)
                         {
-                            rowFrom = WriteSignaturesBlock(1, rowFrom, colFrom, signatureValue, dzoShortName);
+                            rowFrom = WriteSignaturesBlock(numSheet, rowFrom, colFrom, signatureValue, dzoShortName);
                         }
                     }
                 }
@@ -106,7 +106,7 @@ namespace crs.reports.PlanReports
                         var rowFrom = 2;
                         foreach (var signatureValue in signature)
                         {
-                            rowFrom = WriteSignaturesBlock(1, rowFrom, colFrom, signatureValue, dzoShortName);
+                            rowFrom = WriteSignaturesBlock(numSheet, rowFrom, colFrom, signatureValue, dzoShortName);
                         }
                     }
                 }
