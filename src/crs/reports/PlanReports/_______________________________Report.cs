@@ -152,8 +152,7 @@ namespace crs.reports.PlanReports
                     null, null, null, null, null, reportObjects).Where(f => f.Works.Any()).ToArray();
                 TraceInformation("applyFilter?");
                 // The well-part and cluster filters are combined as a union of two lists, not an
-                // intersection. A well that matches both is added twice, and the count traced
-                // below includes those duplicates.
+                // intersection. A well that matches both is added only once.
                 if (gtmRequest != null && gtmRequest.Any() ||
                     clusterRequest != null && clusterRequest.Any())
                 {
@@ -165,7 +164,7 @@ namespace crs.reports.PlanReports
 
                     if (clusterRequest != null && clusterRequest.Any())
                     {
-                        filter.AddRange(wellPlanData.Where(w => clusterRequest.Contains(w.SmbClusterId)));
+                        filter.AddRange(wellPlanData.Where(w => clusterRequest.Contains(w.SmbClusterId) && !filter.Contains(w)).ToArray());
                     }
                     TraceInformation(
                         "ОперативныйГрафикБуренияСкважин ЭБ applyFilter, wellsCount = " +
