@@ -167,8 +167,8 @@ namespace crs.reports.FactReports
 
                 if (square != null)
                 {
-                    var cx = foundChart.Transform.Extents.Cx;
-                    var chartX = foundChart.Transform.Offset.X;
+                    var cx = foundChart?.Transform?.Extents?.Cx;
+                    var chartX = foundChart?.Transform?.Offset?.X;
                     // The marker's X offset is in EMU: 615797 for January plus 519000 per month,
                     // so December lands at 615797 + 11*519000 = 6324797. The chart's own position
                     // and width are not used in this result.
