@@ -20,7 +20,7 @@ namespace crs.reports.FactReports
 			if (slideNumber < 1) return;
 
 			var opsNpv = new List<WellInfo.NpvBalanceItem>();
-			headers.ForEach(f => opsNpv.AddRange(f.Item2.GetNpvItems()));
+			headers.ForEach(f => opsNpv.AddRange(f.Item2.GetNpvItems().Where(g => g.Year == startDateInclusive.Year)));
 			
 			var operations = new List<WellInfo.MonthStatItem>();
 			// Only monthly totals from the chosen year form the denominator of the shares.
