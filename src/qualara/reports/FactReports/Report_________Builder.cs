@@ -138,7 +138,7 @@ namespace crs.reports.FactReports
                             Help.GetColumnByNumber(i - colShiftForRightIndirects));
                 }
                 PageFullNzs[iterator, 207] =
-                    string.Format("=SUM(GA{0}:GY{0})", (iterator + 11));
+                    string.Format("=SUM(GF{0}:GY{0})", (iterator + 11));
                 for (int i = 208; i <= 227; i++)
                 {
                     PageFullNzs[iterator, i] =
@@ -157,7 +157,7 @@ namespace crs.reports.FactReports
                 }
                 PageFullNzs[iterator, 249] =
                     string.Format("=SUM(HV{0}:IO{0})", (iterator + 11));
-                for (int i = 251; i <= 269; i++)
+                for (int i = 250; i <= 269; i++)
                 {
                     PageFullNzs[iterator, i] =
                         string.Format(LinkFormulaSumCurYandNzsClmn, Help.GetColumnByNumber(i + colShift),
@@ -241,7 +241,7 @@ namespace crs.reports.FactReports
                 // Single pair outside the offset pattern: current-year SR plus NH.
                 PageFullNzs[iterator, 463] =
                     string.Format(LinkFormulaSumCurYandNzsClmn, "SR", "NH");
-                PageFullNzs[iterator, 458] =
+                PageFullNzs[iterator, 464] =
                     "=INDIRECT(\"RR\"&ROW())+INDIRECT(\"SM\"&ROW())+INDIRECT(\"TH\"&ROW())+INDIRECT(\"UC\"&ROW())+INDIRECT(\"UX\"&ROW())+INDIRECT(\"VS\"&ROW())+INDIRECT(\"WN\"&ROW())+INDIRECT(\"XI\"&ROW())+INDIRECT(\"XJ\"&ROW())";
 
                 for (int i = 465; i <= 484; i++)
@@ -349,7 +349,7 @@ namespace crs.reports.FactReports
                 // blank. All ННС and ГС variants by horizon collapse to ННС or ГС. Anything not
                 // matched gives blank.
                 PageFullNzs[iterator, 660] =
-                    "=IF(INDIRECT(\"YG\"&ROW())=\"МСС\"=TRUE,\"МСС\",IF(INDIRECT(\"H\"&ROW())=\"водозаборная\"=TRUE,\"\",IF(OR(INDIRECT(\"G\"&ROW())=\"ННС\"=TRUE,INDIRECT(\"G\"&ROW())=\"ННС Юра\"=TRUE,INDIRECT(\"G\"&ROW())=\"ННС Палеозой\"=TRUE,INDIRECT(\"G\"&ROW())=\"ННС Бажен\"=TRUE)=TRUE,\"ННС\",IF(OR(INDIRECT(\"G\"&ROW())=\"ГС\"=TRUE,INDIRECT(\"G\"&ROW())=\"ГС Юра\"=TRUE,INDIRECT(\"G\"&ROW())=\"ГС Палеозой\"=TRUE,INDIRECT(\"G\"&ROW())=\"ГС Бажен\"=TRUE)=TRUE,\"ГС\",IF(INDIRECT(\"G\"&ROW())=TRUE,\"БГС\",IF(INDIRECT(\"G\"&ROW())=\"БННС\"=TRUE,\"БННС\",\"\"))))))";
+                    "=IF(INDIRECT(\"YG\"&ROW())=\"МСС\"=TRUE,\"МСС\",IF(INDIRECT(\"H\"&ROW())=\"водозаборная\"=TRUE,\"\",IF(OR(INDIRECT(\"G\"&ROW())=\"ННС\"=TRUE,INDIRECT(\"G\"&ROW())=\"ННС Юра\"=TRUE,INDIRECT(\"G\"&ROW())=\"ННС Палеозой\"=TRUE,INDIRECT(\"G\"&ROW())=\"ННС Бажен\"=TRUE)=TRUE,\"ННС\",IF(OR(INDIRECT(\"G\"&ROW())=\"ГС\"=TRUE,INDIRECT(\"G\"&ROW())=\"ГС Юра\"=TRUE,INDIRECT(\"G\"&ROW())=\"ГС Палеозой\"=TRUE,INDIRECT(\"G\"&ROW())=\"ГС Бажен\"=TRUE)=TRUE,\"ГС\",IF(INDIRECT(\"G\"&ROW())=\"БГС\"=TRUE,\"БГС\",IF(INDIRECT(\"G\"&ROW())=\"БННС\"=TRUE,\"БННС\",\"\"))))))";
                 // Finer classification than the previous cell. The Бажен and Палеозой horizons
                 // become the ТРИЗ groups, and other values of G are copied as they are. An empty G
                 // gives blank.
