@@ -349,9 +349,9 @@ namespace crs.reports.FactReports
             if (run != null)
             {
                 // Cloning replaces the run created above, so the cloned run's properties are used.
-                // If clonedRun has no RunProperties, the Descendants call on them fails when a
-                // colour is set.
+                // If clonedRun has no RunProperties, empty ones are created for it.
                 if (clonedRun != null) returnValue = (DocumentFormat.OpenXml.Drawing.Run)clonedRun.CloneNode(true);
+                if (returnValue.RunProperties == null) returnValue.RunProperties = new DocumentFormat.OpenXml.Drawing.RunProperties();
                 returnValue.Text = new DocumentFormat.OpenXml.Drawing.Text() { Text = run.Text };
                 if (run.TextColor.HasValue)
                 {
