@@ -251,7 +251,7 @@ namespace crs.reports
 					{
 						// One row is inserted per source row so the following copy has empty space
 						// to land in.
-						excelWorksheet.InsertRow(secondRow + (x - firstRow) + 1, 1);
+						excelWorksheet.InsertRow(secondRow + difference * (i - 1) + (x - firstRow) + 1, 1);
 					}
 					// The destination for copy i is the i-th block after secondRow. With firstRow
 					// 3 and secondRow 4, the difference is 2, so copy 1 fills rows 5-6 and copy 2
@@ -260,11 +260,8 @@ namespace crs.reports
 					range.Copy(destinationRange);
 					foreach (var cell in destinationRange)
 					{
-						foreach (var srcCell in range)
-						{
-							cell.StyleID = srcCell.StyleID;
-							cell.Style.Border = range.Style.Border;
-						}
+						cell.StyleID = excelWorksheet.Cells[cell.Start.Row - difference * i, cell.Start.Column].StyleID;
+						cell.Style.Border = range.Style.Border;
 					}
 				}
 			}
@@ -415,16 +412,13 @@ namespace crs.reports
 			ExcelRange sourceRange = excelWorksheet.Cells[1, numFirstCol, excelWorksheet.Dimension.End.Row, numSecondCol];
 			for (int i = 0; i < count; i++)
 			{
-				ExcelRange destinationRange = excelWorksheet.Cells[1, numSecondCol + 1 + i, excelWorksheet.Dimension.End.Row, numSecondCol + numSecondCol - numFirstCol + 2 + i];
+				ExcelRange destinationRange = excelWorksheet.Cells[1, numSecondCol + 1, excelWorksheet.Dimension.End.Row, numSecondCol + numSecondCol - numFirstCol + 1];
 				// Room is made for one source-width block immediately after secondCol.
 				excelWorksheet.InsertColumn(numSecondCol + 1, numSecondCol - numFirstCol + 1);
 				sourceRange.Copy(destinationRange);
 				foreach (var cell in destinationRange)
 				{
-					foreach (var srcCell in sourceRange)
-					{
-						cell.StyleID = srcCell.StyleID;
-					}
+					cell.StyleID = excelWorksheet.Cells[cell.Start.Row, cell.Start.Column - (numSecondCol + 1) + numFirstCol].StyleID;
 				}
 			}
 		}
