@@ -194,6 +194,12 @@ namespace crs.reports
                                     newCell.CellFormula.Reference = null;
                                     newCell.CellFormula.Text = null;
                                 }
+                                if (newCell.CellFormula != null && newCell.CellFormula.FormulaType != null &&
+                                    newCell.CellFormula.FormulaType.Value == CellFormulaValues.Shared &&
+                                    newCell.CellFormula.SharedIndex != null)
+                                {
+                                    WidenSharedRange(sharedCells, newCell.CellFormula.SharedIndex.Value, newstartindex);
+                                }
                             }
                         }
                         newrows.Add(newRow);
@@ -323,7 +329,8 @@ namespace crs.reports
             {
                 var vmlDrawingPart = _sheet.VmlDrawingParts.FirstOrDefault();
                 var commlist = comments.Comments.CommentList;
-                foreach (var comment in commlist.Descendants<Comment>())
+                // Notes are taken bottom-up, so a shape already moved down is not matched again.
+                foreach (var comment in commlist.Descendants<Comment>().OrderByDescending(c => ParseCell(c.Reference, out var cc, out var cr) ? cr : 0))
                 {
                     var colc = "";
                     var rowc = 0;
@@ -360,9 +367,10 @@ namespace crs.reports
                                         }
                                     }
                                 }
-                                // Edits are made only to the in-memory XmlDocument; it is not
-                                // saved back to the stream.
+                                // The edited XmlDocument is written back over the stream.
                                 vStream.Position = 0;
+                                vStream.SetLength(0);
+                                doc.Save(vStream);
                             }
                         }
                         comment.Reference.Value = colc + (rowc + j);
@@ -432,7 +440,7 @@ namespace crs.reports
                         continue;
                     }
                     // A range overlapping the block gets a copy clipped to the block, one per
-                    // inserted copy; the original range is left as is.
+                    // inserted copy; the original range is left as is unless it ends below the block.
                     if (rown <= secondRow && rowk >= firstRow)
                     {
                         for (var row = 1; row <= count; row++)
@@ -440,6 +448,10 @@ namespace crs.reports
                             cf.SequenceOfReferences.Items.Add(new StringValue {
                                 Value = cols + (rown < firstRow ? firstRow + copyheight * row : rown + copyheight * row) + ":" + cole + (rowk < secondRow ? rowk + copyheight * row : secondRow + copyheight * row) });
                         }
+                    }
+                    if (rown <= secondRow && rowk > secondRow)
+                    {
+                        refer.Value = cols + rown + ":" + cole + (rowk + copyheight * count);
                     }
                     if (rown > secondRow)
                     {
@@ -454,6 +466,18 @@ namespace crs.reports
                 // to be sorted ascending, and the copies were only collected in a list.
                 sheetdata.RemoveAllChildren();
                 sheetdata.Append(existrows.OrderBy(f => f.RowIndex));
+            }
+        }
+
+        private void WidenSharedRange(List<Cell> sharedCells, uint index, uint row)
+        {
+            var master = sharedCells.FirstOrDefault(x => x.CellFormula != null && x.CellFormula.Reference != null &&
+                x.CellFormula.SharedIndex != null && x.CellFormula.SharedIndex.Value == index);
+            string col1, col2;
+            int row1, row2;
+            if (master != null && ParseRange(master.CellFormula.Reference.Value, out col1, out row1, out col2, out row2) && row > row2)
+            {
+                master.CellFormula.Reference = col1 + row1 + ":" + col2 + row;
             }
         }
     }
