@@ -68,6 +68,17 @@ WHERE
 				var wellClusterId = skvRow["cn"].ToString();
 				var wellboreDateNeft = skvRow["dz_1"].ToString();
 
+				// An empty or non-numeric DZ_1 gives no start date, so the row is skipped before its
+				// states are queried.
+				var skWellboreUseBegin = ParseOisDate(int.TryParse(wellboreDateNeft, out var wellboreDateNeftValue) ? wellboreDateNeftValue : (int?)null);
+
+				// A wellbore without a usable start date is skipped, because wellboreUseTimeBegin
+				// is part of the merge key and must have a value.
+				if (skWellboreUseBegin == null)
+				{
+					continue;
+				}
+
 				var sql1 = @"SELECT 
     st.* 
 FROM 
@@ -106,17 +117,6 @@ WHERE
 					.OrderBy(f => f)
 					.FirstOrDefault();
 
-				// int.Parse throws if DZ_1 is empty or not numeric, and this sits outside the try
-				// below, so such a row aborts the whole method rather than being skipped.
-				var skWellboreUseBegin = ParseOisDate(int.Parse(wellboreDateNeft));
-
-				// A wellbore without a usable start date is skipped, because wellboreUseTimeBegin
-				// is part of the merge key and must have a value.
-				if (skWellboreUseBegin == null)
-				{
-					continue;
-				}
-
 				// Any parse failure in this block silently drops the row; a row that fails after
 				// it was added to the list below still stays in the list, with fields set so far.
 				try
@@ -142,9 +142,9 @@ WHERE
 					totalSkvToArchive.Add(tblOisWellbore);
 
 					var wellboreDate2 = skvRow["D2_1"];
-					// A DataRow returns DBNull rather than null for an empty column, so this check
-					// passes for empty D2_1 and the parse then throws into the catch above.
-					if (wellboreDate2 != null)
+					// A DataRow returns DBNull rather than null for an empty column, so both are
+					// treated as an open wellbore without an end date.
+					if (wellboreDate2 != null && wellboreDate2 != DBNull.Value)
 					{
 						tblOisWellbore.wellboreUseTimeEnd = ParseOisDate(int.Parse(wellboreDate2.ToString()));
 					}
