@@ -17,8 +17,9 @@ namespace smb2crs
     {
 
         /// <summary>
-        /// Returns the number of wells changed, or -1 when the run stopped on a failure. The wells
-        /// are updated through the caller's context.
+        /// Returns the number of wells changed, or -1 when a well's request failed (the other wells
+        /// are still asked) or the run stopped on a failure. The wells are updated through the
+        /// caller's context.
         /// </summary>
         private static int EraIntegration(CrsContext crsCtx, EraIntegrationConfig config)
         {
@@ -36,6 +37,7 @@ namespace smb2crs
                 // failure, to show which identity made the request.
                 var identity = WindowsIdentity.GetCurrent();
                 int allItems = 0;
+                int failedRequests = 0;
 
                 wells.ForEach((i) =>
                 {
@@ -50,8 +52,9 @@ namespace smb2crs
                     {
                         client.DefaultRequestHeaders.Accept.Clear();
                         // The request blocks on Result. An exception from the request itself is
-                        // outside the inner try, so it reaches the outer catch and stops
-                        // processing of all remaining wells.
+                        // logged and only the current well is skipped.
+                        try
+                        {
                         using (var response = client.GetAsync(uriString).Result)
                         {
                             try
@@ -248,14 +251,21 @@ namespace smb2crs
                                 CrsHelper.WriteEntry(Log, identity.Name);
                             }
                         }
+                        }
+                        catch (Exception ex)
+                        {
+                            failedRequests++;
+                            CrsHelper.WriteEntry(Log, $"Ошибка интеграции с Эра-ремонты \n {ex.GetBaseException().Message}");
+                            CrsHelper.WriteEntry(Log, identity.Name);
+                        }
                     }
                 });
-                return changeItems;
+                return failedRequests > 0 ? -1 : changeItems;
             }
             catch (Exception ex)
             {
-                // This catch also receives request failures from inside the loop, so a single
-                // failed request ends the run.
+                // Request failures from inside the loop are handled per well and do not reach
+                // this catch.
                 CrsHelper.WriteEntry(Log, $"Ошибка интеграции с Эра-ремонты \n {ex.Message}");
             }
             return -1;
