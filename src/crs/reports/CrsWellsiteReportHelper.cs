@@ -325,7 +325,7 @@ namespace crs.reports{
               : kf;
 
         return UidContractor1 != uidContractor
-          ? UidContractor2 == uidContractor ? kf2 : kf
+          ? UidContractor2 == uidContractor ? kf2 : 0
           : UidContractor2 == uidContractor
             ? kf1 + kf2
             : kf1;
