@@ -1577,19 +1577,18 @@ namespace crs.reports
                 }
 
                 // A chart sheet name is built from the parameter name with punctuation turned into
-                // "_". On a clash it switches to the raw name plus "(n)", and it is always cut to
-                // 32 characters.
+                // "_" and cut to 31 characters. On a clash it switches to the raw name plus "(n)",
+                // the raw name shortened so that the whole stays within 31 characters.
                 var chartSheetName = row.Key.Item1.Replace(",", "_").Replace(".", "_").Replace(" ", "_");
+                if (chartSheetName.Length > 31)
+                    chartSheetName = chartSheetName.Substring(0, 31);
                 var i = 0;
                 while (workbook.Worksheets.Any(f => f.Name == chartSheetName))
                 {
                     i++;
-                    chartSheetName = string.Format("{0}({1})", row.Key.Item1, i);
-                    if(chartSheetName.Length > 32)
-                        chartSheetName = chartSheetName.Substring(0, 32);
+                    var suffix = string.Format("({0})", i);
+                    chartSheetName = row.Key.Item1.Substring(0, Math.Min(row.Key.Item1.Length, 31 - suffix.Length)) + suffix;
                 }
-                if (chartSheetName.Length > 32)
-                    chartSheetName = chartSheetName.Substring(0, 32);
                 var chartSheet = workbook.Worksheets.Add(chartSheetName);
                 var chart = chartSheet.Drawings
                     .AddChart(Guid.NewGuid().ToString("N"), eChartType.ColumnClustered);
