@@ -87,7 +87,7 @@ namespace crs.reports
             catch (Exception e)
             {
                 CrsHelper.WriteException(Logger, e);
-                return null;
+                throw;
             }
             return null;
         }

@@ -101,10 +101,8 @@ namespace crs.reports
             }
             catch (Exception ex)
             {
-                // Errors are only logged; the caller cannot tell a failed save from a good one
-                // through the return value.
                 CrsHelper.WriteException(Logger, ex);
-                return null;
+                throw;
             }
 
             return null;
