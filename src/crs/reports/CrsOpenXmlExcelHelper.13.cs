@@ -133,7 +133,7 @@ namespace crs.reports
 					var title = c.Descendants<Title>().FirstOrDefault();
 					// The title is made visible even when it was turned off in the workbook.
 					c.AutoTitleDeleted.Val = false;
-					if (title == null) title = c.AppendChild(new Title());
+					if (title == null) title = c.PrependChild(new Title());
 					if (title.ChartText == null) title.ChartText = new ChartText();
 					if (title.ChartText.RichText == null) title.ChartText.RichText = new RichText()
 					{
