@@ -43,6 +43,16 @@ namespace crs.reports.FactReports
 
                     .AsEnumerable();
             }
+            else
+            {
+                // Later calls load only the GTMs not loaded yet.
+                var missingGtmIds = gtmIds.Except(_headers.Select(f => f.SmbGtmId)).ToArray();
+                if (missingGtmIds.Any())
+                {
+                    _headers = _headers.Concat(ctx.GetWellInfos(Identity, false, true,
+                        new System.Linq.Expressions.Expression<Func<CRS_smb_well, bool>>[] { well => missingGtmIds.Contains(well.uidSmbGtm) })).ToArray();
+                }
+            }
 
             var oilFieldFacts = _headers.Where(f => gtmIds.Contains(f.SmbGtmId)).Select(f => new Tuple<TypeOfWellInfo, WellInfo>(TypeOfWellInfo.FACT, f)).ToArray();
             var oilFieldIds = oilFieldFacts.Select(f => f.Item2.SmbDzoId).Distinct().ToArray();
