@@ -127,7 +127,7 @@ namespace crs.reports.PlanReports
                     }
                     if (clusterRequest != null && clusterRequest.Any())
                     {
-                        applyFilter.AddRange(plan.Where(f => clusterRequest.Contains(f.SmbClusterId)));
+                        applyFilter.AddRange(plan.Where(f => clusterRequest.Contains(f.SmbClusterId) && !applyFilter.Contains(f)).ToArray());
                     }
                     TraceInformation("'График ПРБ' ЭБ applyFilter, wellsCount = " + applyFilter.Count());
                     plan = applyFilter.ToArray();
