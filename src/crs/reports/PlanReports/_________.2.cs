@@ -49,7 +49,7 @@ namespace crs.reports.PlanReports
 
                 data.years = drillPlanReportArgs != null ? drillPlanReportArgs.Years :
 
-                    EnumerableEx.Generate(startDateInclusive.Year, y => y <= finalDateExclusive.Year, y => y + 1, y => y).ToArray();
+                    EnumerableEx.Generate(startDateInclusive.Year, y => y <= finalDateExclusive.AddTicks(-1).Year, y => y + 1, y => y).ToArray();
 
                 TraceInformation("Отчет ПРБ, years = " + (drillPlanReportArgs != null ? string.Join(", ", drillPlanReportArgs.Years) : "no years"));
 
