@@ -80,7 +80,7 @@ namespace crs.reports.PlanReports
                 else
                 {
                     // With no top signatures, the top template rows are removed.
-                    this.DeleteExcelRows(GetWorksheet(1), 30, 36);
+                    this.DeleteExcelRows(GetWorksheet(numSheet), 30, 36);
                 }
 
                 var bottomSignatures = signatures
