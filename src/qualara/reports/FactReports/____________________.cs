@@ -74,9 +74,9 @@ namespace crs.reports.FactReports
                         var paragraph = textBody.Elements<DocumentFormat.OpenXml.Drawing.Paragraph>().FirstOrDefault();
                         if (paragraph != null)
                         {
-                            // Non-run, non-break children, such as end-of-paragraph properties,
-                            // are cloned before the paragraph is cleared. They are re-appended
-                            // after the new runs, so they stay last in the paragraph.
+                            // Non-run, non-break children are cloned before the paragraph is
+                            // cleared. The paragraph properties go back first; the others, such as
+                            // end-of-paragraph properties, after the new runs, so they stay last.
                             var paragraphsChilds = paragraph.ChildElements.Select(s => s.CloneNode(true)).Where(f => !(f is DocumentFormat.OpenXml.Drawing.Run) && !(f is DocumentFormat.OpenXml.Drawing.Break)).ToList();
 
                             var runs = paragraph.Elements<DocumentFormat.OpenXml.Drawing.Run>().Select(f => f.CloneNode(true)).ToList();
@@ -99,6 +99,7 @@ namespace crs.reports.FactReports
                                 }
                             }
                             if (parapgraphRun == null) parapgraphRun = new DocumentFormat.OpenXml.Drawing.Run();
+                            paragraph.Append(paragraphsChilds.Where(f => f is DocumentFormat.OpenXml.Drawing.ParagraphProperties));
                             // A break goes between lines but not after the last one. For example,
                             // three strings give run, break, run, break, run. An empty array
                             // leaves only the preserved non-run children.
@@ -112,7 +113,7 @@ namespace crs.reports.FactReports
                                 if (innerRowCounter != 0)
                                     paragraph.AppendChild(new DocumentFormat.OpenXml.Drawing.Break());
                             }
-                            paragraph.Append(paragraphsChilds);
+                            paragraph.Append(paragraphsChilds.Where(f => !(f is DocumentFormat.OpenXml.Drawing.ParagraphProperties)));
                         }
                     }
                 }
