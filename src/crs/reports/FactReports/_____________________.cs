@@ -465,6 +465,7 @@ namespace crs.reports.FactReports
                 {
                     newRun = (DocumentFormat.OpenXml.Drawing.Run)clonedRun.CloneNode(true);
                 }
+                if (newRun.RunProperties == null) newRun.RunProperties = new RunProperties();
                 newRun.Text = new Text { Text = run.Text };
                 if (run.TextColor != null)
                 {
