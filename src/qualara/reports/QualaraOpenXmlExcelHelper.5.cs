@@ -276,9 +276,9 @@ namespace crs.reports
                             // single cell.
                             if (dName.Text.Contains(sheetRef))
                             {
-                                // Trim takes away any of these characters at either end, not just
-                                // the sheet prefix.
-                                string col = dName.Text.Trim(sheetRef.ToCharArray());
+                                // The text after the prefix is taken as the cell part, for example
+                                // "$B$10".
+                                string col = dName.Text.Substring(dName.Text.IndexOf(sheetRef) + sheetRef.Length);
                                 if (ParseNamedCell(col, out var part, out var namedRow))
                                 {
                                     int partNum = GetNumberByColumn(part);
