@@ -49,6 +49,9 @@ namespace smb2crs
                     using (HttpClient client = CreateHttpClient(config))
                     {
                         client.DefaultRequestHeaders.Accept.Clear();
+                        // A failed request is logged and only the current record is skipped.
+                        try
+                        {
                         using (HttpResponseMessage response = client.GetAsync(url).Result)
                         {
                             try
@@ -237,6 +240,12 @@ namespace smb2crs
                                 CrsHelper.WriteEntry(Log, $"Ошибка интеграции с Эра-ремонты \n {ex.Message}");
                                 CrsHelper.WriteEntry(Log, $"{identity.Name}");
                             }
+                        }
+                        }
+                        catch (Exception ex)
+                        {
+                            CrsHelper.WriteException(Log, ex.GetBaseException(), "Ошибка интеграции с Эра-ремонты");
+                            CrsHelper.WriteEntry(Log, $"{identity.Name}");
                         }
                     }
                 });
