@@ -12,8 +12,8 @@ namespace crs.reports.FactReports
         public DateTime? PlanTimeEnd { get; }
         public CRS_ref_profile_type ProfileTypeObject { get; }
         public string ProfileType => ProfileTypeObject?.value;
-        public DateTime? Begin { get; }
-        public DateTime? End { get; }
+        public DateTime? Begin => FactTimeBegin;
+        public DateTime? End => FactTimeEnd;
         public float Value { get; }
 
         /// <summary>
