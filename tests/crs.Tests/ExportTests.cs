@@ -219,7 +219,19 @@ namespace crs.Tests
 		}
 
 		[Fact]
-		public void DrillProjectShowsThePlanYearByMonthAndByQuarter()
+		public void SheetNamesAreCutToThirtyOneCharactersAndStayUnique()
+		{
+			var book = new NPOI.HSSF.UserModel.HSSFWorkbook();
+			var name = new string('Б', 40);
+			Assert.Equal(new[] { new string('Б', 31), new string('Б', 30) + "1" },
+				new[] { CrsReportHelper.CreateSheet(book, name), CrsReportHelper.CreateSheet(book, name) }.Select(f => f.SheetName));
+		}
+
+		[Theory]
+		[InlineData("Проходка", "Проходка", "Проходка(1)")]
+		// A name longer than a sheet name may be is cut, and the quarter sheet's "(1)" still fits.
+		[InlineData("Проходка горизонтальных стволов скважин", "Проходка_горизонтальных_стволов", "Проходка горизонтальных ство(1)")]
+		public void DrillProjectShowsThePlanYearByMonthAndByQuarter(string displayName, string monthChart, string quarterChart)
 		{
 			Guid plan = Guid.NewGuid(), dzo = Guid.NewGuid();
 			var parameter = "p" + plan.ToString("N");
@@ -229,7 +241,7 @@ namespace crs.Tests
 			{
 				ctx.Insert(new REF_company { dbid = dzo, name = "АО Нефтедобыча", abbrName = "НД" });
 				ctx.Insert(new CRS_drill_plan { dbid = plan, planYear = 2024, uidDzo = dzo, drillType = (int)DrillTypeEnum.Zbs, planTypeName = "Бизнес-план" });
-				ctx.Insert(new CRS_drill_plan_parameter { id = parameter, displayName = "Проходка", uom = "м" });
+				ctx.Insert(new CRS_drill_plan_parameter { id = parameter, displayName = displayName, uom = "м" });
 				ctx.Insert(value(2024, 1, 0, 1000));
 				ctx.Insert(value(2024, 2, 0, 1500));
 				ctx.Insert(value(2024, 2, 1, 700));
@@ -238,9 +250,9 @@ namespace crs.Tests
 			try
 			{
 				var book = Xls.Sheets(File.ReadAllBytes(Run("drill-project", plan.ToString(), null, "tester")));
-				Assert.Equal(new[] { "По месяцам", "Проходка", "По кварталам", "Проходка(1)" }, book.Keys);
+				Assert.Equal(new[] { "По месяцам", monthChart, "По кварталам", quarterChart }, book.Keys);
 				var months = book["По месяцам"];
-				Assert.Equal(new[] { "НД, ЗБС, Бизнес-план, 2024", "Проходка, м", "1000", "1500", "700" }, new[] { "C2", "A3", "C3", "D3", "D4" }.Select(f => months[f]));
+				Assert.Equal(new[] { "НД, ЗБС, Бизнес-план, 2024", displayName + ", м", "1000", "1500", "700" }, new[] { "C2", "A3", "C3", "D3", "D4" }.Select(f => months[f]));
 				Assert.False(months.ContainsKey("N3"));
 				Assert.Equal(new[] { "2500", "700" }, new[] { "C3", "C4" }.Select(f => book["По кварталам"][f]));
 			}
