@@ -163,7 +163,8 @@ namespace crs.Tests
 		{
 			using (var ctx = CrsDataHelper.CreateWellsiteContext())
 			{
-				Well(ctx, "101", "2024-03-01", "2024-04-01", 0);
+				var gtm = Well(ctx, "101", "2024-03-01", "2024-04-01", 0);
+				ctx.Insert(new CRS_smb_well_penetration { uidBaseWork = Guid.NewGuid(), uidSmbGtm = gtm, recVersion = Guid.NewGuid(), year = 2024, month = 3, day = 10, penetration = 900 });
 				Cost(ctx, "SPP-101", TblSapCalculationSet.Бурение, TblSapCalculationSet.БурениеПодрядчикПоБурению, "БурСервис", 1000000, "2024-03-20");
 				Cost(ctx, "SPP-101", TblSapCalculationSet.ПодготовкаПлощадки, null, "Отсыпка", 300, "2024-02-10");
 			}
@@ -174,6 +175,8 @@ namespace crs.Tests
 			var year = Xlsx.Cells(body, 7, out _);
 			Assert.Equal(new[] { "БурСервис", "1000000" }, new[] { year["FK7"], year["FK11"] });
 			Assert.Equal(new[] { "Отсыпка", "300" }, new[] { year["ZM7"], year["ZM11"] });
+			// A year run keeps the footage of every month of the year: March's in T.
+			Assert.Equal("900", year["T11"]);
 		}
 	}
 }
