@@ -152,6 +152,27 @@ delete from usoi_int_n01.gosplan where om_1 = 'TOM1';");
 		}
 
 		[Fact]
+		public void OisLoadSkipsAWellboreWithoutAStartAndTakesAnEmptyEndForAnOpenOne()
+		{
+			Ois(OisRows + "insert into spskv_bore values (9000000002,1,NULL,99999999,0,0,'1','702'); update spskv_bore set d2_1 = NULL where sk_1 = 9000000001;");
+			try
+			{
+				Assert.True(Smb2CrsHelper.LoadNewOisWells(null));
+				using (var db = CrsDataHelper.CreateWellsiteContext())
+				{
+					var bore = db.CRS_ois_wellbore.Single(f => f.wellId == "9000000001");
+					Assert.Equal("701", bore.wellGeoNum);
+					Assert.Null(bore.wellboreUseTimeEnd);
+					Assert.False(db.CRS_ois_wellbore.Any(f => f.wellId == "9000000002"));
+				}
+			}
+			finally
+			{
+				DeleteOis();
+			}
+		}
+
+		[Fact]
 		public void OisReloadUpdatesChangedRowsOnly()
 		{
 			Ois(OisRows);
