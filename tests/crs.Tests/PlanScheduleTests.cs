@@ -9,6 +9,7 @@ using crs.model.Reports;
 using crs.reports;
 using Crs.Db;
 using DocumentFormat.OpenXml.Packaging;
+using S = DocumentFormat.OpenXml.Spreadsheet;
 using DrillProject.Data.Reference;
 using LinqToDB;
 using Xunit;
@@ -82,9 +83,14 @@ namespace crs.Tests
 
 		public static Tuple<Guid, string, string> W(Guid work, string begin, string end) => Tuple.Create(work, begin, end);
 
+		/// <summary>A delay of the plan's well of that name, with its coring metres.</summary>
+		public void Delay(Guid plan, string well, Guid reason, double coring) => _ctx.Insert(new CRS_drill_plan_delay
+			{ dbid = Guid.NewGuid(), uidPlanWell = _ctx.CRS_drill_plan_well.Single(f => f.uidPlan == plan && f.wellName == well).dbid, uidReason = reason, countCoring = coring });
+
 		public void Dispose()
 		{
 			_ctx.CRS_drill_plan_work.Where(f => _wells.Contains(f.uidPlanWell)).Delete();
+			_ctx.CRS_drill_plan_delay.Where(f => _wells.Contains(f.uidPlanWell)).Delete();
 			_ctx.CRS_drill_plan_well.Where(f => _wells.Contains(f.dbid)).Delete();
 			_ctx.CRS_drill_plan.Where(f => _plans.Contains(f.dbid)).Delete();
 			_ctx.CRS_smb_well_penetration.Where(f => _smb.Contains(f.uidSmbGtm)).Delete();
@@ -183,6 +189,18 @@ namespace crs.Tests
 		}
 
 		[Fact]
+		public void ГрафикПрбTakesTheCoringDelayOfAWellNotRiggedUpYet()
+		{
+			using (var rows = new PlanRows())
+			{
+				var plan = TwoWells(rows);
+				rows.Delay(plan, "102", RefDelayReason.ОтборКерна, 30);
+				var cells = Sheet(Build("CE7019E2-BC91-431A-8B1A-A2EAFA32C849", new[] { plan }, 2024, "{\"Years\":[2024],\"ActualizationDate\":\"2024-06-30\"}"), 1, out _);
+				Assert.Equal("102 Южное", cells["B24"]);
+			}
+		}
+
+		[Fact]
 		public void ОперативныйГрафикDrawsTheGroupsDaysAndTheCycleSheet()
 		{
 			using (var rows = new PlanRows())
@@ -215,9 +233,16 @@ namespace crs.Tests
 			{
 				var plan = rows.Plan(2023);
 				rows.Well(plan, "201", "2023-03-01", "2023-03-20", 1000, 0, null, PlanRows.W(RefWork.Бурение, "2023-03-01", "2023-03-20"));
-				var chart = Sheet(Build("62FC84E2-DAF2-4DD5-A57B-0529F909DE6C", new[] { plan }, 2023, "{\"WithFact\":false}"), 1, out _);
+				var info = Build("62FC84E2-DAF2-4DD5-A57B-0529F909DE6C", new[] { plan }, 2023, "{\"WithFact\":false}");
+				var chart = Sheet(info, 1, out _);
 				// 01.03 is in the column of 01.03 of a leap year (day 61 from J): BR.
 				Assert.Equal("201", chart["BR15"]);
+				// 29.02 (BQ) is hidden by a column list that stands before the sheet data, as the schema orders it.
+				using (var doc = SpreadsheetDocument.Open(new MemoryStream(info.Body), false))
+				{
+					var sheet = ((WorksheetPart)doc.WorkbookPart.GetPartById(doc.WorkbookPart.Workbook.Sheets.Elements<S.Sheet>().First().Id)).Worksheet;
+					Assert.Contains(sheet.GetFirstChild<S.SheetData>().ElementsBefore().OfType<S.Columns>().SelectMany(f => f.Elements<S.Column>()), f => f.Min <= 69 && f.Max >= 69 && f.Hidden?.Value == true);
+				}
 			}
 		}
 
