@@ -218,6 +218,9 @@ namespace crs.Tests
 				Assert.Contains("PELDEREN-МН: +1  скв.;", newWells);
 				Assert.Equal(new[] { "0", "1", "1" }, Pptx.Series(body, 5, "Chart1", "Ввод скв. Факт/Прогноз").Take(3));
 				Assert.Equal(new[] { "1", "1", "1" }, Pptx.Series(body, 5, "Chart2", "Зак. бурением Факт/Прогноз").Take(3));
+				// In a January report February is still forecast: the February entry is not counted.
+				Assert.Equal(new[] { "0", "0", "0" }, Pptx.Series(Build("B0C5EC79-910B-4652-ABFF-013B8148F2E0", new DateTime(2024, 1, 1), new DateTime(2024, 1, 31)).Body,
+					5, "Chart1", "Ввод скв. Факт/Прогноз").Take(3));
 				// The chart workbook: wells finished in January (row 11, from column B).
 				Assert.Equal("1", Pptx.Workbook(body, 5, "Chart2")["B11"]);
 				Assert.Contains("PELDEREN-ННГ: +1  скв.;", Pptx.Text(body, 6, "SquareInfo2"));
