@@ -91,9 +91,9 @@ namespace crs.reports
 			var name = string.Join("-", names);
 			name = RemoveInvalidChars(name);
 			// Sheet names are limited to 31 characters.
-			if (name.Length > 31)
-				if (name.Length > 31)
-					name = GetUniqueName(name.Substring(0, 31));
+			if (name.Length > MaxSheetNameLen)
+				if (name.Length > MaxSheetNameLen)
+					name = GetUniqueName(name.Substring(0, MaxSheetNameLen));
 			try
 			{
 				excelWorksheet.Name = name;
@@ -445,8 +445,8 @@ namespace crs.reports
 		private string GetUniqueName(string oldName)
 		{
 			int i = 0;
-			if (oldName.Length > 31)
-				oldName = oldName.Substring(0, 31);
+			if (oldName.Length > MaxSheetNameLen)
+				oldName = oldName.Substring(0, MaxSheetNameLen);
 			var newName = oldName;
 			var newN = oldName;
 			// A counter is appended until the name is free. For example, if "Sheet" exists, the
@@ -455,12 +455,12 @@ namespace crs.reports
 			while (_workbook.Worksheets.Any(f => f.Name == newName))
 			{
 				newName = newN + i;
-				if (newName.Length > 31)
+				if (newName.Length > MaxSheetNameLen)
 				{
 					if (i > Math.Pow(10, 32) - 1)
 						throw new NotImplementedException();
-					newName = newName.Substring(0, 31 - i.ToString().Length) + i;
-					newN = newName.Substring(0, 31 - i.ToString().Length);
+					newName = newName.Substring(0, MaxSheetNameLen - i.ToString().Length) + i;
+					newN = newName.Substring(0, MaxSheetNameLen - i.ToString().Length);
 				}
 
 				i++;

@@ -14,9 +14,9 @@ namespace crs.reports
 			var sheetName = RemoveInvalidChars(string.Join("-", names));
 			 
 			// Excel allows at most 31 characters in a sheet name.
-			if (sheetName.Length > 31)
+			if (sheetName.Length > MaxSheetNameLen)
 			{
-				sheetName = sheetName.Substring(0, 31);
+				sheetName = sheetName.Substring(0, MaxSheetNameLen);
 			}
 			var sheets = _excel.WorkbookPart.Workbook.Sheets.Descendants<Sheet>();
 			var sheet = sheets.FirstOrDefault(f => f.Id == ((dynamic) worksheet).Id);
@@ -31,7 +31,7 @@ namespace crs.reports
 					var s = $"_{i++}";
 					// Each pass appends the suffix to the original name, cutting that name only
 					// as far as needed to stay within 31 characters.
-					sheetName = baseName.Substring(0, Math.Min(baseName.Length, 31 - s.Length)) + s;
+					sheetName = baseName.Substring(0, Math.Min(baseName.Length, MaxSheetNameLen - s.Length)) + s;
 				}
 			}
 			
