@@ -30,25 +30,25 @@ namespace crs.reports.FactReports {
 
             // Except drops every item also found in OpsNpvZak. It also removes duplicates, because
             // it works with set semantics on NpvBalanceItem equality.
-            var opsNpvZak_ = opsNpv.Except(opsNpvZak).ToArray();
+            var npvNotZak = opsNpv.Except(opsNpvZak).ToArray();
 			// Each service-line bucket is taken from what the previous step left, so an item lands
 			// in at most one bucket. Anything no line claims stays in the last remainder.
-			var npv_бурение_скважин = opsNpvZak_.Where(f => f.CauserCompanyLineId.HasValue && f.CauserCompanyLineId.Value == ref_company_line.бурение_скважин).ToArray();
-            var opsNpvZak__ = opsNpvZak_.Except(npv_бурение_скважин).ToArray();
+			var npv_бурение_скважин = npvNotZak.Where(f => f.CauserCompanyLineId.HasValue && f.CauserCompanyLineId.Value == ref_company_line.бурение_скважин).ToArray();
+            var npvRestAfterБурение = npvNotZak.Except(npv_бурение_скважин).ToArray();
 
-            var npv_ННБ = opsNpvZak__.Where(f => f.CauserCompanyLineId.HasValue && f.CauserCompanyLineId.Value == ref_company_line.ННБ).ToArray();
-            var opsNpvZak___ = opsNpvZak__.Except(npv_ННБ).ToArray();
+            var npv_ННБ = npvRestAfterБурение.Where(f => f.CauserCompanyLineId.HasValue && f.CauserCompanyLineId.Value == ref_company_line.ННБ).ToArray();
+            var npvRestAfterННБ = npvRestAfterБурение.Except(npv_ННБ).ToArray();
 
-            var npv_работа_с_буровым_раствором = opsNpvZak___.Where(f => f.CauserCompanyLineId.HasValue && f.CauserCompanyLineId.Value == ref_company_line.работа_с_буровым_раствором).ToArray();
-            var opsNpvZak____ = opsNpvZak___.Except(npv_работа_с_буровым_раствором).ToArray();
+            var npv_работа_с_буровым_раствором = npvRestAfterННБ.Where(f => f.CauserCompanyLineId.HasValue && f.CauserCompanyLineId.Value == ref_company_line.работа_с_буровым_раствором).ToArray();
+            var npvRestAfterРаствор = npvRestAfterННБ.Except(npv_работа_с_буровым_раствором).ToArray();
 
-            var npv_цементирование_колонн = opsNpvZak____.Where(f => f.CauserCompanyLineId.HasValue && f.CauserCompanyLineId.Value == ref_company_line.цементирование_колонн).ToArray();
-            var opsNpvZak_____ = opsNpvZak____.Except(npv_цементирование_колонн).ToArray();
+            var npv_цементирование_колонн = npvRestAfterРаствор.Where(f => f.CauserCompanyLineId.HasValue && f.CauserCompanyLineId.Value == ref_company_line.цементирование_колонн).ToArray();
+            var npvRestAfterЦементирование = npvRestAfterРаствор.Except(npv_цементирование_колонн).ToArray();
 
-            var npv_оснастка_хвостовика = opsNpvZak_____.Where(f => f.CauserCompanyLineId.HasValue && f.CauserCompanyLineId.Value == ref_company_line.оснастка_хвостовика).ToArray();
+            var npv_оснастка_хвостовика = npvRestAfterЦементирование.Where(f => f.CauserCompanyLineId.HasValue && f.CauserCompanyLineId.Value == ref_company_line.оснастка_хвостовика).ToArray();
             // This remainder is the "other" downtime. It fills row 5 and is counted in the
             // percentage below.
-            var opsNpvZak_______ = opsNpvZak_____.Except(npv_оснастка_хвостовика).ToArray();
+            var npvOther = npvRestAfterЦементирование.Except(npv_оснастка_хвостовика).ToArray();
 
             var dataBody = new[]
             {
@@ -57,7 +57,7 @@ namespace crs.reports.FactReports {
                 new object[13], //npv_работа_с_буровым_раствором
                 new object[13], //npv_цементирование_колонн
                 new object[13], //npv_оснастка_хвостовика
-                new object[13], //opsNpvZak_______
+                new object[13], //npvOther
                 new object[13],
                 new object[13]
             };
@@ -82,7 +82,7 @@ namespace crs.reports.FactReports {
                     dataBody[2][i] = Math.Round((double)opsNpv.Where(f => npv_работа_с_буровым_раствором.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
                     dataBody[3][i] = Math.Round((double)opsNpv.Where(f => npv_цементирование_колонн.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
                     dataBody[4][i] = Math.Round((double)opsNpv.Where(f => npv_оснастка_хвостовика.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
-                    dataBody[5][i] = Math.Round((double)opsNpv.Where(f => opsNpvZak_______.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
+                    dataBody[5][i] = Math.Round((double)opsNpv.Where(f => npvOther.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
                     // This is the part of OpsNpvZak that also appears in OpsNpv, so it is the
                     // reverse of the Except above.
                     dataBody[6][i] = Math.Round((double)opsNpvZak.Where(f => opsNpv.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
@@ -117,7 +117,7 @@ namespace crs.reports.FactReports {
 						opsInfoList[i0][2] = Math.Round((double)opsNpvDo.Where(f => npv_работа_с_буровым_раствором.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
 						opsInfoList[i0][3] = Math.Round((double)opsNpvDo.Where(f => npv_цементирование_колонн.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
 						opsInfoList[i0][4] = Math.Round((double)opsNpvDo.Where(f => npv_оснастка_хвостовика.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
-						opsInfoList[i0][5] = Math.Round((double)opsNpvDo.Where(f => opsNpvZak_______.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
+						opsInfoList[i0][5] = Math.Round((double)opsNpvDo.Where(f => npvOther.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
 						opsInfoList[i0][6] = Math.Round((double)opsNpvZak.Where(f => opsNpvDo.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
 
 		                // Working time is the group's non-ПР duration minus the group's NPV, in days.
@@ -140,7 +140,7 @@ namespace crs.reports.FactReports {
             var value4_1d = sum_ > 0 ? Math.Round(opsNpv.Where(f => npv_бурение_скважин.Contains(f) || npv_ННБ.Contains(f) ||
                                         npv_работа_с_буровым_раствором.Contains(f) || npv_цементирование_колонн.Contains(f) ||
                                         npv_оснастка_хвостовика.Contains(f) ||
-                                        opsNpvZak_______.Contains(f))
+                                        npvOther.Contains(f))
                                     .Sum(f => f.Duration) / sum_ * 100, 1) : 0;
 
             ChartType_11A(GetWorksheet(slideNumber - 1), dataBody, startDateInclusive, "Chart" + prefix, value4_1d);
