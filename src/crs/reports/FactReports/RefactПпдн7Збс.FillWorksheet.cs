@@ -21,7 +21,7 @@ namespace crs.reports.FactReports
             var gtmLine = 6;
             for (var date = currentDate; date < currentDate.AddYears(1); date = date.AddMonths(1))
             {
-                // Column 71 of both rows is column 39 divided by that month's days.
+                // Row 71 of both columns is row 39 divided by that month's days.
                 var ff = new object[1, 2];
 
                 ff[0, 0] =
