@@ -31,17 +31,17 @@ namespace crs.reports.FactReports
 				// Margins and page setup are taken out and inserted again after the validations,
 				// so they stay behind the DataValidations element, as the worksheet schema orders
 				// them.
-				var pageMargins = ((OpenXmlElement)worksheetPart.Worksheet).GetFirstChild<PageMargins>();
+				var pageMargins = worksheetPart.Worksheet.GetFirstChild<PageMargins>();
 				pageMargins?.Remove();
-				var pageSetup = ((OpenXmlElement)worksheetPart.Worksheet).GetFirstChild<PageSetup>();
+				var pageSetup = worksheetPart.Worksheet.GetFirstChild<PageSetup>();
 				pageSetup?.Remove();
 				// A DataValidations element is created only if the sheet has none; otherwise the
 				// first one is reused.
-				if (!((OpenXmlElement)worksheetPart.Worksheet).Descendants<DataValidations>().Any())
+				if (!worksheetPart.Worksheet.Descendants<DataValidations>().Any())
 				{
 					worksheetPart.Worksheet.AddChild(new DataValidations { Count = 1 });
 				}
-				((OpenXmlElement)((OpenXmlElement)worksheetPart.Worksheet).Descendants<DataValidations>().First()).Append(dataValidation);
+				worksheetPart.Worksheet.Descendants<DataValidations>().First().Append(dataValidation);
 				if (pageMargins != null)
 					worksheetPart.Worksheet.AddChild(pageMargins);
 				if (pageSetup != null)
