@@ -31,7 +31,6 @@ namespace crs.reports
 				Cell cell;
 				if (GetOrCreateCell(worksheet, cellReference, rowIndex, out cell, false))
 				{
-					if (cell.CellFormula != null) return cell.CellValue;
 					return cell.CellValue;
 				}
 			}
