@@ -43,7 +43,7 @@ using LinqToDB.Common;
 
             public override void SetTextUnderline(dynamic worksheet, int rowFrom, int colFrom, int rowTo, int colTo, bool underline = true)
             {
-                SetNewCellStyles(worksheet, rowFrom, colFrom, rowTo, colTo, fontStyle: underline ? new[] { FontStyle.Underline } : new[] { FontStyle.Regular });
+                SetNewCellStyles(worksheet, rowFrom, colFrom, rowTo, colTo, fontStyle: new[] { underline ? FontStyle.Underline : FontStyle.Regular });
             }
 
             public override void SetBackgroundColor(dynamic worksheet, string range, int index)
