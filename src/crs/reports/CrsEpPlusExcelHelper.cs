@@ -319,15 +319,13 @@ namespace crs.reports
 					chart.Series.Add(series, xSeries);
 					return;
 				}
-				// The base-class test is used only for chart types that are not checked separately
-				// below.
+				// Every chart type matches this base-class test, and each typed Series.Add below is
+				// the same base call, so the series is added here once.
 				var oChartL = oChart as OfficeOpenXml.Drawing.Chart.ExcelChart;
-				if (oChartL != null &&
-				    !(oChart is OfficeOpenXml.Drawing.Chart.ExcelBubbleChart || oChart is OfficeOpenXml.Drawing.Chart.ExcelPieChart ||
-				      oChart is OfficeOpenXml.Drawing.Chart.ExcelLineChart || oChart is OfficeOpenXml.Drawing.Chart.ExcelRadarChart ||
-				      oChart is OfficeOpenXml.Drawing.Chart.ExcelScatterChart || oChart is OfficeOpenXml.Drawing.Chart.ExcelSurfaceChart))
+				if (oChartL != null)
 				{
 					oChartL.Series.Add(series, xSeries);
+					return;
 				}
 				var oChartB = oChart as OfficeOpenXml.Drawing.Chart.ExcelBubbleChart;
 				if (oChartB != null)
@@ -338,7 +336,6 @@ namespace crs.reports
 				if (oChartD != null)
 				{
 					oChartD.Series.Add(series, xSeries);
-					return;
 				}
 				var oChartL1 = oChart as OfficeOpenXml.Drawing.Chart.ExcelLineChart;
 				if (oChartL1 != null)
@@ -349,7 +346,6 @@ namespace crs.reports
 				if (oChartO != null)
 				{
 					oChartO.Series.Add(series, xSeries);
-					return;
 				}
 				var oChartP = oChart as OfficeOpenXml.Drawing.Chart.ExcelPieChart;
 				if (oChartP != null)
