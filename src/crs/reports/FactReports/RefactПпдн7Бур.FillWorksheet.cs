@@ -44,7 +44,7 @@ namespace crs.reports.FactReports
                         ? TypeOfWellInfo.PLAN
                         : TypeOfWellInfo.FACT,
                     month.Month);
-                // Each month takes three rows, three more after each quarter-end month, and three
+                // Each month takes three columns, three more after each quarter-end month, and three
                 // more after December.
                 column += 3;
                 if (month.Month % 3 == 0) column += 3;

@@ -39,8 +39,8 @@ namespace crs.reports.FactReports
 
                 gtmLine += 3;
 
-                // Each month takes three rows. Three more are skipped after each quarter end, and
-                // three more again after December. March ends six rows on, December nine.
+                // Each month takes three columns. Three more are skipped after each quarter end, and
+                // three more again after December. March ends six columns on, December nine.
                 if (date.Month % 3 == 0)
                 {
                     gtmLine += 3;
