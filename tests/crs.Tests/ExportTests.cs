@@ -225,6 +225,11 @@ namespace crs.Tests
 			var name = new string('Б', 40);
 			Assert.Equal(new[] { new string('Б', 31), new string('Б', 30) + "1" },
 				new[] { CrsReportHelper.CreateSheet(book, name), CrsReportHelper.CreateSheet(book, name) }.Select(f => f.SheetName));
+			// The chart export's contractor sheets: the same long parameter in two arrays.
+			var par = Par("commercialSpeedGs", "Коммерческая скорость ГС", Obj("НД", 1, 40, 30));
+			var chart = CrsReportHelper.CreateAnalylicChart(1, ParameterOut.PeriodGroupModeEnum.Quarter, ParameterOut.ObjectGroupModeEnum.Well, new[] { new[] { par }, new[] { par } });
+			name = "Коммерческая скорость ГС (по подр.) ГС";
+			Assert.Equal(new[] { name.Substring(0, 31), name.Substring(0, 29) + " 1" }, Xls.Sheets(chart).Keys.Where(f => f.StartsWith("Ком")));
 		}
 
 		[Theory]

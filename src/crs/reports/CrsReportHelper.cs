@@ -1304,17 +1304,22 @@ namespace crs.reports
         }
 
         /// <summary>
-        /// A name that is already taken gets a counter appended, "&lt;name&gt; (по подр.)
-        /// &lt;postfix&gt; 1", "… 2", and so on. Contractors are listed by value, descending.
+        /// The name is cut to 31 characters. A name that is already taken gets a counter appended,
+        /// "&lt;name&gt; (по подр.) &lt;postfix&gt; 1", "… 2", and so on, the name shortened so that
+        /// the whole stays within 31 characters. Contractors are listed by value, descending.
         /// </summary>
         private static void CreateContractorSheet(ParameterOut p, ExcelWorkbook workbook, string postfix)
         {
             var sheetName = p.DisplayName + " (по подр.) " + postfix;
+            var fullName = sheetName;
+            if (sheetName.Length > 31) sheetName = sheetName.Substring(0, 31);
             var i = 0;
             while (workbook.Worksheets.Any(f => f.Name == sheetName))
             {
                 i++;
                 sheetName = string.Format("{0} (по подр.) {1} {2}", p.DisplayName, postfix, i);
+                var suffix = " " + i;
+                if (sheetName.Length > 31) sheetName = fullName.Substring(0, 31 - suffix.Length) + suffix;
             }
             var ws = workbook.Worksheets.Add(sheetName);
             var nRow = 1;
