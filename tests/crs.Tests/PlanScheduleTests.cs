@@ -10,6 +10,7 @@ using crs.reports;
 using Crs.Db;
 using DocumentFormat.OpenXml.Packaging;
 using S = DocumentFormat.OpenXml.Spreadsheet;
+using Xdr = DocumentFormat.OpenXml.Drawing.Spreadsheet;
 using DrillProject.Data.Reference;
 using LinqToDB;
 using Xunit;
@@ -170,6 +171,32 @@ namespace crs.Tests
 				Assert.Equal(new[] { "Бурение", "Освоение", "Передвижка" }, new[] { cells["C37"], cells["J37"], cells["Q37"] });
 				Assert.Equal(new[] { "2000", "2", "2", "1", "2", "2", "1" },
 					new[] { "F42", "K42", "L42", "M42", "R42", "S42", "T42" }.Select(f => cells[f]));
+
+				// A plan work across the year end: its bar ends at December's right edge (114 px) and
+				// its caption gives December's plan footage.
+				var yearEnd = rows.Plan(2024);
+				rows.Well(yearEnd, "Р-3", "2024-12-10", "2025-01-20", 2000, 0, null, PlanRows.W(RefWork.Бурение, "2024-12-10", "2025-01-20"));
+				var caption = new CRS_ui_graphic_params_settings { dbid = Guid.NewGuid(), uidUser = "tester", uidTypeReport = 1, uidWork = RefWork.Бурение, penetration = true };
+				using (var ctx = CrsDataHelper.CreateWellsiteContext())
+					ctx.Insert(caption);
+				try
+				{
+					info = Build("CE7019E2-BC91-431A-8B1A-A2EAFA32C849", new[] { yearEnd }, 2024, "{\"Years\":[2024],\"ActualizationDate\":\"2025-03-31\"}");
+					cells = Sheet(info, 1, out _);
+					using (var doc = SpreadsheetDocument.Open(new MemoryStream(info.Body), false))
+					{
+						var sheet = (WorksheetPart)doc.WorkbookPart.GetPartById(doc.WorkbookPart.Workbook.Sheets.Elements<S.Sheet>().First().Id);
+						var bar = sheet.DrawingsPart.WorksheetDrawing.Elements<Xdr.TwoCellAnchor>().Single(f => f.InnerText.EndsWith("м "));
+						Assert.Equal(new[] { "15", "36", "15", "114" }, new[] { bar.FromMarker.ColumnId.Text, (int.Parse(bar.FromMarker.ColumnOffset.Text) / 9525).ToString(),
+							bar.ToMarker.ColumnId.Text, (int.Parse(bar.ToMarker.ColumnOffset.Text) / 9525).ToString() });
+						Assert.Equal(double.Parse(cells["P23"], CultureInfo.InvariantCulture) + "м ", string.Concat(bar.Descendants<DocumentFormat.OpenXml.Drawing.Text>().Select(f => f.Text)));
+					}
+				}
+				finally
+				{
+					using (var ctx = CrsDataHelper.CreateWellsiteContext())
+						ctx.Delete(caption);
+				}
 			}
 		}
 

@@ -43,9 +43,9 @@ namespace crs.reports.PlanReports
                     // 30-day month gives truncate(15 * 114 / 30) = 57. It is zero when the work
                     // starts on the first of a month or before the period.
                     int daysBeginDate = (w.BeginDate > startPeriod && w.BeginDate != CrsWellsiteReportHelper.StartOfMonth(w.BeginDate)) ? Convert.ToInt32(Math.Truncate(w.BeginDate.Day * 114d / DateTime.DaysInMonth(year, w.BeginDate.Month))) : 0;
-                    // The end offset is zero when the period crosses a year, so the bar fills its
-                    // last column.
-                    int daysEndDate = (w.EndDate < endPeriod && w.EndDate.Year <= startPeriod.Year) ? Convert.ToInt32(Math.Truncate(w.EndDate.Day * 114d / DateTime.DaysInMonth(year, w.EndDate.Month))) : (endPeriod.Year > startPeriod.Year) ? 0 :
+                    // The end offset is the column's right edge (114) when the period crosses a
+                    // year, so the bar fills its last column.
+                    int daysEndDate = (w.EndDate < endPeriod && w.EndDate.Year <= startPeriod.Year) ? Convert.ToInt32(Math.Truncate(w.EndDate.Day * 114d / DateTime.DaysInMonth(year, w.EndDate.Month))) : (endPeriod.Year > startPeriod.Year) ? 114 :
                         Convert.ToInt32(Math.Truncate(endPeriod.Day * 114d / DateTime.DaysInMonth(year, endPeriod.Month)));
 
                     if (w.RefWorkId.HasValue && w.RefWorkId.Value == RefWork.Освоение)

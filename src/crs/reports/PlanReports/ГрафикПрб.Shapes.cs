@@ -119,7 +119,8 @@ namespace crs.reports.PlanReports
                 if (wrk.RefWorkId == ReferenceData.RefWork.Бурение)
                 {
                     // Plan footage is summed by month within the start period's year only, clipped
-                    // to the work's dates and the period.
+                    // to the work's dates and the period, whose end is exclusive: its last month is
+                    // that of the day before.
                     int year = startPeriod.Year;
                     double penetration = 0;
                     if (planWell != null)
@@ -128,7 +129,7 @@ namespace crs.reports.PlanReports
                                 f => f.Year == year &&
                                      f.Month >= (
                                          wrk.BeginDate < startPeriod ? startPeriod.Month : wrk.BeginDate.Month) &&
-                                     (f.Month <= (wrk.EndDate < endPeriod ? wrk.EndDate.Month : endPeriod.Month)))
+                                     (f.Month <= (wrk.EndDate < endPeriod ? wrk.EndDate.Month : endPeriod.AddDays(-1).Month)))
                             .Sum(f => WellInfoCalculator.GetEffectivePenetration(f));
                     }
 
