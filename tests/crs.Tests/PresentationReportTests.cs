@@ -194,7 +194,7 @@ namespace crs.Tests
 		[Fact]
 		public void DbivrShowsTheWellsOfTheSubsidiariesByMonth()
 		{
-			Guid drilled = Guid.NewGuid(), sidetrack = Guid.NewGuid(), other = Guid.NewGuid();
+			Guid drilled = Guid.NewGuid(), sidetrack = Guid.NewGuid(), other = Guid.NewGuid(), major = Guid.NewGuid();
 			using (var ctx = CrsDataHelper.CreateWellsiteContext())
 			{
 				// A new well of PELDEREN-МН drilled in January, in operation from February.
@@ -208,6 +208,13 @@ namespace crs.Tests
 				// A well of a company that is no subsidiary of the report.
 				ctx.Insert(new CRS_smb_well { uidSmbGtm = other, uidSmbCompany = Guid.NewGuid(), wellName = "3", drillType = (int) DrillTypeEnum.Eb,
 					drillBeginActual = new DateTime(2024, 1, 1), drillEndActual = new DateTime(2024, 1, 21) });
+				// A major work of PELDEREN-МН with 48 h of Аварии and 12 h of Ремонты lost in February.
+				ctx.Insert(new CRS_smb_well { uidSmbGtm = major, uidSmbCompany = company.PeldaniaМуравленко, dzoShortName = "МН", wellName = "4", drillType = (int) DrillTypeEnum.Kapital,
+					drillBeginActual = new DateTime(2024, 2, 1), drillEndActual = new DateTime(2024, 2, 25) });
+				ctx.Insert(new wsr_complex { dbid = major, uidWellPhase = major });
+				ctx.Insert(new wsr_stage { dbid = major, uidComplex = major });
+				ctx.Insert(new wsr_losttime_incident { dbid = Guid.NewGuid(), uidStage = major, uidReason = ref_losttime_reason.Аварии, timeBegin = new DateTime(2024, 2, 5), timeEnd = new DateTime(2024, 2, 7) });
+				ctx.Insert(new wsr_losttime_incident { dbid = Guid.NewGuid(), uidStage = major, uidReason = ref_losttime_reason.Ремонты, timeBegin = new DateTime(2024, 2, 10), timeEnd = new DateTime(2024, 2, 10, 12, 0, 0) });
 			}
 			try
 			{
@@ -233,11 +240,19 @@ namespace crs.Tests
 				Assert.Equal("10", Pptx.Series(body, 8, "ChartGS", "ННС Факт")[13]);
 				days = Pptx.Workbook(body, 8, "ChartGS");
 				Assert.Equal(new[] { "1000", "10" }, new[] { days["F11"], days["F12"] });
+				// Slide 18: each cause's February hours under its own series and workbook header.
+				Assert.Equal(new[] { "48", "12" }, new[] { "Аварии, час", "Ремонт, час" }.Select(f => Pptx.Series(body, 18, "Chart1", f)[1]));
+				var causes = Pptx.Workbook(body, 18, "Chart1");
+				Assert.Equal(new[] { "Аварии, час", "48", "Ремонт, час", "12" }, new[] { "E1", "E3", "B1", "B3" }.Select(f => causes[f]));
 			}
 			finally
 			{
 				using (var ctx = CrsDataHelper.CreateWellsiteContext())
 				{
+					ctx.CRS_smb_well.Where(f => f.uidSmbGtm == major).Delete();
+					ctx.wsr_losttime_incident.Where(f => f.uidStage == major).Delete();
+					ctx.GetTable<wsr_stage>().Where(f => f.dbid == major).Delete();
+					ctx.GetTable<wsr_complex>().Where(f => f.dbid == major).Delete();
 					ctx.CRS_smb_well.Where(f => f.uidSmbGtm == drilled || f.uidSmbGtm == sidetrack || f.uidSmbGtm == other).Delete();
 					ctx.CRS_smb_well_penetration.Where(f => f.uidSmbGtm == drilled || f.uidSmbGtm == sidetrack).Delete();
 				}

@@ -37,10 +37,10 @@ namespace crs.reports.FactReports
 			var npvNprNpz = opsNpv.Except(npvLostAvarii).Except(npvLostOslojneniya).Except(npvLostPostoi).Except(npvLostRemonty).ToArray();
 
 			var chartData = new object[6][];
-			chartData[0] = new object[12]; // Аварии 
-			chartData[1] = new object[12]; // Осложнения
-			chartData[2] = new object[12]; // Простои
-			chartData[3] = new object[12]; // Ремонты
+			chartData[0] = new object[12]; // Ремонты
+			chartData[1] = new object[12]; // Простои
+			chartData[2] = new object[12]; // Осложнения
+			chartData[3] = new object[12]; // Аварии
 			chartData[4] = new object[12]; // Нпр+нпз
 			chartData[5] = new object[12];
 
@@ -50,10 +50,10 @@ namespace crs.reports.FactReports
 				tDuration = operations.Where(f => f.Month == i + 1).Sum(f => f.Duration);
 				// Each sum is divided by 3600 and rounded to 3 places, so a Duration total of 5400
 				// becomes 1.5.
-				chartData[0][i] = Math.Round(npvLostAvarii.Where(f => f.Month == i + 1).Sum(f => f.Duration) / 3600.0, 3);
-				chartData[1][i] = Math.Round(npvLostOslojneniya.Where(f => f.Month == i + 1).Sum(f => f.Duration) / 3600.0, 3);
-				chartData[2][i] = Math.Round(npvLostPostoi.Where(f => f.Month == i + 1).Sum(f => f.Duration) / 3600.0, 3);
-				chartData[3][i] = Math.Round(npvLostRemonty.Where(f => f.Month == i + 1).Sum(f => f.Duration) / 3600.0, 3);
+				chartData[3][i] = Math.Round(npvLostAvarii.Where(f => f.Month == i + 1).Sum(f => f.Duration) / 3600.0, 3);
+				chartData[2][i] = Math.Round(npvLostOslojneniya.Where(f => f.Month == i + 1).Sum(f => f.Duration) / 3600.0, 3);
+				chartData[1][i] = Math.Round(npvLostPostoi.Where(f => f.Month == i + 1).Sum(f => f.Duration) / 3600.0, 3);
+				chartData[0][i] = Math.Round(npvLostRemonty.Where(f => f.Month == i + 1).Sum(f => f.Duration) / 3600.0, 3);
 				chartData[4][i] = Math.Round(npvNprNpz.Where(f => f.Month == i + 1).Sum(f => f.Duration) / 3600.0, 3);
 				// Row 5 is a fraction, not a percent, and months with no drilling time get 0
 				// instead of dividing by zero.
