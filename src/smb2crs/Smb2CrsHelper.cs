@@ -335,10 +335,11 @@ namespace smb2crs
                     {
                         crsCtx.BeginTransaction();
                         var changesCount = LoadEraData(crsCtx, config);
-                        // The commit happens whatever count is returned, including -1.
-                        crsCtx.CommitTransaction();
+                        // The commit happens only on success; after -1 the transaction is left
+                        // uncommitted when the context is disposed, as in the scheduled load.
                         if (changesCount >= 0)
                         {
+                            crsCtx.CommitTransaction();
                             logBuilder.Success(changesCount);
                         }
                         else
@@ -498,12 +499,11 @@ namespace smb2crs
                     {
                         var exSrcProp = Expression.Property(prmSource, colName);
                         var exTrgProp = Expression.Property(prmTarget, colName);
-                        // With IgnoreNull, the source value is used only while the target still
-                        // holds the type default. Otherwise the target value is kept, so an
-                        // existing value is never overwritten. For example, a target of null with
-                        // a source of 5 gives 5, and a target of 3 with a source of 5 keeps 3.
-                        var exCondEq = Expression.Equal(exTrgProp, Expression.Default(column.MemberType));
-                        var exConId = Expression.Condition(exCondEq, exSrcProp, exTrgProp);
+                        // With IgnoreNull, a source that holds the type default keeps the target
+                        // value; any other source value is written. For example, a target of 3
+                        // with a source of null keeps 3, and with a source of 5 gives 5.
+                        var exCondEq = Expression.Equal(exSrcProp, Expression.Default(column.MemberType));
+                        var exConId = Expression.Condition(exCondEq, exTrgProp, exSrcProp);
 
                         MemberAssignment bind = Expression.Bind(member, exConId);
                         bindings.Add(bind);

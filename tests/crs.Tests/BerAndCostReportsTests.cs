@@ -256,6 +256,8 @@ namespace crs.Tests
 			// One block per field: Южное has three incidents on two wells (in no set order), each well's in time order.
 			var r = int.Parse(s.Single(f => f.Value == "Южное").Key.Substring(1));
 			Assert.Equal("К-1", s["C" + r]);
+			// Both wells of К-1 make one cluster group: the cluster is named once.
+			Assert.Equal(1, new[] { r, r + 1, r + 2 }.Count(i => s.TryGetValue("C" + i, out var c) && c == "К-1"));
 			int WellRow(string well) => new[] { r, r + 1, r + 2 }.Single(i => s.TryGetValue("D" + i, out var d) && d == well);
 			Assert.Equal(new[] { "Прихват", "Поглощение" }, new[] { s["E" + WellRow("101")], s["E" + (WellRow("101") + 1)] });
 			Assert.Equal("Прихват", s["E" + WellRow("102")]);

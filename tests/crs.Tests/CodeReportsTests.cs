@@ -180,6 +180,9 @@ namespace crs.Tests
 				Assert.Equal("Цемент-1", data["AR4"]);
 				Assert.Equal("1200000", data["BJ4"]);
 				Assert.Equal(r.Spp, data["BN4"]);
+				// The specific downtime per 1000 m is the month's downtime (AB) over its footage (W).
+				using (var p = new OfficeOpenXml.ExcelPackage(new System.IO.MemoryStream(body)))
+					Assert.Equal("IFERROR(AB3/W3*1000, NA())", p.Workbook.Worksheets[1].Cells["AG3"].Formula);
 
 				var plan = Xlsx.Cells(body, 2, out name);
 				Assert.Equal("Плановые показатели ДО-С (ЭБ)", name);

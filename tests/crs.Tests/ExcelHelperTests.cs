@@ -144,6 +144,48 @@ namespace crs.Tests
 		}
 
 		[Fact]
+		public void StyleCalls_GiveTheAskedBorderPositionsTextColourAndPattern()
+		{
+			var path = MakeTemplate(ws => { ws.Cells["A1:D1"].Value = 1; ws.Cells["A2"].Value = "x"; });
+			var helper = new CrsOpenXmlExcelHelper();
+			Assert.True(helper.TryCreateExcelFromTemplate(path, 1049));
+			var sheet = helper.GetWorksheet(1);
+			helper.SetCellStyle(sheet, 1, 1, 2, 1, System.Drawing.Color.Yellow.ToArgb(), borderPositions: new[] { CrsExcelHelperBase.BorderPosition.Top },
+				borderLineType: CrsExcelHelperBase.LineType.Thin);
+			helper.SetBordersInner(sheet, "C1:D1", CrsExcelHelperBase.BorderPosition.Bottom, CrsExcelHelperBase.LineType.Thin);
+			helper.SetConditionRule(sheet, new[] { "A2" }, "A2=\"x\"", patternType: CrsExcelHelperBase.PatternTypes.DarkGray,
+				textColor: System.Drawing.Color.Red.ToArgb(), backGroundColor: System.Drawing.Color.Blue.ToArgb());
+			helper.SaveWorkbook();
+			helper.DisposeBuilder();
+
+			var epPath = MakeTemplate(ws => ws.Cells["A1"].Value = 1);
+			var epHelper = new CrsEpPlusExcelHelper();
+			Assert.True(epHelper.TryCreateExcelFromTemplate(epPath, 1049));
+			epHelper.SetBordersInner(epHelper.GetWorksheet(1), "A1", CrsExcelHelperBase.BorderPosition.DiagonalUp, CrsExcelHelperBase.LineType.Thin);
+			epHelper.SaveWorkbook();
+			epHelper.DisposeBuilder();
+
+			using (var p = Read(path))
+			{
+				var ws = p.Workbook.Worksheets[1];
+				Assert.Equal("FFFFFF00", ws.Cells["B1"].Style.Fill.BackgroundColor.Rgb);
+				Assert.Equal(OfficeOpenXml.Style.ExcelBorderStyle.Thin, ws.Cells["B1"].Style.Border.Top.Style);
+				Assert.Equal(OfficeOpenXml.Style.ExcelBorderStyle.None, ws.Cells["B1"].Style.Border.Left.Style);
+				Assert.Equal(OfficeOpenXml.Style.ExcelBorderStyle.Thin, ws.Cells["D1"].Style.Border.Bottom.Style);
+				Assert.Equal(OfficeOpenXml.Style.ExcelBorderStyle.None, ws.Cells["D1"].Style.Border.Top.Style);
+			}
+			using (var doc = SpreadsheetDocument.Open(path, false))
+			{
+				var rule = doc.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<ConditionalFormattingRule>().Single();
+				var dxf = (DifferentialFormat)doc.WorkbookPart.WorkbookStylesPart.Stylesheet.DifferentialFormats.ElementAt((int)rule.FormatId.Value);
+				Assert.Equal("FFFF0000", dxf.Font.Color.Rgb.Value);
+				Assert.Equal(PatternValues.DarkGray, dxf.Fill.PatternFill.PatternType.Value);
+			}
+			using (var p = Read(epPath))
+				Assert.True(p.Workbook.Worksheets[1].Cells["A1"].Style.Border.DiagonalUp);
+		}
+
+		[Fact]
 		public void TryCreateExcelFromTemplate_MissingFile_ReturnsFalse()
 		{
 			var missing = Path.Combine(_dir, "нет.xlsx");

@@ -308,6 +308,16 @@ namespace crs.Tests
 				Assert.Equal(new[] { "БК", "Бр-1" }, new[] { first["E11"], first["E13"] });
 				var second = Sheet(info, 2, out _);
 				Assert.Equal(new[] { "1", "1" }, new[] { second["E10"], second["W10"] });
+
+				// By contractor with the rig's works only: БК's group, then СБ's, whose contractor, rig
+				// and brigade rows start below БК's.
+				var sb = rows.Well(plan, "103", "2024-09-01", "2024-10-01", 2000, 0, null, PlanRows.W(RefWork.Бурение, "2024-09-01", "2024-10-01"));
+				using (var ctx = CrsDataHelper.CreateWellsiteContext())
+					ctx.CRS_drill_plan_well.Where(f => f.dbid == sb).Set(f => f.drillCompany, "СБ").Update();
+				var cells = Sheet(Build("15F159FF-D58E-4468-8FE8-8CB9337464E1", new[] { plan }, 2024, "{\"VisibleWorks\":\"ForecastWorks\",\"GroupMode\":\"ByDrillCompany\"}"), 1, out _);
+				Assert.Equal(new[] { "бурение", "запуск скв", "бурение", "запуск скв" }, new[] { cells["I10"], cells["I11"], cells["I14"], cells["I15"] });
+				Assert.Equal(new[] { "Подрядчик", "БУ", "бур. бригада", "Подрядчик", "БУ", "бур. бригада" },
+					new[] { "D11", "D12", "D13", "D14", "D15", "D16" }.Select(f => cells[f]));
 			}
 		}
 

@@ -194,7 +194,8 @@ namespace crs.Tests
 		[Fact]
 		public void DbivrShowsTheWellsOfTheSubsidiariesByMonth()
 		{
-			Guid drilled = Guid.NewGuid(), sidetrack = Guid.NewGuid(), other = Guid.NewGuid(), major = Guid.NewGuid();
+			Guid drilled = Guid.NewGuid(), sidetrack = Guid.NewGuid(), other = Guid.NewGuid(), major = Guid.NewGuid(), portLast = Guid.NewGuid(), portCur = Guid.NewGuid();
+			var spp = "DBIVR-" + Guid.NewGuid().ToString("N");
 			using (var ctx = CrsDataHelper.CreateWellsiteContext())
 			{
 				// A new well of PELDEREN-МН drilled in January, in operation from February.
@@ -215,6 +216,20 @@ namespace crs.Tests
 				ctx.Insert(new wsr_stage { dbid = major, uidComplex = major });
 				ctx.Insert(new wsr_losttime_incident { dbid = Guid.NewGuid(), uidStage = major, uidReason = ref_losttime_reason.Аварии, timeBegin = new DateTime(2024, 2, 5), timeEnd = new DateTime(2024, 2, 7) });
 				ctx.Insert(new wsr_losttime_incident { dbid = Guid.NewGuid(), uidStage = major, uidReason = ref_losttime_reason.Ремонты, timeBegin = new DateTime(2024, 2, 10), timeEnd = new DateTime(2024, 2, 10, 12, 0, 0) });
+				// A day lost by the drilling contractor on the new well in January.
+				ctx.Insert(new wsr_complex { dbid = drilled, uidWellPhase = drilled });
+				ctx.Insert(new wsr_stage { dbid = drilled, uidComplex = drilled });
+				ctx.Insert(new wsr_losttime_incident { dbid = Guid.NewGuid(), uidStage = drilled, uidReason = ref_losttime_reason.Ремонты, uidCauserCompanyLine = ref_company_line.бурение_скважин,
+					timeBegin = new DateTime(2024, 1, 15), timeEnd = new DateTime(2024, 1, 16) });
+				// Two injection wells of PELDEREN-Новый порт finished in February, a year ago (3 mln) and now (2 mln).
+				foreach (var w in new[] { Tuple.Create(portLast, 2023, 3000000m), Tuple.Create(portCur, 2024, 2000000m) })
+				{
+					ctx.Insert(new CRS_smb_well { uidSmbGtm = w.Item1, uidSmbCompany = company.PeldaniaНовыйПорт, wellName = "5", drillType = (int) DrillTypeEnum.Eb, profileType = (int) Dn7WellTypeEnum.NAG,
+						drillBeginActual = new DateTime(w.Item2, 2, 1), drillEndActual = new DateTime(w.Item2, 2, 20) });
+					ctx.Insert(new CRS_sap_spp { dbid = Guid.NewGuid(), uidSmbGtm = w.Item1, uidSpp = spp + w.Item2 });
+					ctx.Insert(new TblSapTransaction { dbid = Guid.NewGuid(), DzoCode = spp, WorkBreakdownStructure = spp + w.Item2, calculatedCategory = TblSapCalculationSet.Бурение,
+						Ammount = w.Item3, TransactionDate = new DateTime(2024, 2, 10) });
+				}
 			}
 			try
 			{
@@ -244,12 +259,21 @@ namespace crs.Tests
 				Assert.Equal(new[] { "48", "12" }, new[] { "Аварии, час", "Ремонт, час" }.Select(f => Pptx.Series(body, 18, "Chart1", f)[1]));
 				var causes = Pptx.Workbook(body, 18, "Chart1");
 				Assert.Equal(new[] { "Аварии, час", "48", "Ремонт, час", "12" }, new[] { "E1", "E3", "B1", "B3" }.Select(f => causes[f]));
+				// Slide 15: the costs of the wells finished a year before the period, then in the period.
+				Assert.Equal(new[] { "3", "2" }, new[] { "Факт 2023", "Факт/Прогноз 2024" }.Select(f => Pptx.Series(body, 15, "PELDEREN-Новый порт_NNS", f)[0]));
+				// Slide 22: each month's column holds that month's lost days.
+				Assert.Equal(new[] { "1", "0" }, Pptx.Series(body, 22, "Chart_Eb", "по вине буровых подрядчиков").Skip(1).Take(2));
 			}
 			finally
 			{
 				using (var ctx = CrsDataHelper.CreateWellsiteContext())
 				{
-					ctx.CRS_smb_well.Where(f => f.uidSmbGtm == major).Delete();
+					ctx.CRS_smb_well.Where(f => f.uidSmbGtm == major || f.uidSmbGtm == portLast || f.uidSmbGtm == portCur).Delete();
+					ctx.CRS_sap_spp.Where(f => f.uidSmbGtm == portLast || f.uidSmbGtm == portCur).Delete();
+					ctx.CRS_SapTransaction.Where(f => f.DzoCode == spp).Delete();
+					ctx.wsr_losttime_incident.Where(f => f.uidStage == drilled).Delete();
+					ctx.GetTable<wsr_stage>().Where(f => f.dbid == drilled).Delete();
+					ctx.GetTable<wsr_complex>().Where(f => f.dbid == drilled).Delete();
 					ctx.wsr_losttime_incident.Where(f => f.uidStage == major).Delete();
 					ctx.GetTable<wsr_stage>().Where(f => f.dbid == major).Delete();
 					ctx.GetTable<wsr_complex>().Where(f => f.dbid == major).Delete();

@@ -74,6 +74,7 @@ namespace crs.reports
                         foreach (var i in worksheet.Cells[range])
                         {
                             i.Style.Border.Diagonal.Style = ConverLineStyle(line);
+                            i.Style.Border.DiagonalUp = true;
                         }
                         break;
 

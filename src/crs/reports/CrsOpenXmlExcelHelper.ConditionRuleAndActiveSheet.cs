@@ -112,12 +112,18 @@ namespace crs.reports
 						var hex = $"{color.A:X2}{color.R:X2}{color.G:X2}{color.B:X2}";
 						newFill.PatternFill.BackgroundColor = new BackgroundColor { Rgb = hex };
 					}
-					// An identical fill is reused so that repeated calls do not grow the dxfs
-					// list.
-					var matchingFill = fills.FirstOrDefault(a => EqualsFill(a, newFill));
+					if (patternType > PatternTypes.None)
+					{
+						newFill.PatternFill.PatternType = (PatternValues)patternType;
+					}
+					// The text colour is ARGB hex, as the background's above.
+					var fontColor = textColor.HasValue ? $"{textColor.Value:X8}" : null;
+					// An identical fill with the same text colour is reused so that repeated calls
+					// do not grow the dxfs list.
+					var matchingFill = fills.FirstOrDefault(a => EqualsFill(a, newFill) && ((DifferentialFormat)a.Parent).Font?.Color?.Rgb?.Value == fontColor);
 					if (matchingFill == null)
 					{
-						_stylesheet.DifferentialFormats.Append(new DifferentialFormat { Fill = newFill });
+						_stylesheet.DifferentialFormats.Append(new DifferentialFormat { Font = fontColor == null ? null : new Font(new Color { Rgb = fontColor }), Fill = newFill });
 						// Count is kept equal to the number of fills after appending.
 						_stylesheet.DifferentialFormats.Count = (uint)_stylesheet.DifferentialFormats.Descendants<Fill>().Count();
 					}

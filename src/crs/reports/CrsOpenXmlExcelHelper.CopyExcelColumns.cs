@@ -93,10 +93,11 @@ namespace crs.reports
                                                 cell.CellFormula.Reference = String.Format("{0}{1}:{2}{3}", fa1, fa2, mergeSecondRef, mergeSRow);
                                                 value.CellFormula = new CellFormula { FormulaType = CellFormulaValues.Shared, SharedIndex = new UInt32Value(cell.CellFormula.SharedIndex.Value) };
 
-                                                // The list of masters is kept current so that later
-                                                // lookups by shared index find the new master.
+                                                // The list and the map of masters are kept current so
+                                                // that later lookups by shared index find the new master.
                                                 mergeCells.Remove(value);
                                                 mergeCells.Add(cell);
+                                                sharedFormulaCells[cell.CellFormula.SharedIndex] = cell;
                                             }
                                             else if (GetNumberByColumn(fa1) > sC)
                                             {

@@ -237,11 +237,9 @@ namespace crs.reports
 
             if (itmFinded == null)
             {
-                // Only Cyrillic and Latin letters, digits, whitespace and the listed punctuation
-                // are kept in new entries. Later lookups still compare against the unfiltered
-                // text, so text that loses characters here never matches its own entry and is
-                // appended again on every call.
-                string pattern = @"([^а-яА-Яa-zA-Z0-9\,\.\-\+\:\;\)\(\/\s]+)";
+                // Only the control characters that XML cannot hold are dropped from new entries;
+                // all other text is kept as given, so later lookups find it.
+                string pattern = @"([\x00-\x08\x0B\x0C\x0E-\x1F]+)";
                 string output = System.Text.RegularExpressions.Regex.Replace(text, pattern, "");
                 itmFinded = new SharedStringItem(new Run(new Text(output)));
                 shareStringPart.SharedStringTable.AppendChild(itmFinded);
@@ -718,7 +716,7 @@ namespace crs.reports
 
                             // With the single default entry, Count minus one is 0, so the copy is
                             // inserted in front of it. The whole list then goes into a fresh
-                            // stylesheet that has only CellFormats.
+                            // stylesheet that has only CellFormats, with their Count.
                             _cellFormats.InsertAt(
                                 new CellFormat()
                                 {
@@ -733,7 +731,7 @@ namespace crs.reports
                                         ShrinkToFit = true
                                     }
                                 }, _cellFormats.Count() - 1);
-                            _spreadSheetDocument.WorkbookPart.WorkbookStylesPart.Stylesheet = new Stylesheet(new CellFormats(_cellFormats.Select(f => f.CloneNode(true))));
+                            _spreadSheetDocument.WorkbookPart.WorkbookStylesPart.Stylesheet = new Stylesheet(new CellFormats(_cellFormats.Select(f => f.CloneNode(true))) { Count = (uint)_cellFormats.Count() });
                             _spreadSheetDocument.WorkbookPart.WorkbookStylesPart.Stylesheet.Save();
                         }
                         catch (Exception ex)

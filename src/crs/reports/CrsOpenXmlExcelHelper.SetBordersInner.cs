@@ -55,9 +55,10 @@ namespace crs.reports
             BorderPosition bType, LineType type, int? color = null)
         {
             // Rows and columns are 1-based and must run from low to high. A zero, negative or
-            // reversed block is silently ignored.
+            // reversed block is silently ignored. Every cell takes the given position, so Around
+            // gives each cell all four borders.
             if (rowFrom > 0 && rowTo >= rowFrom && colFrom > 0 && colTo >= colFrom)
-                SetNewCellStyles(worksheet, rowFrom, colFrom, rowTo, colTo, borderPositions: new[] {BorderPosition.Top, BorderPosition.Left, BorderPosition.Right, BorderPosition.Bottom},
+                SetNewCellStyles(worksheet, rowFrom, colFrom, rowTo, colTo, borderPositions: new[] {bType},
                     borderLineType: type, borderColor: color);
         }
 

@@ -114,6 +114,13 @@ namespace crs.reports
                             }
                         }
                     }
+                    else
+                    {
+                        // Other positions, such as Top or Bottom alone, are given to every cell of
+                        // the range, as the range-address overload does.
+                        SetNewCellStyles((dynamic)worksheet, rowFrom, colFrom, rowTo, colTo, backGroundColor, wrapText, newFontColor, nNewFontType, newFontSize, fontStyle, patternType,
+                            patternColor, borderPositions, borderLineType, borderColor);
+                    }
                 }
                 else
                 {

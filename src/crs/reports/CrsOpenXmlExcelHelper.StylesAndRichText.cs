@@ -97,9 +97,8 @@ namespace crs.reports
 		{
 			font = new Font();
 			AddFont(font);
-			// The post-decrement returns the count after AddFont, then lowers the stored Count by
-			// one, so the returned id is one past the new font's zero-based position.
-			uint fontId = _stylesheet.Fonts.Count.Value--;
+			// AddFont stores the number of fonts, so the new font's zero-based id is one less.
+			uint fontId = _stylesheet.Fonts.Count.Value - 1;
 			return fontId;
 		}
 

@@ -31,7 +31,7 @@ namespace crs.reports{
       if (string.IsNullOrWhiteSpace(possibleRtf) || possibleRtf.Contains('{') == false)
         return possibleRtf;
 
-      // If parsing the RTF fails, an empty string is returned, not the input.
+      // If parsing the RTF fails, the input is returned unchanged, as plain text.
       try
       {
         rtb.Rtf = possibleRtf;
@@ -39,7 +39,7 @@ namespace crs.reports{
       }
       catch
       {
-        return "";
+        return possibleRtf;
       }
 
       return possibleRtf;

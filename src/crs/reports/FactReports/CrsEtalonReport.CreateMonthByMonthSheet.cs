@@ -355,7 +355,7 @@ namespace crs.reports.FactReports
                     // as no drilling time in the month, into #N/A instead of #DIV/0!. For example,
                     // 2 days of downtime over 10 days of drilling time gives 2*100/10 = 20.
                     workSheet.Cells[idx, (int) CrsEtalonReportColumn.ДоляНпвВремениРбскв].Formula = $"IFERROR(({rotColAddress}*100)/{addressPen}, NA())"; // доля нпв от времени рб скважины
-                    workSheet.Cells[idx, (int) CrsEtalonReportColumn.УдельныйРасходНпвМ].Formula = $"IFERROR({addressPen}/{depthAddress}*1000, NA())"; //удельный расход нпв
+                    workSheet.Cells[idx, (int) CrsEtalonReportColumn.УдельныйРасходНпвМ].Formula = $"IFERROR({rotColAddress}/{depthAddress}*1000, NA())"; //удельный расход нпв
                     // Drilling time is in days, so dividing it by 30 converts it to months. For
                     // example, 600 m over 15 days gives 600/(15/30) = 1200 m per month.
                     workSheet.Cells[idx, (int) CrsEtalonReportColumn.Скоростьбурения].Formula = $"IFERROR({depthAddress}/({addressPen}/30), NA())"; // скорость бурения, м/мес
@@ -367,7 +367,7 @@ namespace crs.reports.FactReports
                     rotColAddress = string.Concat(CellReference.ConvertNumToColString((int) CrsEtalonReportColumn.Нпв_Закбур - 1), idx.ToString());
                     depthAddress = string.Concat(CellReference.ConvertNumToColString((int) CrsEtalonReportColumn.РотСкв_Закбур - 1), idx.ToString());
                     workSheet.Cells[idx, (int) CrsEtalonReportColumn.ДоляНпвВремениРбсквЗакбур].Formula = $"IFERROR(({rotColAddress}*100)/{addressPen}, NA())"; // доля нпв от времени рб скважины
-                    workSheet.Cells[idx, (int) CrsEtalonReportColumn.УдельныйРасходНпвМЗакбур].Formula = $"IFERROR({addressPen}/{depthAddress}*1000, NA())"; //удельный расход нпв
+                    workSheet.Cells[idx, (int) CrsEtalonReportColumn.УдельныйРасходНпвМЗакбур].Formula = $"IFERROR({rotColAddress}/{depthAddress}*1000, NA())"; //удельный расход нпв
                     workSheet.Cells[idx, (int) CrsEtalonReportColumn.СкоростьбурстьЗакбур].Formula = $"IFERROR({depthAddress}/({addressPen}/30), NA())"; // скорость бурения, м/мес
 
                     #region Сапы

@@ -13,7 +13,7 @@ namespace crs.reports.FactReports
         /// <summary>
         /// Builds the two slide charts for one slide number: NAG wells feed the "_NNS" chart and
         /// Explosion wells the "_GS" chart, each with the fact costs in millions of the wells finished
-        /// one year before the period.
+        /// one year before the period and of those finished in the period.
         /// </summary>
         private void DataFormLikeSlide15(Tuple<TypeOfWellInfo, WellInfo>[] headers, IvSapAmmountBySet[] costs, int slideNumber, DateTime startDateInclusive, DateTime finalDateExclusive)
         {
@@ -47,11 +47,11 @@ namespace crs.reports.FactReports
             int i = 0;
             foreach (var item in Help.Dkps)
             {
-                // The window is shifted back one year with both ends moved, so a period from
-                // 2024-01-01 up to 2024-04-01 picks DrillEnd from 2023-01-01 inclusive to
-                // 2023-04-01 exclusive.
+                // The first row takes the entry's wells in the window shifted back one year with
+                // both ends moved, so a period from 2024-01-01 up to 2024-04-01 picks DrillEnd from
+                // 2023-01-01 inclusive to 2023-04-01 exclusive; the second row takes the period itself.
                 gtmsGuids = ngHeaders
-                    .Where(f => f.Item1 == TypeOfWellInfo.DrillPlan && f.Item2.DrillEnd != null && f.Item2.DrillEnd.Value < finalDateExclusive.AddYears(-1) && f.Item2.DrillEnd.Value >= startDateInclusive.AddYears(-1))
+                    .Where(f => f.Item1 == TypeOfWellInfo.DrillPlan && f.Item2.SmbDzoId == item.Key && f.Item2.DrillEnd != null && f.Item2.DrillEnd.Value < finalDateExclusive.AddYears(-1) && f.Item2.DrillEnd.Value >= startDateInclusive.AddYears(-1))
                     .Select(f => f.Item2.SmbGtmId)
                     .ToArray();
                 // Amounts are divided by 1000000 and rounded to one decimal, so 2345678 becomes
@@ -62,7 +62,7 @@ namespace crs.reports.FactReports
                     , 1);
 
                 gtmsGuids = ngHeaders
-                    .Where(f => f.Item1 == TypeOfWellInfo.DrillPlan && f.Item2.DrillEnd != null && f.Item2.DrillEnd.Value < finalDateExclusive.AddYears(-1) && f.Item2.DrillEnd.Value >= startDateInclusive.AddYears(-1))
+                    .Where(f => f.Item1 == TypeOfWellInfo.DrillPlan && f.Item2.SmbDzoId == item.Key && f.Item2.DrillEnd != null && f.Item2.DrillEnd.Value < finalDateExclusive && f.Item2.DrillEnd.Value >= startDateInclusive)
                     .Select(f => f.Item2.SmbGtmId)
                     .ToArray();
                 data[1][i] = Math.Round(
@@ -84,14 +84,21 @@ namespace crs.reports.FactReports
             foreach (var item in Help.Dkps)
             {
                 gtmsGuids = gHeaders
-                    .Where(f => f.Item1 == TypeOfWellInfo.DrillPlan && f.Item2.DrillEnd != null && f.Item2.DrillEnd.Value < finalDateExclusive.AddYears(-1) && f.Item2.DrillEnd.Value >= startDateInclusive.AddYears(-1))
+                    .Where(f => f.Item1 == TypeOfWellInfo.DrillPlan && f.Item2.SmbDzoId == item.Key && f.Item2.DrillEnd != null && f.Item2.DrillEnd.Value < finalDateExclusive.AddYears(-1) && f.Item2.DrillEnd.Value >= startDateInclusive.AddYears(-1))
                     .Select(f => f.Item2.SmbGtmId)
                     .ToArray();
                 data[0][i] = Math.Round(
                     costs.Where(f => gtmsGuids.Contains(f.SmbGtmId))
                         .Sum(f => f.Ammount) / 1000000
                     , 1);
-                data[1][i] = data[0][i];
+                gtmsGuids = gHeaders
+                    .Where(f => f.Item1 == TypeOfWellInfo.DrillPlan && f.Item2.SmbDzoId == item.Key && f.Item2.DrillEnd != null && f.Item2.DrillEnd.Value < finalDateExclusive && f.Item2.DrillEnd.Value >= startDateInclusive)
+                    .Select(f => f.Item2.SmbGtmId)
+                    .ToArray();
+                data[1][i] = Math.Round(
+                    costs.Where(f => gtmsGuids.Contains(f.SmbGtmId))
+                        .Sum(f => f.Ammount) / 1000000
+                    , 1);
 
                 i++;
             }

@@ -75,20 +75,21 @@ namespace crs.reports.FactReports {
                 }
                 else
                 {
-                    // Durations are in seconds and are converted to days rounded to one decimal.
-                    // For example, 129600 s / 86400 = 1.5.
-                    dataBody[0][i] = Math.Round((double)opsNpv.Where(f => npv_бурение_скважин.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
-                    dataBody[1][i] = Math.Round((double)opsNpv.Where(f => npv_ННБ.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
-                    dataBody[2][i] = Math.Round((double)opsNpv.Where(f => npv_работа_с_буровым_раствором.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
-                    dataBody[3][i] = Math.Round((double)opsNpv.Where(f => npv_цементирование_колонн.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
-                    dataBody[4][i] = Math.Round((double)opsNpv.Where(f => npv_оснастка_хвостовика.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
-                    dataBody[5][i] = Math.Round((double)opsNpv.Where(f => npvOther.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
+                    // Column i takes the items of month i of the start year. Durations are in
+                    // seconds and are converted to days rounded to one decimal. For example,
+                    // 129600 s / 86400 = 1.5.
+                    dataBody[0][i] = Math.Round((double)opsNpv.Where(f => f.Year == startDateInclusive.Year && f.Month == i && npv_бурение_скважин.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
+                    dataBody[1][i] = Math.Round((double)opsNpv.Where(f => f.Year == startDateInclusive.Year && f.Month == i && npv_ННБ.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
+                    dataBody[2][i] = Math.Round((double)opsNpv.Where(f => f.Year == startDateInclusive.Year && f.Month == i && npv_работа_с_буровым_раствором.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
+                    dataBody[3][i] = Math.Round((double)opsNpv.Where(f => f.Year == startDateInclusive.Year && f.Month == i && npv_цементирование_колонн.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
+                    dataBody[4][i] = Math.Round((double)opsNpv.Where(f => f.Year == startDateInclusive.Year && f.Month == i && npv_оснастка_хвостовика.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
+                    dataBody[5][i] = Math.Round((double)opsNpv.Where(f => f.Year == startDateInclusive.Year && f.Month == i && npvOther.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
                     // This is the part of OpsNpvZak that also appears in OpsNpv, so it is the
                     // reverse of the Except above.
-                    dataBody[6][i] = Math.Round((double)opsNpvZak.Where(f => opsNpv.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
+                    dataBody[6][i] = Math.Round((double)opsNpvZak.Where(f => f.Year == startDateInclusive.Year && f.Month == i && opsNpv.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
 
-                    double sum1 = operations.Where(f => f.WellOperationCategoryId != (int)WellOperationCategoryEnum.НПВ).Sum(f => f.Duration);
-                    double sum2 = operations.Where(f => f.WellOperationCategoryId == (int)WellOperationCategoryEnum.НПВ).Sum(f => f.Duration);
+                    double sum1 = operations.Where(f => f.Year == startDateInclusive.Year && f.Month == i && f.WellOperationCategoryId != (int)WellOperationCategoryEnum.НПВ).Sum(f => f.Duration);
+                    double sum2 = operations.Where(f => f.Year == startDateInclusive.Year && f.Month == i && f.WellOperationCategoryId == (int)WellOperationCategoryEnum.НПВ).Sum(f => f.Duration);
                     dataBody[7][i] = sum1 > 0 ? Math.Round(sum2 / sum1, 3) : 0;
 
 					const int dd = 8;
@@ -109,9 +110,9 @@ namespace crs.reports.FactReports {
                     foreach (var dzo in headers.GroupBy(f => new ct<Guid, string>(f.SmbDzoId, f.DzoShortName)).ToArray())
                     {
                         var opsNpvDo = new List<WellInfo.NpvBalanceItem>();
-                        headers.ForEach(f => opsNpvDo.AddRange(f.OpsNpv.Where(g => g.SmbDzo == dzo.Key.Field0)));
+                        headers.ForEach(f => opsNpvDo.AddRange(f.OpsNpv.Where(g => g.SmbDzo == dzo.Key.Field0 && g.Year == startDateInclusive.Year && g.Month == i)));
                         var opsDo = new List<WellInfo.MonthStatItem>();
-                        headers.ForEach(f => opsDo.AddRange(f.OpsByKind.Where(g => g.SmbDzo == dzo.Key.Field0)));
+                        headers.ForEach(f => opsDo.AddRange(f.OpsByKind.Where(g => g.SmbDzo == dzo.Key.Field0 && g.Year == startDateInclusive.Year && g.Month == i)));
 						opsInfoList[i0][0] = Math.Round((double)opsNpvDo.Where(f => npv_бурение_скважин.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
 						opsInfoList[i0][1] = Math.Round((double)opsNpvDo.Where(f => npv_ННБ.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
 						opsInfoList[i0][2] = Math.Round((double)opsNpvDo.Where(f => npv_работа_с_буровым_раствором.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);

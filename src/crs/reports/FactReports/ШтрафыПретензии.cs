@@ -35,6 +35,7 @@ namespace crs.reports.FactReports
 					{
 						dbid = f.well.dbid,
 						name = f.well.name,
+						uidCluster = f.well.uidCluster,
 						well_cluster = new Crs.Db.REF_well_cluster()
 						{
 							name = f.well.well_cluster.name,
@@ -114,11 +115,11 @@ namespace crs.reports.FactReports
 								}
 
 								List<int[]> merges = new List<int[]>();
-								foreach (var c in l.Where(f1 => gs.Contains(f1.dbid)).GroupBy(f => f.well.well_cluster).ToArray())
+								foreach (var c in l.Where(f1 => gs.Contains(f1.dbid)).GroupBy(f => f.well.uidCluster).ToArray())
 								{
-									if (!string.IsNullOrEmpty(c.Key?.name))
+									if (!string.IsNullOrEmpty(c.First().well.well_cluster.name))
 									{
-										values[i, 2] = c.Key.name;
+										values[i, 2] = c.First().well.well_cluster.name;
 									}
 									else
 									{

@@ -88,14 +88,14 @@ namespace crs.reports.PlanReports
             {
                 if (groups.Length > 1)
                 {
-                    // In forecast mode each extra group needs groupRow rows. One fewer is copied
-                    // because the first group's 3 rows start on the header row. For example, 3
-                    // groups copy (3-1)*3-1 = 5 rows.
-                    CopyExcelRows(GetWorksheet(sheetNum), currentRowOnSheet + 3, currentRowOnSheet + 3, (groups.Length - 1) * groupRow - 1);
+                    // In forecast mode each extra group needs groupRow rows. The first group
+                    // takes one row more, as its info rows start below the header row. For
+                    // example, 3 groups copy (3-1)*3 = 6 rows.
+                    CopyExcelRows(GetWorksheet(sheetNum), currentRowOnSheet + 3, currentRowOnSheet + 3, (groups.Length - 1) * groupRow);
                 }
                 for (int i = 0; i < groups.Length; i++)
                 {
-                    SetExcelValues(GetWorksheet(sheetNum), $"I{currentRowOnSheet + i * groupRow}:I{currentRowOnSheet + i * groupRow + 2}"
+                    SetExcelValues(GetWorksheet(sheetNum), $"I{currentRowOnSheet + i * groupRow + (i > 0 ? 1 : 0)}:I{currentRowOnSheet + i * groupRow + (i > 0 ? 1 : 0) + 2}"
                         , new object[,] { { "бурение" }, { "запуск скв" }, { null } });
                 }
             }
@@ -197,10 +197,10 @@ namespace crs.reports.PlanReports
                 }
                 #endregion
                 currentRowOnSheet += groupRow;
-                // In forecast mode a single group fills only 3 rows, and the header shift takes
-                // one of them, so one extra row is added to keep the next pad below this one.
-                if((visibleWorks== DrillPlanReportArgs.VisibleWorksEnum.ForecastWorks) && writtenClusterName
-                    && groups.Length==1)
+                // In forecast mode a group fills only 3 rows, and the header shift takes one of
+                // the first group's, so one extra row is added to keep the next group or pad below
+                // its info rows.
+                if((visibleWorks== DrillPlanReportArgs.VisibleWorksEnum.ForecastWorks) && writtenClusterName)
                 {
                     currentRowOnSheet += 1;
                 }
