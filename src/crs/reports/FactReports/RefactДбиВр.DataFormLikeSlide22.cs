@@ -78,18 +78,20 @@ namespace crs.reports.FactReports {
                     // Column i takes the items of month i of the start year. Durations are in
                     // seconds and are converted to days rounded to one decimal. For example,
                     // 129600 s / 86400 = 1.5.
-                    dataBody[0][i] = Math.Round((double)opsNpv.Where(f => f.Year == startDateInclusive.Year && f.Month == i && npv_бурение_скважин.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
-                    dataBody[1][i] = Math.Round((double)opsNpv.Where(f => f.Year == startDateInclusive.Year && f.Month == i && npv_ННБ.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
-                    dataBody[2][i] = Math.Round((double)opsNpv.Where(f => f.Year == startDateInclusive.Year && f.Month == i && npv_работа_с_буровым_раствором.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
-                    dataBody[3][i] = Math.Round((double)opsNpv.Where(f => f.Year == startDateInclusive.Year && f.Month == i && npv_цементирование_колонн.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
-                    dataBody[4][i] = Math.Round((double)opsNpv.Where(f => f.Year == startDateInclusive.Year && f.Month == i && npv_оснастка_хвостовика.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
-                    dataBody[5][i] = Math.Round((double)opsNpv.Where(f => f.Year == startDateInclusive.Year && f.Month == i && npvOther.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
-                    // This is the part of OpsNpvZak that also appears in OpsNpv, so it is the
-                    // reverse of the Except above.
-                    dataBody[6][i] = Math.Round((double)opsNpvZak.Where(f => f.Year == startDateInclusive.Year && f.Month == i && opsNpv.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
+                    var monthNpv = opsNpv.Where(f => f.Year == startDateInclusive.Year && f.Month == i).ToArray();
+                    var monthOps = operations.Where(f => f.Year == startDateInclusive.Year && f.Month == i).ToArray();
+                    dataBody[0][i] = Math.Round((double)monthNpv.Where(f => npv_бурение_скважин.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
+                    dataBody[1][i] = Math.Round((double)monthNpv.Where(f => npv_ННБ.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
+                    dataBody[2][i] = Math.Round((double)monthNpv.Where(f => npv_работа_с_буровым_раствором.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
+                    dataBody[3][i] = Math.Round((double)monthNpv.Where(f => npv_цементирование_колонн.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
+                    dataBody[4][i] = Math.Round((double)monthNpv.Where(f => npv_оснастка_хвостовика.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
+                    dataBody[5][i] = Math.Round((double)monthNpv.Where(f => npvOther.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
+                    // This is the part of OpsNpvZak that also appears in the month's OpsNpv, so it
+                    // is the reverse of the Except above.
+                    dataBody[6][i] = Math.Round((double)opsNpvZak.Where(f => monthNpv.Contains(f)).Sum(f => f.Duration) / TimeSpan.FromDays(1).TotalSeconds, 1);
 
-                    double sum1 = operations.Where(f => f.Year == startDateInclusive.Year && f.Month == i && f.WellOperationCategoryId != (int)WellOperationCategoryEnum.НПВ).Sum(f => f.Duration);
-                    double sum2 = operations.Where(f => f.Year == startDateInclusive.Year && f.Month == i && f.WellOperationCategoryId == (int)WellOperationCategoryEnum.НПВ).Sum(f => f.Duration);
+                    double sum1 = monthOps.Where(f => f.WellOperationCategoryId != (int)WellOperationCategoryEnum.НПВ).Sum(f => f.Duration);
+                    double sum2 = monthOps.Where(f => f.WellOperationCategoryId == (int)WellOperationCategoryEnum.НПВ).Sum(f => f.Duration);
                     dataBody[7][i] = sum1 > 0 ? Math.Round(sum2 / sum1, 3) : 0;
 
 					const int dd = 8;
