@@ -30,7 +30,6 @@ namespace crs
 		Directional = Zbs,
 		АлгоритмЗабоя = Zbs,
 		ЗабойнаяБоковая = Zbs,
-		КНСТ = Zbs,
 
 		[Display(Name = "Поисково-разведочное бурение", ShortName = "ПРБ")]
 		Prb = 2,
@@ -39,6 +38,7 @@ namespace crs
 		Kapital = Prb,
 		Разведочная = Prb,
 		Разведка = Prb,
+		КНСТ = Prb,
 
 		[Display(Name = "Углубление", ShortName = "Угл.")]
 		Ugl = 3,

@@ -208,6 +208,12 @@ namespace crs.Tests
 		public void CapitalInvestmentsSumContractorCostsOfTheMonthByServiceAndKeepTheChartsOfCompaniesWithCosts()
 		{
 			AddTransactions("T11-1", "T11-2");
+			Add(new TblSapTransaction
+			{
+				dbid = Guid.NewGuid(), DzoCode = "T11-2", WorkBreakdownStructure = "T11-2-ПРБ-3", ContractorName = "Геосервис", InternalContract = "Д-20",
+				calculatedCategory = TblSapCalculationSet.Бурение, calculatedSubCategory = TblSapCalculationSet.БурениеПодрядчикПоБурению, Ammount = 400000,
+				TransactionDate = new DateTime(2024, 3, 18),
+			});
 			var body = Build(CrsReportHelper.ИтогиКапВложений);
 			var sheets = Sheets(body);
 			var drill = sheets["Бурение"];
@@ -215,6 +221,8 @@ namespace crs.Tests
 			Assert.Equal(new[] { "1", "Valdefen", "БурСервис", "1500", "2", "ННГ", "Бурение-Север", "2500" },
 				new[] { "N3", "O3", "P3", "R3", "N4", "O4", "P4", "R4" }.Select(f => drill[f]));
 			Assert.Equal(new[] { "ИТОГО", "4000", "700" }, new[] { "O6", "R6", "X3" }.Select(f => drill[f]));
+			// ПРБ: ННГ 400 under the exploration block (Z:AD), side-track rows under their own (T:X) alone.
+			Assert.Equal(new[] { "БурСервис", "Геосервис", "400" }, new[] { "V3", "AB3", "AD3" }.Select(f => drill[f]));
 			Assert.Equal(new[] { "ННГ", "Цементсервис", "300" }, new[] { "H3", "I3", "K3" }.Select(f => sheets["Цементирование"][f]));
 
 			using (var doc = SpreadsheetDocument.Open(new MemoryStream(body), false))

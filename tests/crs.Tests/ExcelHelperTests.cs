@@ -186,6 +186,62 @@ namespace crs.Tests
 		}
 
 		[Fact]
+		public void OpenXmlCopyExcelColumns_WithoutColumnDefinitions_ClipsTheCopiesLeftOfAMergeRunningPastTheBlock()
+		{
+			var path = MakeTemplate(ws =>
+			{
+				ws.Cells["C1"].Value = "Период";
+				ws.Cells["C1:F1"].Merge = true;
+			});
+			var helper = new CrsOpenXmlExcelHelper();
+			Assert.True(helper.TryCreateExcelFromTemplate(path, 1049));
+			helper.CopyExcelColumns(helper.GetWorksheet(1), "B", "D", 2);
+			helper.SaveWorkbook();
+			helper.DisposeBuilder();
+
+			using (var doc = SpreadsheetDocument.Open(path, false))
+			{
+				var ws = doc.WorkbookPart.WorksheetParts.Single().Worksheet;
+				Assert.Null(ws.GetFirstChild<Columns>());
+				Assert.Equal(new[] { "C1:D1", "F1:G1", "I1:L1" }, ws.Descendants<MergeCell>().Select(m => m.Reference.Value).OrderBy(m => m));
+			}
+		}
+
+		[Fact]
+		public void ColumnAndRichTextCalls_ShowAHiddenColumnSplitARangeAtItsStartAndKeepAskedBoldAndUnderline()
+		{
+			var path = MakeTemplate(ws =>
+			{
+				ws.Cells["A1"].Value = "Скважина 101";
+				ws.Cells["A1"].Style.Font.Family = 2;
+				ws.Column(2).Width = 15;
+				ws.Column(2).ColumnMax = 6;
+				ws.Column(8).Hidden = true;
+			});
+			var helper = new CrsOpenXmlExcelHelper();
+			Assert.True(helper.TryCreateExcelFromTemplate(path, 1049));
+			var sheet = helper.GetWorksheet(1);
+			helper.HideExcelColumns(sheet, new[] { "B" }, true);
+			helper.HideExcelColumns(sheet, new[] { "H" }, false);
+			helper.SetCharactersBold(sheet, "A1", 0, 8);
+			helper.SetCharactersBold(sheet, "A1", 0, 8);
+			helper.SetCharactersUnderline(sheet, 1, 1, 0, 8);
+			helper.SaveWorkbook();
+			helper.DisposeBuilder();
+
+			using (var doc = SpreadsheetDocument.Open(path, false))
+			{
+				var cols = doc.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Column>().ToArray();
+				Assert.All(cols, c => Assert.True(c.Min.Value <= c.Max.Value));
+				Assert.True(cols.Single(c => c.Min == 2).Hidden.Value);
+				Assert.False(cols.Single(c => c.Min == 8).Hidden.Value);
+				var span = doc.WorkbookPart.SharedStringTablePart.SharedStringTable.Descendants<Run>().Single(r => r.Text.Text == "Скважина");
+				Assert.NotNull(span.RunProperties.GetFirstChild<Bold>());
+				Assert.NotNull(span.RunProperties.GetFirstChild<Underline>());
+			}
+		}
+
+		[Fact]
 		public void TryCreateExcelFromTemplate_MissingFile_ReturnsFalse()
 		{
 			var missing = Path.Combine(_dir, "нет.xlsx");

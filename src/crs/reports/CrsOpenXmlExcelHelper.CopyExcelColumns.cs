@@ -126,11 +126,12 @@ namespace crs.reports
                 //Insert new columns
                 Columns columns = _sheet.Worksheet.Descendants<Columns>().FirstOrDefault();
                 // Column definitions touching the block are copied once per repeat with Min and
-                // Max moved by the block width times the repeat number.
-                var newCols = columns.Elements<Column>().Where(c => c.Max >= firstColIndexValue && c.Min <= secondColIndexValue);
+                // Max moved by the block width times the repeat number. A sheet without column
+                // definitions has none to copy.
+                var newCols = columns?.Elements<Column>().Where(c => c.Max >= firstColIndexValue && c.Min <= secondColIndexValue) ?? Enumerable.Empty<Column>();
                 // Last throws unless some definition ends by the block's end; copies go in after
                 // it, each after the one before, so they stay in order.
-                Column lastCol = columns.Elements<Column>().Last(c => c.Max <= secondColIndexValue);
+                Column lastCol = columns?.Elements<Column>().Last(c => c.Max <= secondColIndexValue);
                 for (int i = 1; i <= count; i++)
                 {
                     foreach (var col in newCols)
@@ -196,8 +197,8 @@ namespace crs.reports
                                     int addRow = rowNum - row1;
 
                                     var newFormula = new CellFormula(GetUpdatedFormula(masterCell.CellFormula.Text, addCol, addRow)) { FormulaType = new EnumValue<CellFormulaValues>(CellFormulaValues.Normal) };
-                                    newCell.CellFormula.Remove();
-                                    newCell.Append(newFormula);
+                                    // The setter keeps the formula in its place in front of the value.
+                                    newCell.CellFormula = newFormula;
                                 }
                             }
                             
@@ -214,8 +215,8 @@ namespace crs.reports
                         // Each merged area is matched against the block in order. Areas wholly
                         // inside the block gain a copy per repeat. Areas spanning the whole block
                         // widen. Areas ending inside it gain clipped copies. Areas starting inside
-                        // it and running past the block move, with copies left behind. Areas right
-                        // of the block move.
+                        // it and running past the block move, with copies left behind that are
+                        // clipped at the block's end. Areas right of the block move.
                         foreach (var merge in mergeCellsList.Descendants<MergeCell>())
                         {
                             if (ParseRange(merge.Reference.Value, out var fPart, out var fRow, out var lPart, out var lRow))
@@ -244,7 +245,7 @@ namespace crs.reports
                                     merge.Reference = GetColumnByNumber(fPartNum + (secondColIndexValue - firstColIndexValue + 1) * count) + fRow + ":" + GetColumnByNumber(lPartNum + (secondColIndexValue - firstColIndexValue + 1) * count) + lRow;
                                     for (int i = 0; i < count; i++)
                                     {
-                                        newMerges.Add(new MergeCell() { Reference = GetColumnByNumber(fPartNum + (secondColIndexValue - firstColIndexValue + 1) * i) + fRow + ":" + GetColumnByNumber(lPartNum + (secondColIndexValue - firstColIndexValue + 1) * i) + lRow });
+                                        newMerges.Add(new MergeCell() { Reference = GetColumnByNumber(fPartNum + (secondColIndexValue - firstColIndexValue + 1) * i) + fRow + ":" + GetColumnByNumber(secondColIndexValue + (secondColIndexValue - firstColIndexValue + 1) * i) + lRow });
                                     }
                                 }
                                 if (fPartNum > secondColIndexValue)

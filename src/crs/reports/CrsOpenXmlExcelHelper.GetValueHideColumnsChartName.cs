@@ -79,10 +79,10 @@ namespace crs.reports
 			foreach (var s in cols.Where(f => !string.IsNullOrEmpty(f)))
 			{
 				var colNum = GetNumberByColumn(s);
-				// Finds the Column range that covers colNum. Columns that are already hidden are
-				// left alone, so hide=false does not show them again.
+				// Finds the Column range that covers colNum. Columns already in the asked state are
+				// left alone, so hide=false shows a hidden column again.
 				var col = columns.Descendants<Column>().FirstOrDefault(f => colNum >= f.Min && colNum <= f.Max);
-				if (col != null && (col.Hidden == null || !((bool) col.Hidden)))
+				if (col != null && (col.Hidden == null || (bool) col.Hidden != hide))
 				{
 					// A range wider than one column is split. With Min=2, Max=6 and colNum=4, the
 					// result is 2..3, then 4 with the new state, then 5..6. The old state is kept
@@ -91,7 +91,8 @@ namespace crs.reports
 					else
 					{
 						var max = col.Max;
-						// When colNum equals Min, this leaves Max = Min - 1.
+						// When colNum equals Min, this leaves Max = Min - 1 until the range is removed
+						// below.
 						col.Max = (UInt32) (colNum - 1);
 						var c = (Column) col.CloneNode(true);
 						c.Min = (UInt32) colNum;
@@ -105,7 +106,9 @@ namespace crs.reports
 							c2.Max = (UInt32) (max);
 							columns.InsertAfter(c2, c);
 						}
-						
+						// The range emptied by colNum equal to Min goes, so no range ends before it
+						// starts.
+						if (col.Max < col.Min) col.Remove();
 					}					
 				}
 			}

@@ -152,10 +152,14 @@ namespace crs.reports
 
             if (xRow == null)
             {
-                // A missing row is appended at the end of SheetData, not inserted in RowIndex
-                // order.
+                // A missing row goes in front of the first row with a higher index, or at the end
+                // of SheetData, so the rows stay in RowIndex order.
                 xRow = new DocumentFormat.OpenXml.Spreadsheet.Row { RowIndex = Convert.ToUInt32(rowIndex) };
-                wsPart.Worksheet.Descendants<SheetData>().First().AppendChild(xRow);
+                var nextRow = wsPart.Worksheet.Descendants<SheetData>().First().Elements<DocumentFormat.OpenXml.Spreadsheet.Row>().FirstOrDefault(r => r.RowIndex > rowCell);
+                if (nextRow != null)
+                    nextRow.InsertBeforeSelf(xRow);
+                else
+                    wsPart.Worksheet.Descendants<SheetData>().First().AppendChild(xRow);
             }
 
             DocumentFormat.OpenXml.Spreadsheet.Cell xCell = null;
@@ -172,10 +176,14 @@ namespace crs.reports
             }
             if (!status)
             {
-                // A new cell is appended at the end of the row, whatever the column order of the
-                // cells already there.
+                // A new cell goes in front of the first cell of a later column, or at the end of
+                // the row, so the cells stay in column order.
                 xCell = new DocumentFormat.OpenXml.Spreadsheet.Cell() { CellReference = CellReference(rowIndex, cellIndex) };
-                xRow.AppendChild<DocumentFormat.OpenXml.Spreadsheet.Cell>(xCell);
+                var nextCell = xRow.Elements<DocumentFormat.OpenXml.Spreadsheet.Cell>().FirstOrDefault(c => GetNumberByColumn(c.CellReference.Value.TrimEnd("0123456789".ToCharArray())) > cellIndex);
+                if (nextCell != null)
+                    nextCell.InsertBeforeSelf(xCell);
+                else
+                    xRow.AppendChild<DocumentFormat.OpenXml.Spreadsheet.Cell>(xCell);
             }
             return xCell;
         }
@@ -651,9 +659,13 @@ namespace crs.reports
         /// </summary>
         public override void Dispose()
         {
-            // Clears the shared formats for all instances, so the next Load rebuilds the default
-            // list.
-            _cellFormats = null;
+            // Puts the shared formats back to the default list for the next Load; other instances
+            // still in use read that list instead of a null one.
+            lock (typeof(CrsOpenXmlExcelHelper))
+            {
+                _cellFormats = null;
+                InitializeCellFormat();
+            }
             base.Dispose();
         }
         /// <summary>
@@ -716,7 +728,8 @@ namespace crs.reports
 
                             // With the single default entry, Count minus one is 0, so the copy is
                             // inserted in front of it. The whole list then goes into a fresh
-                            // stylesheet that has only CellFormats, with their Count.
+                            // stylesheet with their Count, beside the one font, fill and border
+                            // that their ids of 0 point at.
                             _cellFormats.InsertAt(
                                 new CellFormat()
                                 {
@@ -731,7 +744,11 @@ namespace crs.reports
                                         ShrinkToFit = true
                                     }
                                 }, _cellFormats.Count() - 1);
-                            _spreadSheetDocument.WorkbookPart.WorkbookStylesPart.Stylesheet = new Stylesheet(new CellFormats(_cellFormats.Select(f => f.CloneNode(true))) { Count = (uint)_cellFormats.Count() });
+                            _spreadSheetDocument.WorkbookPart.WorkbookStylesPart.Stylesheet = new Stylesheet(
+                                new Fonts(new Font()) { Count = 1 },
+                                new Fills(new Fill { PatternFill = new PatternFill { PatternType = PatternValues.None } }) { Count = 1 },
+                                new Borders(new Border()) { Count = 1 },
+                                new CellFormats(_cellFormats.Select(f => f.CloneNode(true))) { Count = (uint)_cellFormats.Count() });
                             _spreadSheetDocument.WorkbookPart.WorkbookStylesPart.Stylesheet.Save();
                         }
                         catch (Exception ex)

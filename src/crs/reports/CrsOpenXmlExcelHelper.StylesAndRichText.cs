@@ -331,7 +331,7 @@ namespace crs.reports
 												{
 													last.RunProperties.AppendChild(new Bold());
 												}
-												else
+												else if(!bold.Value)
 												{
 													foreach(var b in last.RunProperties.Descendants<Bold>())
 													{
@@ -339,6 +339,21 @@ namespace crs.reports
 													}
 												}
 
+											}
+
+											if(underline.HasValue)
+											{
+												if(underline.Value && !last.RunProperties.Descendants<Underline>().Any())
+												{
+													last.RunProperties.AppendChild(new Underline());
+												}
+												else if(!underline.Value)
+												{
+													foreach(var u in last.RunProperties.Descendants<Underline>())
+													{
+														u.Remove();
+													}
+												}
 											}
 
 											if(color.HasValue)

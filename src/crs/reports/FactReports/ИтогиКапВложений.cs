@@ -92,7 +92,7 @@ namespace crs.reports.FactReports
 				AddPie3DChartData("Drill", vals.Values, vals.XValues, 2);
 				
 				writed = GetWorksheet(2);
-				var wrk2Sets = kst
+				var wrk2Sets = zbs
 					.Where(f => f.UidSubSet == TblSapCalculationSet.БурениеПодрядчикПоБурению)
 					.ToArray();
 				vals = DoCostsServices(workbook, writed, wrk2Sets, new[] {"T", "U", "V", "W", "X"}, 11);
@@ -102,7 +102,7 @@ namespace crs.reports.FactReports
 				AddPie3DChartData("ZBS", vals.Values, vals.XValues, 2);
 
 				writed = GetWorksheet(2);
-				var wrk3Sets = zbs.Where(f => f.UidSubSet == TblSapCalculationSet.БурениеПодрядчикПоБурению).ToArray();
+				var wrk3Sets = kst.Where(f => f.UidSubSet == TblSapCalculationSet.БурениеПодрядчикПоБурению).ToArray();
 				vals = DoCostsServices(workbook, writed, wrk3Sets, new[] { "Z", "AA", "AB", "AC", "AD" }, 21);
 				GetWorksheet(1);
 				ChangeChartName("GRR", string.Format("Факт выполнения объемов работ подрядчиков по ГРР за {0}-й мес.\n {1}г., тыс.руб.без НДС ({2} ДО)",
