@@ -619,8 +619,8 @@ namespace crs.reports
             (from c in pXmlCell.Parent.Elements<DocumentFormat.OpenXml.Spreadsheet.Cell>()
              select c)
              .GroupBy(k => k.StyleIndex ?? (uint)_cellFormats.Count());
-            // Both branches give the same value: the shared format count, or 0 when the shared
-            // list has been cleared.
+            // Both branches give the same value: the shared format count, or 0 while no Load has
+            // built the shared list.
             UInt32Value nullCellsStyleIndex = columns.Any(f => f.Key == (uint)(_cellFormats?.Count() ?? 0)) ?
                 columns.Where(f => f.Key == (uint)(_cellFormats?.Count() ?? 0)).Select(f => f.Key).First() :
                 UInt32Value.FromUInt32((uint)(_cellFormats?.Count() ?? 0));
